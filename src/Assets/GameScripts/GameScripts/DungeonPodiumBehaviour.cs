@@ -1,0 +1,8 @@
+using UnityEngine;
+
+using DataStore2;
+using Extensions;
+
+public class DungeonPodiumBehaviour : MonoBehaviour {
+
+}

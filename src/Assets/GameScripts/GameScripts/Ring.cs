@@ -1,0 +1,4 @@
+public class RingModifier {
+    public Attributes attribute;
+    public string description_key;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using DataStore2;
+
+public class EnemyLoadout : CharacterLoadout
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ConsumableBehaviour : MonoBehaviour 
+{
+	public ConsumableType type = ConsumableType.None;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class MaterialBehaviour : MonoBehaviour {
+    [SerializeField]
+    private DamageType damageType;
+
+    public DamageType DamageType {
+        get { return damageType; }
+    }
+}

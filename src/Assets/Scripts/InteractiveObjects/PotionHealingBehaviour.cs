@@ -1,0 +1,62 @@
+using UnityEngine;
+using I2.Loc;
+using DataStore;
+using DarkTonic.MasterAudio;
+
+[RequireComponent(typeof(InteractiveObject))]
+public class PotionHealingBehaviour : MonoBehaviour
+{
+	private InteractiveObject obj;
+	private int healAmount;
+	private int manaRestoreAmount;
+	public AudioParameters audioParameter = AudioParameters.None;
+
+	void Awake()
+	{
+		obj = GetComponent<InteractiveObject>();
+		if (obj == null)
+		{
+			Debug.LogError("No interactive object component found!");
+		}
+
+		if (obj != null)
+		{
+			obj.OnUseWith += new InteractiveObject.OnDropHandler(OnUseWithListener);
+			obj.OnStateRestored += OnStateRestoredListener;
+		}
+	}
+
+	void OnDestroy()
+	{
+		if (obj != null)
+		{			
+			obj.OnStateRestored -= OnStateRestoredListener;
+			obj.OnUseWith -= new InteractiveObject.OnDropHandler(OnUseWithListener);
+		}
+	}
+
+	void OnStateRestoredListener (DataStore2.IItemData idata)
+	{
+		Query item = Query.Create (idata);
+
+		healAmount = Configurations.FindValue<int> (item.Get ("base"));
+		manaRestoreAmount = Configurations.FindValue<int> (item.Get ("value"));
+	}
+
+	bool OnUseWithListener(InteractiveObject obj, GameObject user, Target target)
+	{
+		Character chr = target.asCharacter();
+		if (chr != null)
+		{
+			chr.Heal(healAmount);
+			MasterAudio.PlaySound3DAtVector3 (audioParameter, chr.transform.position);
+			if (manaRestoreAmount > 0) {
+				chr.ReplenishMana (manaRestoreAmount);
+			}
+
+			obj.deleted = true;
+			return true;
+		}
+		return false;
+	}
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+using Extensions;
+
+public enum EffectCondition
+{
+    Time,
+    OnPreDelay,
+    OnPostDelay,
+    OnPerform
+}
+
+[System.Serializable]
+public class SkillsEffect
+{
+    public EffectCondition condition;
+    public GameObject effect;
+    public float delay;
+}

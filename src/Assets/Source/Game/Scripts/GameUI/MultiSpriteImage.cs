@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MultiSpriteImage : Image
+{
+	[SerializeField]
+	private int selectedSprite;
+	[SerializeField]
+	private List<Sprite> sprites = new List<Sprite>();
+	
+	public int SelectedSprite
+	{
+		get
+		{
+			return this.selectedSprite;
+		}
+		set
+		{
+			int count = this.sprites.Count;
+			if (value < 0 || value >= count)
+			{
+				return;
+			}
+			this.selectedSprite = value;
+			base.sprite = this.sprites[this.selectedSprite];
+		}
+	}
+}

@@ -1,0 +1,12 @@
+public class Performance {
+	public Performance() {
+	}
+	
+	public void Start(string name) {
+		
+	}
+	
+	public void Stop() {
+		
+	}
+}

@@ -1,0 +1,21 @@
+public class StopEvent
+{
+    private bool stop;
+
+    public StopEvent()
+    {
+    }
+
+    public bool IsStopped
+    {
+        get
+        {
+            return stop;
+        }
+    }
+
+    public void Stop()
+    {
+        stop = true;
+    }
+}
