@@ -26,6 +26,7 @@ public class Cell {
         ShortWall = 1 << 17,
         Corner = 1 << 18,
         Tunnel = 1 << 19,
+        Invalid = 1 << 30,
 
         Boundary = Wall | Door,
         NonWalkable = Wall | Obstacle | ExitPoint | Blocked,

@@ -17,12 +17,12 @@ public class CharacterMovement2 : MonoBehaviour
     /// <summary>
     /// Event that triggers when the character stops moving.
     /// </summary>
-    public event Action OnStop;
+    public event System.Action OnStop;
 
     /// <summary>
     /// Event that triggers when the character starts moving.
     /// </summary>
-    public event Action OnStartMove;
+    public event System.Action OnStartMove;
 
     public delegate void CellHandler(Cell cell, MovementArgs args);
 
@@ -373,7 +373,7 @@ public class CharacterMovement2 : MonoBehaviour
         Orient(targetPos);
     }
 
-    public void TranslateForward(float distance, float duration, AnimationCurve positionCurve, AnimationCurve heightCurve)
+    public void TranslateForward(float distance, float duration, AnimationCurve positionCurve, AnimationCurve heightCurve = null)
     {
         StartCoroutine(Utils.TranslateGameObjectForward(gameObject, distance, duration, positionCurve, heightCurve));
     }
@@ -391,7 +391,7 @@ public class CharacterMovement2 : MonoBehaviour
         StartCoroutine(MoveToCell(targetCell, positionCurve, heightCurve, duration, preDelay, stop:false));
     }
 
-    public IEnumerator MoveToCell(Cell targetCell, AnimationCurve positionCurve, AnimationCurve heightCurve, float duration, float preDelay = 0.0f, bool stop = false)
+    public IEnumerator MoveToCell(Cell targetCell, AnimationCurve positionCurve, AnimationCurve heightCurve = null, float duration = 0f, float preDelay = 0.0f, bool stop = false)
     {
         if (stop)
         {

@@ -446,7 +446,7 @@ public class Dungeon : MonoBehaviour
 	// Save and exit
 	public void ExitDungeon(bool continueToNext)
 	{
-		Action afterSave = GameState.NextDungeon;
+		System.Action afterSave = GameState.NextDungeon;
 
 		if (!continueToNext)
 			afterSave = GameState.NewGame;
@@ -456,13 +456,13 @@ public class Dungeon : MonoBehaviour
 
 	public void ExitDungeon(int level)
 	{
-		Action afterSave = () => { GameState.NextDungeon(level); };
+		System.Action afterSave = () => { GameState.NextDungeon(level); };
 		ExitDungeon(afterSave);
 	}
 
-	void ExitDungeon (Action afterSave)
+	void ExitDungeon (System.Action afterSave)
 	{
-		Action afterClean = () => { Destroy(gameObject); };
+		System.Action afterClean = () => { Destroy(gameObject); };
 
 		if (GameState.UseBackend)
 		{
@@ -983,7 +983,7 @@ public class Dungeon : MonoBehaviour
 		ThrowLoot(lootRandomItem, lt => lt.Query(1, 1, throwCache), position);
 	}
 
-	public bool SaveState (Action done = null)
+	public bool SaveState (System.Action done = null)
 	{
 		if (saving)
 			return false;

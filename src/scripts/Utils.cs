@@ -577,7 +577,7 @@ public static class Utils {
         }
     }
 
-    public static IEnumerator TranslateGameObjectForward(GameObject go, float distance, float duration, AnimationCurve positionCurve, AnimationCurve heightCurve) {
+    public static IEnumerator TranslateGameObjectForward(GameObject go, float distance, float duration, AnimationCurve positionCurve, AnimationCurve heightCurve = null) {
         Transform tr = go.transform;
 
         Vector3 startPos = tr.position;

@@ -92,6 +92,6 @@ public class CombatAI : DecisionBehaviour
     public static bool TargetInRange(Character target, CombatBehaviour combat)
     {
         if (target == null) return false;
-        return combat.TargetInRange(target);
+        return combat.TargetInRange(target, false);
     }
 }

@@ -128,11 +128,11 @@ public class Character : MonoBehaviour, DataStore.Originator<IHeroData>, DataSto
     public int manaMax          { get { return attributesTotal.mana; } }
     public float manaPercent    { get { return (float) mana / manaMax; } }
 
-    public event Action OnCharacterDeath;
-    public event Action OnCharacterLevelUp;
-    public event Action OnAttributesChanged;
-    public event Action OnXpGained;
-    public event Action OnCharacterMissedDamage;
+    public event System.Action OnCharacterDeath;
+    public event System.Action OnCharacterLevelUp;
+    public event System.Action OnAttributesChanged;
+    public event System.Action OnXpGained;
+    public event System.Action OnCharacterMissedDamage;
     public event Action<int> OnCharacterReplenishMana;
     public event Action<int> OnCharacterUseMana;
     public event Action<Damage> OnCharacterHeal;

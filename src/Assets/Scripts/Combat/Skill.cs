@@ -19,7 +19,8 @@ public abstract class Skill : ScriptableObject, IAction {
 
 		Offensive,
 		Friendly,
-		Defensive
+		Defensive,
+		Any
 
 	}
 

@@ -99,7 +99,7 @@ public class BreakableBehaviour : MonoBehaviour, Originator<IBreakableData>, IBr
 		}
 
 		// Always throw golds.
-		Dungeon.active.ThrowLoot(lootTableGold, lt => lt.QueryCost(value: value, count: 10), this.transform.position);
+		Dungeon.active.ThrowLoot(lootTableGold, lt => lt.QueryCost(cost: value, count: 10), this.transform.position);
 
 		// Random chance to throw non-gold items.
 		if (SheetUtils.breakableDropChance() > PseudoRandom._instance.NextFloat())

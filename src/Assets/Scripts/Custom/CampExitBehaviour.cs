@@ -167,7 +167,7 @@ public class CampExitBehaviour : MonoBehaviour
 			this.popupPrefab,
 			(args) =>
 			{
-				if (args.action == ButtonAction.Ok)
+				if (args.action == CloseActionArgs.Action.OK)
 				{
 					inventory.UseGold(cost);
 					inventory.ResetGatheredStats();

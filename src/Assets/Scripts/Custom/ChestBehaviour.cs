@@ -150,7 +150,7 @@ public class ChestBehaviour : MonoBehaviour, Originator<IChestData>
 		}
 
 		// Always randomize golds
-		var golds = lootTableGold.QueryCost(value: this.value, count: 10);
+		var golds = lootTableGold.QueryCost(cost: this.value, count: 10);
 		foreach (var gold in golds)
 		{
 			if (gold.name == "null")

@@ -216,7 +216,7 @@ public class EquipBehaviour : MonoBehaviour, Originator<IItemData>
 
         foreach (var s in GetSkills())
         {
-            if (s.type == SkillType.Attack)
+            if (s.type == Skill.Type.Default)
             {
                 s.delay = hitTime;
                 s.duration = attackDuration;
@@ -258,7 +258,7 @@ public class EquipBehaviour : MonoBehaviour, Originator<IItemData>
     {
         foreach (var skill in GetSkills())
         {
-            if (skill.type == SkillType.Attack)
+            if (skill.type == Skill.Type.Default)
             {
                 return skill.animationTrigger;
             }

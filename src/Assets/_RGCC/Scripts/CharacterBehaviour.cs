@@ -411,10 +411,10 @@ public class CharacterBehaviour : UsableObject, DataStore.Originator<DataStore2.
 
         character.Tint(
             duration: 1.5f,
-            curve: AnimationCurve.Linear(0, 0, 1, 1),
-            from: new Color(0.15f, 0.15f, 0.15f),
-            to: new Color(0.43f, 0.43f, 0.43f),
-            permanent: true
+            flashCurve: AnimationCurve.Linear(0, 0, 1, 1),
+            texColor: new Color(0.15f, 0.15f, 0.15f),
+            tintColor: new Color(0.43f, 0.43f, 0.43f),
+            perma: true
         );
     }
 

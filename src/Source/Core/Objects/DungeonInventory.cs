@@ -49,7 +49,7 @@ public class DungeonInventory : MonoBehaviour, Originator<IResourceData>, Origin
     public event Action<InteractiveObject> OnInventoryRemove;
     public event Action<int> OnGoldChanged;
     public event Action<int> OnGemsChanged;
-    public event Action OnCapacityChanged;
+    public event System.Action OnCapacityChanged;
 
     private void OnEnable()
     {

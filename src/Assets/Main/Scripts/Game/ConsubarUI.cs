@@ -589,7 +589,7 @@ public class ConsubarUI : MonoBehaviour
         else
         {
             // check for interactive items
-            Dungeon.active.TapInteractive(position);
+            Dungeon.active.TapInteractive(position, null);
         }
     }
 

@@ -44,7 +44,7 @@ public class PestAI : DecisionBehaviour
 
     void OnUseSkillListener(Skill skill)
     {
-        if (skill.aggr == Skill.AggresionType.Passive)
+        if (skill.aggr == Skill.Aggression.Offensive)
         {
             movesLeft = movesBeforeAttack;
         }

@@ -102,7 +102,7 @@ namespace DataStore2
             return dungeon;
         }
 
-        public void CreateUserAsync(string username, string password, Action success = null, Action error = null)
+        public void CreateUserAsync(string username, string password, System.Action success = null, System.Action error = null)
         {
             string path = Application.persistentDataPath + "/user.bin";
             if (File.Exists(path))
@@ -125,7 +125,7 @@ namespace DataStore2
             }
         }
 
-        public void LoginAsync(string username, string password, Action success = null, Action error = null)
+        public void LoginAsync(string username, string password, System.Action success = null, System.Action error = null)
         {
             if (CurrentUser != null)
             {
@@ -165,7 +165,7 @@ namespace DataStore2
             CurrentUser = null;
         }
 
-        public void CreateKingdom(int seed, Action success = null, Action error = null)
+        public void CreateKingdom(int seed, System.Action success = null, System.Action error = null)
         {
             LocalUserData udata = new LocalUserData(CurrentUser);
             udata.seed = seed <= 0 ? PseudoRandom._instance.Next(10, 10000) : seed;
@@ -194,7 +194,7 @@ namespace DataStore2
         }
 
         //for next game
-        public void CreateGame(Action<IDungeonData> success = null, Action error = null)
+        public void CreateGame(Action<IDungeonData> success = null, System.Action error = null)
         {
             LocalUserData udata = new LocalUserData(CurrentUser);
             IResourceData rdata = udata.resources;
@@ -226,7 +226,7 @@ namespace DataStore2
             }
         }
 
-        public void ResetGame(Action<IDungeonData> success = null, Action error = null, bool keepShopUpgrades = false)
+        public void ResetGame(Action<IDungeonData> success = null, System.Action error = null, bool keepShopUpgrades = false)
         {
             LocalUserData udata = new LocalUserData(CurrentUser);
             IResourceData rdata = udata.resources;
@@ -276,7 +276,7 @@ namespace DataStore2
             }
         }
 
-        public void GetCurrentUTCTime(Action<DateTime> success = null, Action error = null)
+        public void GetCurrentUTCTime(Action<DateTime> success = null, System.Action error = null)
         {
             if (success != null)
             {
@@ -284,7 +284,7 @@ namespace DataStore2
             }
         }
 
-        public void GetUserAsync(Action<IUserData> success = null, Action error = null)
+        public void GetUserAsync(Action<IUserData> success = null, System.Action error = null)
         {
             if (CurrentUser != null)
             {
@@ -300,7 +300,7 @@ namespace DataStore2
             }
         }
 
-        public void CreateNextDungeon(IHeroData hdata, IDungeonData ddata_from, int level, Action<IDungeonData> success = null, Action error = null, int seed_override = -1)
+        public void CreateNextDungeon(IHeroData hdata, IDungeonData ddata_from, int level, Action<IDungeonData> success = null, System.Action error = null, int seed_override = -1)
         {
             LocalUserData udata = new LocalUserData(CurrentUser);
             IDungeonData dungeon = CreateNewDungeon(udata, level); //this assigns an random seed
@@ -346,7 +346,7 @@ namespace DataStore2
             }
         }
 
-        public void UpdateDungeonAsync(IDungeonData ddata, Action success = null, Action error = null)
+        public void UpdateDungeonAsync(IDungeonData ddata, System.Action success = null, System.Action error = null)
         {
             LocalUserData udata = new LocalUserData(CurrentUser);
             try

@@ -23,7 +23,7 @@ public class CameraMovementDungeon : MonoBehaviour {
     public float followDamping = 0.8f;
     public bool followPlayer = false;
 
-    public Action OnZoomUpdate;
+    public System.Action OnZoomUpdate;
 
     Transform lookAt = null;
     Vector3? targetPosition;

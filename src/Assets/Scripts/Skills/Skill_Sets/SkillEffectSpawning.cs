@@ -6,7 +6,8 @@ public enum EffectCondition
     Time,
     OnPreDelay,
     OnPostDelay,
-    OnPerform
+    OnPerform,
+    OnHit
 }
 
 [System.Serializable]

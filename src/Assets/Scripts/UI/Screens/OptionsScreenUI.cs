@@ -122,7 +122,7 @@ public class OptionsScreenUI : UIPanel
     private void ResetGame()
     {
         UIManager.Show(WindowType.PopupDialog, (CloseActionArgs args) => {
-            if (args.action == CloseActionArgs.ActionType.OK)
+            if (args.action == CloseActionArgs.Action.OK)
             {
                 // Delete all login player prefs
                 PlayerPrefs.DeleteKey(Crypto.GenerateSHA256("salainen_facebook!"));

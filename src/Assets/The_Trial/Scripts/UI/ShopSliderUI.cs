@@ -160,7 +160,7 @@ public class ShopSliderUI : UIPanel
         StartCoroutine(Slide(slideTo, slideFrom, () => Destroy(gameObject)));
     }
 
-    private IEnumerator Slide(Vector2 from, Vector2 to, Action callback = null)
+    private IEnumerator Slide(Vector2 from, Vector2 to, System.Action callback = null)
     {
         var rt = GetComponent<RectTransform>();
         rt.anchoredPosition = from;

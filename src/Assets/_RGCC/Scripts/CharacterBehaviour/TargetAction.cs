@@ -22,7 +22,7 @@ public class TargetAction {
 }
 
 public class PositionAction : TargetAction {
-    private Action callback;
+    private System.Action callback;
     private CharacterMovement2 movement;
     private IDisable cDisable;
 

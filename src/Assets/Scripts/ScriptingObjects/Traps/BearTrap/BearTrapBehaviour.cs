@@ -5,7 +5,7 @@ using DataStore2;
 using Extensions;
 using UnityEngine;
 
-public class TrapBehaviour : MonoBehaviour , Originator<ITrapData>
+public class BearTrapBehaviour : MonoBehaviour , Originator<ITrapData>
 {
     #region Fields
 

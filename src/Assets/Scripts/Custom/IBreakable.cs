@@ -1,0 +1,11 @@
+public interface IBreakable
+{
+	bool Broken { get; }
+	void Break(HitType type = HitType.Normal);
+}
+
+public interface IRuneBreakable
+{
+	bool Broken { get; }
+	void Break(HitType type = HitType.Normal);
+}

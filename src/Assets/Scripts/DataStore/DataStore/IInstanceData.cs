@@ -1,0 +1,11 @@
+namespace DataStore2
+{
+    public interface IInstanceData
+    {
+        string name { get; set; }
+        int value { get; set; }
+        int x { get; set; }
+        int y { get; set; }
+        bool deleted { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataStore2
+{
+    public interface IRoomData
+    {
+        bool explored { get; set; }
+
+        void addNeighbor(int roomId);
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataStore
+{
+    public interface Originator<T>
+    {
+        void SetMemento(Memento<T> memento);
+
+        void CreateMemento(Memento<T> memento);
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface IIndicatorOffset
+{
+    bool OverrideCOG();
+    Vector3 GetScale();
+    float GetHeightOffset();
+}

@@ -1,0 +1,5 @@
+public interface IDisable {
+    bool IsDisabled();
+    void Disable();
+    void Enable();
+}

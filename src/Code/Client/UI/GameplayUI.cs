@@ -1,0 +1,6 @@
+namespace Gameplay.UI
+{
+    internal class __GameplayUIPlaceholder
+    {
+    }
+}

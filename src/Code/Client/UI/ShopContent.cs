@@ -1,0 +1,5 @@
+public interface ShopContent
+{
+    void SetData(params object[] data);
+    void UpdateContent();
+}

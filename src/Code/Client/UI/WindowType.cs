@@ -1,0 +1,20 @@
+public enum WindowType
+{
+    Popup,
+    PopupCharacterDialog,
+    PopupDialog,
+    PopupDialogMini,
+    PopupInfo,
+    PopupMonster,
+    PopupRateGame,
+    PopupScore,
+    ScreenCredits,
+    ScreenInfo,
+    ScreenLanguage,
+    ScreenLoading,
+    ScreenLogo,
+    ScreenOptions,
+    SliderHeroInfo,
+    SliderShop,
+    TopInfo,
+}
