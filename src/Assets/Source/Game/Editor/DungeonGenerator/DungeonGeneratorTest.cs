@@ -66,6 +66,7 @@ public class DungeonGeneratorTest : MonoBehaviour
 		dvData.level = level;
 		dvData.ltRooms = this.ltRooms.ToLootTable();
 		dvData.ltRooms.level = level;
+		dvData.ltTrapRooms = new LootTable<LTPreRoom>(null);
 		dvData.minRoomSize = 6;
 		dvData.maxRoomSize = 9;
 		Query query = Query.Create("Dungeon_cnf", string.Format("{0:D}", dvData.level));

@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class DungeonGeneratorTests
+{
+	// D1: the editor tool generates a level from seed and level on Space: rooms and the tunnels that join them.
+	[Fact]
+	public void ToolGeneratesRoomsJoinedByTunnels()
+	{
+		Engine.Reset();
+		var tool = new GameObject("tool").AddComponent<DungeonGeneratorTest>();
+		tool.ltRooms = ScriptableObject.CreateInstance<LootTableAssetPreRoom>();
+		tool.roomWidthPdf = AnimationCurve.Linear(0, 1, 1, 1);
+		tool.level = 2;
+		Engine.Step();
+		Input.SetKey(KeyCode.Space);
+		Engine.Step();
+
+		var genData = (DungeonGenerator.GOData)typeof(DungeonGeneratorTest).GetField("genData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tool);
+		Assert.True(genData.rects.Count >= 5);
+		Assert.NotEmpty(genData.paths);
+		foreach (var tunnel in genData.paths)
+			for (int i = 1; i < tunnel.coords.Count; i++)
+				Assert.Equal(1, System.Math.Abs(tunnel.coords[i].x - tunnel.coords[i - 1].x) + System.Math.Abs(tunnel.coords[i].y - tunnel.coords[i - 1].y));
+	}
+
+	// The tunnels follow the cost map: a wall of high cost is walked around through its gap.
+	[Fact]
+	public void TunnelAvoidsCostlyCells()
+	{
+		var cost = new float[5, 5];
+		for (int y = 0; y < 5; y++)
+			for (int x = 0; x < 5; x++)
+				cost[y, x] = x == 2 && y < 4 ? 1000f : 1f;
+		var pathfinder = new AStarPathfinder(pf => new DungeonGenerator.DungeonRoomSearchNode(pf, 0, 0), 256) { hintCost = cost };
+
+		Assert.True(AStar.Pathfind(new NodePosition(0, 0), new NodePosition(4, 0), pathfinder, out List<NodePosition> path));
+		Assert.Equal(new NodePosition(0, 0), path.First());
+		Assert.Equal(new NodePosition(4, 0), path.Last());
+		Assert.Contains(path, p => p.x == 2 && p.y == 4);
+		Assert.DoesNotContain(path, p => p.x == 2 && p.y < 4);
+	}
+}
