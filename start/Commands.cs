@@ -85,10 +85,12 @@ public static class Commands
 		var dungeon = Dungeon.active;
 		if (dungeon != null && dungeon.Player != null) {
 			var hero = dungeon.Character;
-			var position = hero.transform.position;
-			text.AppendLine(string.Format("hero: level {0}, cell {1},{2}, hit points {3}/{4}, gold {5}",
-				DungeonState.ddata != null ? DungeonState.ddata.level : 0, Mathf.FloorToInt(position.x), Mathf.FloorToInt(position.z),
-				hero.hitpoints, hero.hitpointsMax, DungeonState.ddata != null && DungeonState.ddata.resources != null ? DungeonState.ddata.resources.gold : 0));
+			var cell = dungeon.grid != null ? dungeon.grid.WorldToCell(hero.transform.position) : null;
+			text.AppendLine(string.Format("hero: level {0}, cell {1}, hit points {2}/{3}, gold {4}",
+				DungeonState.ddata != null ? DungeonState.ddata.level : 0, cell != null ? cell.Col + "," + cell.Row : "none",
+				hero.hitpoints, hero.hitpointsMax, dungeon.Inventory != null ? dungeon.Inventory.gold : 0));
+			var hud = Live<TextMeshProUGUI>().Where(l => l.transform.root.name == "UI" && !string.IsNullOrEmpty(l.text)).Select(l => l.gameObject.name + " " + l.text);
+			if (hud.Any()) text.AppendLine("hud: " + string.Join(", ", hud));
 		}
 		return text.ToString();
 	}

@@ -48,7 +48,7 @@ public static class UIManager
         {
             if (gui == null)
             {
-                gui = GameObject.Find(GuiName);
+                gui = GameObject.Find("/" + GuiName);
             }
             if (gui == null)
             {

@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class UITests
+{
+	static DialogPopupUI[] Dialogs()
+	{
+		return Engine.SceneRoots.SelectMany(r => r.GetComponentsInChildren<DialogPopupUI>()).ToArray();
+	}
+
+	// S6: a dialog from its prefab shows its texts; its button calls back with OK and the dialog is gone.
+	[Fact]
+	public void DialogShowsItsTextsAndClosesWithOk()
+	{
+		Engine.Reset();
+		var results = new List<CloseActionArgs.Action>();
+		var panel = UIManager.Show(WindowType.PopupDialog, args => results.Add(args.action), "The save failed", "Exit");
+		Engine.Step();
+
+		var texts = panel.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).ToList();
+		Assert.Contains("The save failed", texts);
+		Assert.Contains("Exit", texts);
+		Assert.True(UIManager.HasOpenPanels);
+
+		panel.transform.Find("ConfirmButton").GetComponent<Button>().onClick.Invoke();
+		Engine.Step();
+
+		Assert.Equal(new[] { CloseActionArgs.Action.OK }, results);
+		Assert.True(panel == null);
+		Assert.False(UIManager.HasOpenPanels);
+	}
+
+	// CloseAll closes what was open, not the panel that a closing panel's callback opens.
+	[Fact]
+	public void CloseAllKeepsThePanelACallbackOpens()
+	{
+		Engine.Reset();
+		UIPanel next = null;
+		UIManager.Show(WindowType.PopupDialog, args => next = UIManager.Show(WindowType.PopupDialog, "next", "OK"), "first", "OK");
+		UIManager.Show(WindowType.PopupDialog, "second", "OK");
+		Engine.Step();
+
+		UIManager.CloseAll();
+		Engine.Step();
+
+		Assert.True(UIManager.HasOpenPanels);
+		Assert.Equal(new[] { next }, Dialogs());
+	}
+
+	// D4: a press and release in place is a tap; a press, a long move and a release is a drag; the wheel zooms.
+	[Fact]
+	public void PointerGivesTapsDragsAndZooms()
+	{
+		Engine.Reset();
+		// Its own instance: Engine.Reset sends no OnDisable, so listeners of earlier tests' objects stay on Interaction.Instance.
+		var interaction = new Interaction();
+		void Frame(Vector3 position, bool pressed)
+		{
+			Input.SetMouse(position, pressed);
+			Engine.Step();
+			interaction.Update();
+			interaction.Process();
+		}
+		var taps = new List<Vector3>();
+		var moves = new List<Vector3>();
+		var zooms = new List<float>();
+		interaction.OnInteractionTap += taps.Add;
+		interaction.OnInteractionMove += moves.Add;
+		interaction.OnInteractionZoom += zooms.Add;
+
+		var at = new Vector3(300, 400);
+		Frame(at, true);
+		Frame(at + new Vector3(5, 0), true);
+		Frame(at + new Vector3(5, 0), false);
+		Assert.Equal(new[] { at + new Vector3(5, 0) }, taps);
+		Assert.Empty(moves);
+
+		taps.Clear();
+		Frame(at, true);
+		Frame(at + new Vector3(200, 0), true);
+		Frame(at + new Vector3(200, 100), true);
+		Frame(at + new Vector3(200, 100), false);
+		Assert.Empty(taps);
+		Assert.Equal(new Vector3(200, 100), moves.Aggregate(Vector3.zero, (a, b) => a + b));
+
+		Input.SetScroll(1f);
+		Frame(at, false);
+		Assert.Single(zooms);
+		Assert.True(zooms[0] > 1f);
+		Assert.Empty(taps);
+	}
+}
