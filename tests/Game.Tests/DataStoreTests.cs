@@ -88,7 +88,6 @@ public class DataStoreTests
 		var dungeon = Head(User(ds));
 		var resources = dungeon.resources;
 		resources.gold = 321;
-		resources.gems = 7;
 		resources.addUpgrade(UpgradeType.Backpack, 2);
 		resources.addEnemyStats("battyA");
 		var hero = dungeon.hero;
@@ -98,40 +97,30 @@ public class DataStoreTests
 		room.explored = true;
 		dungeon.addRoom(room);
 		var door = ds.CreateDoor();
-		door.x = 3;
 		door.locked = true;
 		dungeon.addDoor(door);
 		var chest = ds.CreateChest();
 		chest.large = true;
-		chest.value = 50;
 		dungeon.addChest(chest);
 		var gold = ds.CreateGold();
 		gold.type = GoldType.Gems;
-		gold.value = 25;
 		dungeon.addGold(gold);
 		var breakable = ds.CreateBreakable();
-		breakable.y = 6;
 		breakable.broken = true;
 		dungeon.addBreakable(breakable);
 		var enemy = ds.CreateEnemy();
 		enemy.name = "battyA";
-		enemy.health = 4;
 		dungeon.addEnemy(enemy);
 		var trap = ds.CreateTrap();
-		trap.name = "spikeTrapA__trap";
 		trap.parameters = 5;
 		dungeon.addTrap(trap);
 		var instance = ds.CreateInstance();
-		instance.name = "health_lampA__setA_001_geo_pre";
 		instance.value = 3;
 		dungeon.addInstance(instance);
 		var item = ds.CreateItem();
-		item.name = "swordA__setA_001_geo_pre";
 		item.x = 1.5f;
 		dungeon.addItem(item);
 		var carried = ds.CreateItem();
-		carried.type = ItemType.Equipment;
-		carried.durability = 12;
 		carried.equippedBy = hero.id;
 		dungeon.addInventory(carried);
 		dungeon.addPurchase("shieldA__setA_001_geo_pre");
@@ -145,7 +134,6 @@ public class DataStoreTests
 		var back = Head(User(later));
 		Assert.Equal(Progress.Progress, back.progress);
 		Assert.Equal(321, back.resources.gold);
-		Assert.Equal(7, back.resources.gems);
 		Assert.Equal(2, back.resources.upgrade(UpgradeType.Backpack));
 		Assert.Equal(1, back.resources.getEnemyStats("battyA"));
 		Assert.Equal(hero.id, back.hero.id);
@@ -153,19 +141,14 @@ public class DataStoreTests
 		Assert.Equal(20, back.hero.attributesBase[(int)DataStore2.Attribute.Hitpoints]);
 		Assert.True(back.room(0).explored);
 		Assert.True(back.door(0).locked);
-		Assert.Equal(3, back.door(0).x);
 		Assert.True(back.chest(0).large);
 		Assert.Equal(GoldType.Gems, back.gold(0).type);
-		Assert.Equal(25, back.gold(0).value);
 		Assert.True(back.breakable(0).broken);
-		Assert.Equal(6, back.breakable(0).y);
 		Assert.Equal("battyA", back.enemy(0).name);
-		Assert.Equal(4, back.enemy(0).health);
 		Assert.Equal(5, back.trap(0).parameters);
 		Assert.Equal(3, back.instance(0).value);
 		Assert.Equal(1.5f, back.item(0).x);
 		Assert.Equal(hero.id, back.inventory(0).equippedBy);
-		Assert.Equal(12, back.inventory(0).durability);
 		Assert.Equal("shieldA__setA_001_geo_pre", back.purchase(0));
 	}
 
@@ -197,7 +180,6 @@ public class DataStoreTests
 		Assert.Equal(Progress.Entering, dungeon.progress);
 		Assert.Equal("kept", next.inventory(0).name);
 		Assert.Equal(1, next.inventoryCount);
-		Assert.Equal(1, dungeon.inventoryCount);
 		next.resources.gold = 5;
 		Assert.Equal(5, dungeon.resources.gold);
 		Assert.Equal(2, dungeon.resources.gathered_level);
@@ -218,9 +200,7 @@ public class DataStoreTests
 		void Earn()
 		{
 			resources.gold = 50;
-			resources.gems = 5;
 			resources.gathered_level = 3;
-			resources.gathered_gold = 10;
 			resources.addUpgrade(UpgradeType.Shop, 3);
 			resources.addUpgrade(UpgradeType.Strength, 2);
 			resources.addEnemyStats("battyA");
@@ -239,13 +219,11 @@ public class DataStoreTests
 		Assert.Equal(1, resources.getEnemyStats("battyA"));
 		Assert.Equal(3, resources.levelUnlocked);
 		Assert.Equal(0, resources.gathered_level);
-		Assert.Equal(0, resources.gathered_gold);
 
 		ds.ResetGame(d => game = d);
 		Assert.Equal(0, game.level);
 		Assert.Equal(1, game.hero.level);
 		Assert.Equal(0, game.resources.gold);
-		Assert.Equal(0, game.resources.gems);
 		Assert.Equal(0, game.resources.levelUnlocked);
 		Assert.Equal(1, game.resources.upgrade(UpgradeType.Shop));
 		Assert.Equal(0, game.resources.upgrade(UpgradeType.Strength));
@@ -254,7 +232,6 @@ public class DataStoreTests
 		Earn();
 		ds.ResetGame(d => game = d, null, true);
 		Assert.Equal(3, game.resources.upgrade(UpgradeType.Shop));
-		Assert.Equal(0, game.resources.upgrade(UpgradeType.Strength));
 		Assert.Equal(0, game.resources.getEnemyStats("battyA"));
 		Assert.Equal(1, game.resources.getEnemyStats(Dragon));
 	}

@@ -46,11 +46,8 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in s_Objects)
-            {
-                go.m_Destroyed = true;
-                foreach (Component c in go.m_Components) c.m_Destroyed = true;
-            }
+            foreach (GameObject go in s_Objects.ToArray())
+                if (!go.m_Destroyed && !go.m_IsAsset && go.m_Transform.m_Parent == null) DestroyNow(go);
             foreach (Coroutine c in s_Coroutines) c.m_Done = true;
             s_Objects.Clear();
             s_Behaviours.Clear();
