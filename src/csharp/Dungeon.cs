@@ -674,6 +674,7 @@ public class Dungeon : MonoBehaviour
 		if (room.visibility == Room.Visibility.Shown || room.visibility == Room.Visibility.Showing)
 			return false;
 
+		room.explored = true;
 		if (OnRoomShowing != null)
 			OnRoomShowing(room);
 
@@ -695,6 +696,7 @@ public class Dungeon : MonoBehaviour
 		GameObject go = room.gameObject;
 		go.SetActive(true);
 		room.visibility = Room.Visibility.Shown;
+		room.explored = true;
 		Vector3 pos = go.transform.position;
 		pos.y = 0;
 		go.transform.position = pos;
