@@ -10,15 +10,13 @@ namespace UnityEngine
     public struct Touch
     {
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int fingerId { get; set; }
     }
 
     public static class Input
     {
         static Vector3 s_MousePosition, s_NextMousePosition;
-        static bool s_Pressed, s_WasPressed, s_NextPressed;
+        static bool s_Pressed, s_NextPressed;
         static HashSet<KeyCode> s_Keys = new HashSet<KeyCode>(), s_NextKeys = new HashSet<KeyCode>();
         static float s_Scroll, s_NextScroll;
         static Touch[] s_Touches = new Touch[0];
@@ -30,7 +28,6 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
-            s_WasPressed = s_Pressed;
             s_Pressed = s_NextPressed;
             s_MousePosition = s_NextMousePosition;
             s_Keys = s_NextKeys;
@@ -42,7 +39,7 @@ namespace UnityEngine
         internal static void Clear()
         {
             s_MousePosition = s_NextMousePosition = Vector3.zero;
-            s_Pressed = s_WasPressed = s_NextPressed = false;
+            s_Pressed = s_NextPressed = false;
             s_Keys = new HashSet<KeyCode>();
             s_NextKeys = new HashSet<KeyCode>();
             s_Scroll = s_NextScroll = 0f;
@@ -50,11 +47,8 @@ namespace UnityEngine
         }
 
         public static bool GetKeyDown(KeyCode key) { return s_Keys.Contains(key); }
-        public static bool GetKey(KeyCode key) { return s_Keys.Contains(key); }
         public static Vector3 mousePosition { get { return s_MousePosition; } }
         public static bool GetMouseButton(int button) { return button == 0 && s_Pressed; }
-        public static bool GetMouseButtonDown(int button) { return button == 0 && s_Pressed && !s_WasPressed; }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && !s_Pressed && s_WasPressed; }
         public static Vector2 mouseScrollDelta { get { return new Vector2(0f, s_Scroll); } }
         public static int touchCount { get { return s_Touches.Length; } }
         public static Touch GetTouch(int index) { return s_Touches[index]; }
