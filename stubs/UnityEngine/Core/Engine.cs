@@ -234,12 +234,42 @@ namespace UnityEngine
                 obj.m_Destroyed = true;
         }
 
-        static void DestroyTree(GameObject go)
+        // As Unity: the whole tree is disabled (OnDisable) before any of it is destroyed (OnDestroy).
+        static void DestroyTree(GameObject root)
+        {
+            var tree = new List<GameObject>();
+            CollectTree(root, tree);
+            var components = tree.SelectMany(go => go.m_Components.ToArray()).Where(c => !c.m_Destroyed && !c.m_Destroying).ToList();
+            foreach (Component c in components)
+            {
+                c.m_Destroying = true;
+                if (c is MonoBehaviour mb)
+                {
+                    mb.StopAllCoroutines();
+                    if (mb.m_OnEnabled)
+                    {
+                        mb.m_OnEnabled = false;
+                        Send(mb, Message.OnDisable);
+                    }
+                }
+            }
+            foreach (Component c in components)
+            {
+                if (c is MonoBehaviour mb && mb.m_Awoken)
+                {
+                    Send(mb, Message.OnDestroy);
+                    mb.StopAllCoroutines();
+                }
+                c.m_Destroyed = true;
+            }
+            foreach (GameObject go in tree) go.m_Destroyed = true;
+        }
+
+        static void CollectTree(GameObject go, List<GameObject> tree)
         {
             go.m_Destroying = true;
-            foreach (Component c in go.m_Components.ToArray()) DestroyComponent(c);
-            foreach (Transform child in go.m_Transform.m_Children.ToArray()) DestroyTree(child.m_GameObject);
-            go.m_Destroyed = true;
+            tree.Add(go);
+            foreach (Transform child in go.m_Transform.m_Children.ToArray()) CollectTree(child.m_GameObject, tree);
         }
 
         static void DestroyComponent(Component c)
