@@ -46,8 +46,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in s_Objects.ToArray())
-                if (!go.m_Destroyed && !go.m_IsAsset && go.m_Transform.m_Parent == null) DestroyNow(go);
+            DestroyScene(false);
             foreach (Coroutine c in s_Coroutines) c.m_Done = true;
             s_Objects.Clear();
             s_Behaviours.Clear();
@@ -240,28 +239,8 @@ namespace UnityEngine
             var tree = new List<GameObject>();
             CollectTree(root, tree);
             var components = tree.SelectMany(go => go.m_Components.ToArray()).Where(c => !c.m_Destroyed && !c.m_Destroying).ToList();
-            foreach (Component c in components)
-            {
-                c.m_Destroying = true;
-                if (c is MonoBehaviour mb)
-                {
-                    mb.StopAllCoroutines();
-                    if (mb.m_OnEnabled)
-                    {
-                        mb.m_OnEnabled = false;
-                        Send(mb, Message.OnDisable);
-                    }
-                }
-            }
-            foreach (Component c in components)
-            {
-                if (c is MonoBehaviour mb && mb.m_Awoken)
-                {
-                    Send(mb, Message.OnDestroy);
-                    mb.StopAllCoroutines();
-                }
-                c.m_Destroyed = true;
-            }
+            foreach (Component c in components) DisableForDestroy(c);
+            foreach (Component c in components) FinishDestroy(c);
             foreach (GameObject go in tree) go.m_Destroyed = true;
         }
 
@@ -275,9 +254,14 @@ namespace UnityEngine
         static void DestroyComponent(Component c)
         {
             if (c.m_Destroyed || c.m_Destroying) return;
+            DisableForDestroy(c);
+            FinishDestroy(c);
+        }
+
+        static void DisableForDestroy(Component c)
+        {
             c.m_Destroying = true;
-            MonoBehaviour mb = c as MonoBehaviour;
-            if (mb != null)
+            if (c is MonoBehaviour mb)
             {
                 mb.StopAllCoroutines();
                 if (mb.m_OnEnabled)
@@ -285,16 +269,23 @@ namespace UnityEngine
                     mb.m_OnEnabled = false;
                     Send(mb, Message.OnDisable);
                 }
-                if (mb.m_Awoken) Send(mb, Message.OnDestroy);
+            }
+        }
+
+        static void FinishDestroy(Component c)
+        {
+            if (c is MonoBehaviour mb && mb.m_Awoken)
+            {
+                Send(mb, Message.OnDestroy);
                 mb.StopAllCoroutines();
             }
             c.m_Destroyed = true;
         }
 
-        internal static void DestroyScene()
+        internal static void DestroyScene(bool keepDontDestroyOnLoad = true)
         {
             foreach (GameObject go in s_Objects.ToArray())
-                if (!go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad)
+                if (!go.m_Destroyed && go.m_Transform.m_Parent == null && !(keepDontDestroyOnLoad && go.m_DontDestroyOnLoad))
                     DestroyNow(go);
         }
     }
