@@ -11,7 +11,8 @@ using UnityEngine.SceneManagement;
 
 public static class Program
 {
-	public const string Help = "commands: wait <seconds> | click <button> | tap <x> <y> | drag <x1> <y1> <x2> <y2> | key <KeyCode> | print | quit";
+	public const string Help = "commands: wait <seconds> | click <button> | tap <x> <y> | tapcell <col> <row> | drag <x1> <y1> <x2> <y2> | scroll <steps> | key <KeyCode>"
+		+ " | down <element> | up <element> [<over element> | -] | press <element> | dragout <element> [<over element>] | print | quit";
 
 	public static int Main(string[] args)
 	{

@@ -675,6 +675,7 @@ public class Dungeon : MonoBehaviour
 			return false;
 
 		room.explored = true;
+		bounds.Encapsulate(room.bounds);
 		if (OnRoomShowing != null)
 			OnRoomShowing(room);
 
@@ -697,6 +698,7 @@ public class Dungeon : MonoBehaviour
 		go.SetActive(true);
 		room.visibility = Room.Visibility.Shown;
 		room.explored = true;
+		bounds.Encapsulate(room.bounds);
 		Vector3 pos = go.transform.position;
 		pos.y = 0;
 		go.transform.position = pos;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources (Unity is not here): loads the JSON prefabs/assets, text assets and blank art placeholders under the Resources folders of Engine.ContentRoot.
+// Stand-in for UnityEngine.Resources (Unity is not here): loads the JSON prefabs/assets, text assets and art placeholders (blank, or with the fields the code reads) under the Resources folders of Engine.ContentRoot.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -96,6 +96,8 @@ namespace UnityEngine
                     else
                     {
                         cached = kind == "text" ? new TextAsset { m_Bytes = File.ReadAllBytes(file) } : (Object)Serialized.New(type);
+                        if (kind == "art" && new FileInfo(file).Length > 0)	// a placeholder that the code reads (a mesh's vertices) holds its fields as JSON
+                            using (JsonDocument doc = Parse(file)) ApplyFields(cached, doc.RootElement, new Context { file = file });
                         cached.m_Name = Path.GetFileNameWithoutExtension(file);
                         s_Cache[key] = cached;
                     }
