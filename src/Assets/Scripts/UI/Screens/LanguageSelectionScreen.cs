@@ -1,9 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
+using I2.Loc;
 
 public class LanguageSelectionScreen : UIPanel
 {
     public Button confirmButton;        // button to close the screen
+    public Button[] languageButtons;    // one button a language, named as the language
 
     #region MonoBehaviour Callbacks
 
@@ -17,6 +19,9 @@ public class LanguageSelectionScreen : UIPanel
     void OnEnable()
     {
         confirmButton.onClick.AddListener(OnConfirmButtonClickListener);
+        foreach (Button button in languageButtons) {
+            button.onClick.AddListener(() => LocalizationManager.CurrentLanguage = button.name);
+        }
     }
 
     void OnDisable()

@@ -1,0 +1,167 @@
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+// S2-S7: the language, loading, options, HUD, info and hero info screens, the messages and the rate letter, as a player meets them.
+[Collection("engine")]
+public class ScreenTests
+{
+	static string Texts(Component panel)
+	{
+		return string.Join(" | ", panel.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
+	}
+
+	static string Hud(string label)
+	{
+		return Play.All<TextMeshProUGUI>().First(t => t.transform.root.name == "UI" && t.name == label).text;
+	}
+
+	static void Click(string button)
+	{
+		Assert.True(Commands.Click(button), button);
+	}
+
+	// A new hero in the camp, as after a death: the game's own NewGame, then the loading screen and the camp.
+	static RateLetterBehaviour ToCamp()
+	{
+		GameState.NewGame();
+		Assert.True(Play.RunUntil("loading_screen"));
+		Assert.True(Play.RunUntil("maze_03d"));
+		Engine.Run(3f);
+		Assert.Equal(0, DungeonState.ddata.level);
+		return Engine.SceneRoots.SelectMany(r => r.GetComponentsInChildren<RateLetterBehaviour>(true)).Single();
+	}
+
+	[Fact]
+	public void S2_TheLanguageChosenAtTheFirstStartShowsInTheHintAndTheToasts()
+	{
+		Play.Start(Directory.CreateTempSubdirectory("s2-").FullName);
+		Click("German");
+		Click("ConfirmButton");
+		Assert.True(Play.RunUntil("loading_screen"));
+		Assert.StartsWith("TIPP!\n", Texts(Play.Find<LoadingScreenUI>()));
+		Assert.True(Play.RunUntil("maze_03d"));
+		Engine.Run(3f);
+		Assert.Equal("Willkommen, Held!", Texts(Play.Find<InfoTopUI>()));
+	}
+
+	[Fact]
+	public void S3_TheLoadingScreenShowsAHintThenTheSceneNextLevelNames()
+	{
+		Play.Hero();
+		GameState.LoadScene("tools");
+		Assert.True(Play.RunUntil("loading_screen"));
+		Engine.Run(1f);
+		Assert.Equal("loading_screen", Play.Scene);
+		string[] hint = Texts(Play.Find<LoadingScreenUI>()).Split('\n');
+		Assert.Equal("HINT!", hint[0]);
+		Assert.Contains(Enumerable.Range(1, 44), i => I2.Loc.ScriptLocalization.Get("hints/hint" + i) == hint[1]);
+		Assert.True(Play.RunUntil("tools"));
+	}
+
+	[Fact]
+	public void S4_OptionsSetTheMusicOpenCreditsAndLanguageAndResetAfterTheWarning()
+	{
+		Play.Hero();
+		Click("OptionsButton");
+		var options = Play.Find<OptionsScreenUI>();
+		options.musicSlider.value = 0.4f;
+		Assert.StartsWith("40% | 100% | 1.1.0", Texts(options));
+
+		Click("CreditsButton");
+		Assert.NotNull(Play.Find<CreditsScreenUI>());
+		Click("CloseButton");
+		Assert.Null(Play.Find<CreditsScreenUI>());
+
+		Click("LanguageButton");
+		Click("German");
+		Click("ConfirmButton");
+		Assert.Null(Play.Find<LanguageSelectionScreen>());
+
+		Click("ResetButton");
+		Assert.StartsWith("Der gesamte Fortschritt geht verloren.", Texts(Play.Find<DialogPopupUI>()));
+		Click("ConfirmButton");
+		Engine.Step();
+		Assert.Equal("start", Play.Scene);
+		Assert.NotNull(Play.Find<LanguageSelectionScreen>());
+	}
+
+	[Fact]
+	public void S5_TheHudFollowsTheHeroAndTheInfoAndHeroInfoOpenAndClose()
+	{
+		var hero = Play.Hero();
+		Assert.Equal(new[] { "0", "0", "1/16", "40", "1", "13" }, new[] { "Gold", "Gems", "Level", "HealthText", "LevelText", "ManaText" }.Select(Hud));
+		var inventory = Dungeon.active.Inventory;
+		Play.Tap(Play.All<GoldBehaviour>().First(g => Play.CellOf(g).room == Play.CellOf(hero).room).GetComponent<UsableObject>());
+		Assert.True(inventory.gold > 0);
+		Assert.Equal(inventory.gold.ToString(), Hud("Gold"));
+		inventory.AddGold(null, 250);
+		Engine.Step();
+		Assert.Contains("Shop upgrade available!", Play.All<InfoTopUI>().Select(Texts));
+
+		Click("InfoButton");
+		Assert.NotNull(Play.Find<InfoScreenUI>());
+		Assert.True(GameObject.Find("/GUI").transform.Find("InfoBackground").gameObject.activeSelf);
+		Click("InfoButton");
+		Assert.Null(Play.Find<InfoScreenUI>());
+		Assert.False(GameObject.Find("/GUI").transform.Find("InfoBackground").gameObject.activeSelf);
+
+		Click("HeroInfoButton");
+		string info = Texts(Play.Find<HeroInfoUI>());
+		Assert.StartsWith(hero.name + " | ", info);
+		Assert.Contains(" | 40/40 | 13/13 | 0/13 | 1", info);
+		Click("HeroInfoButton");
+		Engine.Run(1f);
+		Assert.Null(Play.Find<HeroInfoUI>());
+	}
+
+	[Fact]
+	public void S6_ToastsDialogsHintsAndHeldValuesShowTheirMessages()
+	{
+		var hero = Play.Hero();
+		Engine.Run(3f);
+		Assert.Equal("Welcome, hero!", Texts(Play.Find<InfoTopUI>()));
+		Engine.Run(6f);
+		Assert.Null(Play.Find<InfoTopUI>());
+
+		Click("OptionsButton");
+		Click("ResetButton");
+		Click("CloseButton");
+		Assert.Null(Play.Find<DialogPopupUI>());
+		Click("CloseButton");
+
+		var cell = Play.CellOf(hero).room.floors.First(c => c.Walkable && c.IsEmpty && c.GetOccupants().Count() == 0 && c.Col > Play.CellOf(hero).Col);
+		var hint = new GameObject("hint");
+		hint.transform.position = cell.ToWorld();
+		hint.AddComponent<HintBehaviour>();
+		Engine.Step();
+		Play.Tap(hint.GetComponent<UsableObject>());
+		Assert.StartsWith("HINT!\n", Texts(Play.Find<MiniPopupUI>()));
+		UIManager.CloseAll();
+
+		Click("HeroInfoButton");
+		Commands.Run("down Strength");
+		Assert.Equal("Strength adds to the damage of your weapon.", Texts(Play.All<MiniPopupUI>().Single()));
+		Commands.Run("up Strength");
+		Assert.Empty(Play.All<MiniPopupUI>());
+	}
+
+	[Fact]
+	public void S7_TheRateLetterInTheCampOpensTheRatePopupThatGivesATail()
+	{
+		Play.Hero();
+		var letter = ToCamp();
+		Assert.True(letter.gameObject.activeSelf);
+		Click("CloseButton");   // the welcome popup
+		Play.Tap(letter.GetComponent<UsableObject>(), 1f);
+		Assert.NotNull(Play.Find<RateGamePopup>());
+		Assert.False(letter.gameObject.activeSelf);
+
+		Click("RateButton");
+		Engine.Run(2f);
+		Assert.Null(Play.Find<RateGamePopup>());
+		Assert.Single(Play.All<GoldBehaviour>(), g => g.name.StartsWith("herotail"));
+	}
+}
