@@ -154,7 +154,9 @@ public class ScreenTests
 		Play.Hero();
 		var letter = ToCamp();
 		Assert.True(letter.gameObject.activeSelf);
-		Click("CloseButton");   // the welcome popup
+		Assert.Equal(Dungeon.active.Character.name, Texts(Play.Find<PopupUI>()));
+		Click("CloseButton");
+		Assert.Null(Play.Find<PopupUI>());
 		Play.Tap(letter.GetComponent<UsableObject>(), 1f);
 		Assert.NotNull(Play.Find<RateGamePopup>());
 		Assert.False(letter.gameObject.activeSelf);
@@ -163,5 +165,95 @@ public class ScreenTests
 		Engine.Run(2f);
 		Assert.Null(Play.Find<RateGamePopup>());
 		Assert.Single(Play.All<GoldBehaviour>(), g => g.name.StartsWith("herotail"));
+	}
+
+	static RateLetterBehaviour Restart(string data)
+	{
+		Play.Start(data);
+		Assert.True(Play.RunUntil("maze_03d"));
+		Engine.Run(2f);
+		return Engine.SceneRoots.SelectMany(r => r.GetComponentsInChildren<RateLetterBehaviour>(true)).Single();
+	}
+
+	[Fact]
+	public void OptionLevelsAreKeptAcrossStartsAndResetClearsTheCredentialsForAFirstStart()
+	{
+		string data = Play.FirstStart();
+		Engine.Run(3f);
+		Click("OptionsButton");
+		Play.Find<OptionsScreenUI>().musicSlider.value = 0.4f;
+		Play.Find<OptionsScreenUI>().soundFXSlider.value = 0.7f;
+		Click("CloseButton");
+
+		Play.Start(data);
+		Assert.True(Play.RunUntil("maze_03d"));
+		Engine.Run(3f);
+		Click("OptionsButton");
+		var options = Play.Find<OptionsScreenUI>();
+		Assert.Equal(new[] { 0.4f, 0.7f }, new[] { options.musicSlider.value, options.soundFXSlider.value });
+		Assert.StartsWith("40% | 70%", Texts(options));
+
+		Click("ResetButton");
+		Click("ConfirmButton");
+		string prefs = File.ReadAllText(Path.Combine(data, "PlayerPrefs.txt"));
+		Assert.DoesNotContain(Crypto.GenerateSHA256("salainen_kayttajanimi!"), prefs);
+		Assert.DoesNotContain(Crypto.GenerateSHA256("salainen_salaussana!"), prefs);
+
+		Play.Start(data);
+		Click("ConfirmButton");
+		Assert.True(Play.RunUntil("maze_03d"));
+		Engine.Run(3f);
+		Click("OptionsButton");
+		Assert.StartsWith("100% | 100%", Texts(Play.Find<OptionsScreenUI>()));
+		Assert.Contains(Crypto.GenerateSHA256("salainen_kayttajanimi!"), File.ReadAllText(Path.Combine(data, "PlayerPrefs.txt")));
+	}
+
+	// TestScript's keys: A the loading screen with the next hint (the process's first loading screen shows a random one of
+	// 1..44, later ones the hint they are given, 0 too), C the next language, B the language screen.
+	[Fact]
+	public void LoadingScreensShowTheHintTheyAreGivenAfterTheFirstAndTestScriptKeysWork()
+	{
+		typeof(LoadingScreenUI).GetField("hintKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -1);
+		Scenes.Boot(Directory.CreateTempSubdirectory("keys-").FullName, "tools");
+		string Hint(string key)
+		{
+			Commands.Run("key " + key);
+			return Texts(Play.All<LoadingScreenUI>().Last());
+		}
+		string first = Hint("A");
+		Assert.Contains(Enumerable.Range(1, 44), i => first == "HINT!\n" + I2.Loc.ScriptLocalization.Get("hints/hint" + i));
+		Assert.Equal("HINT!\nTap an enemy to attack it.", Hint("A"));
+		for (int i = 3; i < 45; i++) Hint("A");
+		Assert.Equal("HINT!\nPress and hold a value in the hero info to see what it means.", Hint("A"));
+
+		Commands.Run("key C");
+		Assert.Equal("TIPP!\nTippe auf den Boden, um dorthin zu gehen.", Hint("A"));
+		Commands.Run("key B");
+		Assert.NotNull(Play.Find<LanguageSelectionScreen>());
+	}
+
+	// The letter shows while RateBox's conditions hold: not within the cooldown after the popup showed, never after a rating.
+	[Fact]
+	public void TheRateLetterFollowsRateBoxConditions()
+	{
+		string data = Play.FirstStart();
+		Engine.Run(3f);
+		var letter = ToCamp();
+		Click("CloseButton");
+		Play.Tap(letter.GetComponent<UsableObject>(), 1f);
+		Click("CloseButton");
+		Assert.Null(Play.Find<RateGamePopup>());
+
+		Assert.False(Restart(data).gameObject.activeSelf);
+		PaperPlaneTools.RateBox.Instance.Statistics.DialogShownAt -= 23 * 3600;
+		PaperPlaneTools.RateBox.Instance.SaveStatistics();
+		letter = Restart(data);
+		Assert.True(letter.gameObject.activeSelf);
+
+		Play.Tap(letter.GetComponent<UsableObject>(), 1f);
+		Click("RateButton");
+		PaperPlaneTools.RateBox.Instance.Statistics.DialogShownAt -= 23 * 3600;
+		PaperPlaneTools.RateBox.Instance.SaveStatistics();
+		Assert.False(Restart(data).gameObject.activeSelf);
 	}
 }
