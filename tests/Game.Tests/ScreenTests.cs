@@ -92,7 +92,7 @@ public class ScreenTests
 	public void S5_TheHudFollowsTheHeroAndTheInfoAndHeroInfoOpenAndClose()
 	{
 		var hero = Play.Hero();
-		Assert.Equal(new[] { "0", "0", "1/16", "40", "1", "13" }, new[] { "Gold", "Gems", "Level", "HealthText", "LevelText", "ManaText" }.Select(Hud));
+		Assert.Equal(new[] { "0", "0", "1/16", hero.hitpoints.ToString(), "1", hero.mana.ToString() }, new[] { "Gold", "Gems", "Level", "HealthText", "LevelText", "ManaText" }.Select(Hud));
 		var inventory = Dungeon.active.Inventory;
 		Play.Tap(Play.All<GoldBehaviour>().First(g => Play.CellOf(g).room == Play.CellOf(hero).room).GetComponent<UsableObject>());
 		Assert.True(inventory.gold > 0);
@@ -111,7 +111,7 @@ public class ScreenTests
 		Click("HeroInfoButton");
 		string info = Texts(Play.Find<HeroInfoUI>());
 		Assert.StartsWith(hero.name + " | ", info);
-		Assert.Contains(" | 40/40 | 13/13 | 0/13 | 1", info);
+		Assert.Contains(string.Format(" | {0}/{0} | {1}/{1} | 0/{2} | 1", hero.hitpointsMax, hero.manaMax, SheetUtils.heroExpCumulative(2)), info);
 		Click("HeroInfoButton");
 		Engine.Run(1f);
 		Assert.Null(Play.Find<HeroInfoUI>());
