@@ -1,4 +1,4 @@
-// The typed commands of the start program: let time pass, click a named button, tap or drag at a screen point
+// The typed commands of the start program: let time pass, click a named button, set a slider, tap or drag at a screen point
 // (through Input, so that the game's own Interaction sees it), scroll the mouse wheel, send a UI element the pointer
 // events of Unity's event system, press a key, print what the screen shows, quit.
 using System;
@@ -26,6 +26,7 @@ public static class Commands
 			switch (words[0]) {
 				case "wait": Engine.Run(words.Length > 1 ? F(1) : 1f, Frame); break;
 				case "click": Console.WriteLine(Click(string.Join(" ", words.Skip(1))) ? "clicked" : "no such button"); break;
+				case "set": Console.WriteLine(Set(words[1], F(2)) ? "set" : "no such slider"); break;
 				case "tap": Tap(new Vector3(F(1), F(2))); break;
 				case "tapcell": Tap(Camera.main.WorldToScreenPoint(Dungeon.active.grid.CellToWorld(Dungeon.active.grid.GetCell(int.Parse(words[2]), int.Parse(words[1]))))); break;
 				case "drag": Drag(new Vector3(F(1), F(2)), new Vector3(F(3), F(4))); break;
@@ -87,6 +88,16 @@ public static class Commands
 		var button = Live<Button>().LastOrDefault(b => b.interactable && b.gameObject.name == name);
 		if (button == null) return false;
 		button.onClick.Invoke();
+		Engine.Step(Frame);
+		return true;
+	}
+
+	// Moves the active, interactable slider with that name to the value, as a player's finger does.
+	public static bool Set(string name, float value)
+	{
+		var slider = Live<Slider>().LastOrDefault(s => s.interactable && s.gameObject.name == name);
+		if (slider == null) return false;
+		slider.value = value;
 		Engine.Step(Frame);
 		return true;
 	}
