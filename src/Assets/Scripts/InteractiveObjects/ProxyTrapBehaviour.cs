@@ -44,8 +44,11 @@ public class ProxyTrapBehaviour : MonoBehaviour
 		obj.deleted = true;
 		GameObject go = null;
 		Dungeon.active.CreateTrap(trapPrefab, out go);
+		go.SetActive(false);
 		go.transform.position = position;
 		InteractiveObject trapObj = go.GetComponent<InteractiveObject>();
-		return trapObj.AddToWorld(position, true);
+		bool added = trapObj.AddToWorld(position, true);
+		go.SetActive(true);
+		return added;
 	}
 }
