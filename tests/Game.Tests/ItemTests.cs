@@ -421,7 +421,7 @@ public class ItemTests
 		Assert.All(drops.Skip(1).Select((t, i) => t - drops[i]), gap => Assert.InRange(gap, 3.5f, 4.5f));
 	}
 
-	// Rules: deeper levels place the traps of Trap_cnf whose level range holds them.
+	// Rules: deeper levels place the traps of Trap_cnf whose level range holds them (the others come with pre-made rooms).
 	[Fact]
 	public void DeeperLevelsPlaceTheTrapsOfTheirLevelRange()
 	{
@@ -436,7 +436,7 @@ public class ItemTests
 				Engine.Step();
 			var traps = Engine.SceneRoots.SelectMany(r => r.GetComponentsInChildren<DataStore.Originator<DataStore2.ITrapData>>(true)).Select(t => ((Component)t).name.Replace("(Clone)", "")).ToList();
 			Assert.Equal(DungeonState.ddata.trapCount, traps.Count);
-			foreach (var name in traps) {
+			foreach (var name in traps.Where(n => table.Get<string>(n, "lvl_range") != "")) {
 				var range = table.Get<string>(name, "lvl_range").Split('-').Select(int.Parse).ToArray();
 				Assert.InRange(level, range[0], range[1]);
 				placed.Add(name);
