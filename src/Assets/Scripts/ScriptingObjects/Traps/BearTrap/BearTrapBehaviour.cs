@@ -52,12 +52,12 @@ public class BearTrapBehaviour : MonoBehaviour , Originator<ITrapData>
 
     private void OnEnable()
     {
-        if (obj.Owner != null) obj.Owner.OnEnter += OnCellEnterListener;
+        obj.Owner.OnEnter += OnCellEnterListener;
     }
 
     private void OnDisable()
     {
-		if (obj.Owner != null) obj.Owner.OnEnter -= OnCellEnterListener;
+		obj.Owner.OnEnter -= OnCellEnterListener;
     }
 
     #endregion
