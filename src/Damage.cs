@@ -16,7 +16,7 @@ public struct Damage
         Critical = 1,
         Resisted = 1 << 1,
         Blocked = 1 << 2,
-        Missed = Critical | Blocked
+        Missed = 1 << 3
     }
 
     /// <summary>

@@ -316,7 +316,7 @@ public class CharacterBehaviour : UsableObject, DataStore.Originator<DataStore2.
             if (!combat.TargetInFront(attack.actor, skill.maxRange)) continue;
 
             var attr = character.GetAttributes();
-            if (attr.blockChance >= UnityEngine.Random.Range(0, 100)) {
+            if (attr.blockChance > UnityEngine.Random.Range(0, 100)) {
                 damage.ReduceDamage(attr.blockAmount);
                 damage.MakeBlocked();
                 skill.actor = gameObject;

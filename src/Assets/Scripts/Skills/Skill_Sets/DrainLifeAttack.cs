@@ -22,7 +22,6 @@ public class DrainLifeAttack : SingleTargetAttack
 				{
 					float amount = damage.Total * lifeDrainScale;
 					character.Heal(amount);
-					ScrollingCombatText.Show(actor.transform.position, CombatMessageType.Heal, Mathf.RoundToInt(amount));
 				}
 			}
 		}
@@ -41,7 +40,6 @@ public class DrainLifeAttack : SingleTargetAttack
 					{
 						float amount = damage.Total * lifeDrainScale;
 						character.Heal(amount);
-						ScrollingCombatText.Show(actor.transform.position, CombatMessageType.Heal, Mathf.RoundToInt(amount));
 					}
 				}
 			}
