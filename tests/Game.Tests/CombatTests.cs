@@ -41,7 +41,7 @@ public class CombatTests
 		return Bat();
 	}
 
-	// The first start, then into room 3 until the bat bites next to the hero.
+	// Into room 3, then until the bat has come next to the hero.
 	static Character BatNextTo(Character hero)
 	{
 		var bat = IntoRoom3(hero);
@@ -51,12 +51,11 @@ public class CombatTests
 		return bat;
 	}
 
-	static EquipBehaviour Equip(Character hero, string weapon)
+	static void Equip(Character hero, string weapon)
 	{
 		GameObject go;
 		Dungeon.active.CreateItem(weapon, out go);
 		hero.GetComponent<CharacterLoadout>().Equip(go);
-		return go.GetComponent<EquipBehaviour>();
 	}
 
 	// Lets the time pass and returns the text of every combat label shown meanwhile.
@@ -176,14 +175,14 @@ public class CombatTests
 	// The rules the jobs rest on.
 
 	[Theory]
-	[InlineData("swordA__setA_001_geo_pre", 100, typeof(CriticalAttack), 1)]
-	[InlineData("swordB__setA_001_geo_pre", 100, typeof(DoubleStrikeAttack), 2)]
-	public void CriticalAndDoubleStrikeHitForDoubleDamage(string weapon, int chance, System.Type skill, int hitCount)
+	[InlineData("swordA__setA_001_geo_pre", typeof(CriticalAttack), 1)]
+	[InlineData("swordB__setA_001_geo_pre", typeof(DoubleStrikeAttack), 2)]
+	public void CriticalAndDoubleStrikeHitForDoubleDamage(string weapon, System.Type skill, int hitCount)
 	{
 		Random.InitState(5);
 		var hero = Play.Hero();
 		Equip(hero, weapon);
-		Add(hero, Attributes.Type.CriticalChance, chance);
+		Add(hero, Attributes.Type.CriticalChance, 100);
 		var bat = BatNextTo(hero);
 		bat.hitpoints = 100;
 		Skill used = null;
@@ -305,7 +304,7 @@ public class CombatTests
 		Assert.Equal(1, hero.level);
 		hero.AddXP(1);
 		Assert.Equal(2, hero.level);
-		Assert.Contains("LEVEL UP", Play.All<TMPro.TextMeshProUGUI>().Select(t => t.text));
+		Assert.Contains("LEVEL UP", Play.All<TextMeshProUGUI>().Select(t => t.text));
 		Assert.Single(Play.All<DestroyParticleSystem>(), p => p.name.StartsWith("levelUpA"));
 		Engine.Run(1.5f);
 		Assert.Single(Play.All<PotionHealingBehaviour>());
