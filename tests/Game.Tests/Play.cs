@@ -23,6 +23,7 @@ static class Play
 	// A start of the program on that folder, as a new process: nobody logged in, no dungeon yet.
 	public static void Start(string data)
 	{
+		Random.InitState(1);
 		((DataStore2.LocalDS)DataStore.DB.Instance).LogOut();
 		DungeonState.ddata = null;
 		Scenes.Boot(data);
