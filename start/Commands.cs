@@ -127,7 +127,8 @@ public static class Commands
 	}
 
 	// What the screen shows: the scene, the open panels with their texts and buttons; in the dungeon the hero (cell, hit
-	// points, gold, level, XP, mana, modifiers), the HUD, the consumable bar and the objects that the player can see.
+	// points, gold, level, XP, mana, modifiers), the HUD with its bars, the consumable bar, the objects that the player can
+	// see and the combat text.
 	public static string Screen()
 	{
 		var text = new StringBuilder();
@@ -146,7 +147,8 @@ public static class Commands
 				DungeonState.ddata != null ? DungeonState.ddata.level : 0, Cell(hero), hero.hitpoints, hero.hitpointsMax,
 				dungeon.Inventory != null ? dungeon.Inventory.gold : 0, hero.level, hero.xp, hero.mana, hero.manaMax,
 				string.Join(", ", (hero.activeModifiers ?? new List<Modifier>()).Select(m => m.GetType().Name))));
-			var hud = Live<TextMeshProUGUI>().Where(l => l.transform.root.name == "UI" && !string.IsNullOrEmpty(l.text)).Select(l => l.gameObject.name + " " + l.text);
+			var hud = Live<TextMeshProUGUI>().Where(l => l.transform.root.name == "UI" && !string.IsNullOrEmpty(l.text)).Select(l => l.gameObject.name + " " + l.text)
+				.Concat(Live<Image>().Where(i => i.transform.root.name == "UI" && i.gameObject.name.EndsWith("Fill")).Select(i => i.gameObject.name + " " + i.fillAmount.ToString("0.00", CultureInfo.InvariantCulture)));
 			if (hud.Any()) text.AppendLine("hud: " + string.Join(", ", hud));
 			// The consumable bar: each slot with the item its icon shows, the stack and whether it is equipped.
 			int slot = 0, content = 0;
@@ -172,6 +174,8 @@ public static class Commands
 				text.AppendLine(string.Format(CultureInfo.InvariantCulture, "object: {0}, cell {1}, {2}{3}", obj.name.Replace("(Clone)", ""), Cell(obj),
 					off ? "off screen" : string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", point.x, point.y), character != null ? string.Format(", hit points {0}/{1}", character.hitpoints, character.hitpointsMax) : ""));
 			}
+			foreach (var label in Live<TextMeshPro>().Where(l => !string.IsNullOrEmpty(l.text)))
+				text.AppendLine("combat text: " + label.text.Replace("\n", " | "));
 		}
 		return text.ToString();
 	}
