@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         internal struct PendingDestroy { public Object obj; public double time; }
 
-        internal enum Message { Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy }
+        internal enum Message { Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit }
 
         internal static readonly List<GameObject> s_Objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
@@ -108,6 +108,13 @@ namespace UnityEngine
         {
             int frames = (int)Math.Ceiling(seconds / deltaTime - 1e-4);
             for (int i = 0; i < frames; i++) Step(deltaTime);
+        }
+
+        // Application.Quit: the running behaviours get OnApplicationQuit once, then the program ends.
+        internal static void Quit()
+        {
+            if (!QuitRequested) SendToStarted(Message.OnApplicationQuit);
+            QuitRequested = true;
         }
 
         static void SendToStarted(Message m)

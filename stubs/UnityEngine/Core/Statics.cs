@@ -34,7 +34,7 @@ namespace UnityEngine
     {
         public static string persistentDataPath { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static void Quit() { Engine.QuitRequested = true; }
+        public static void Quit() { Engine.Quit(); }
         public static void OpenURL(string url) { Console.Out.WriteLine("OpenURL: " + url); }
     }
 

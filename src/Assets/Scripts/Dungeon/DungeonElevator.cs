@@ -90,6 +90,6 @@ public class DungeonElevator : MonoBehaviour {
 
 		UIManager.Show(WindowType.ScreenLoading, Random.Range(1,45));
 
-		Dungeon.active.ExitDungeon(true);
+		Dungeon.active.ExitDungeon(0);
 	}
 }
