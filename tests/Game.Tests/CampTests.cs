@@ -101,34 +101,6 @@ public class ExitTests
 		Assert.True(Camp.RunUntilLevel(4));
 		Assert.Equal(20, Dungeon.active.Inventory.gold);
 	}
-
-	[Fact]
-	public void TheElevatorThatTheBossRoomSummonsTakesTheChampionToTheGameEnd()
-	{
-		var hero = Camp.Hero();
-		Camp.Resources.addUpgrade(UpgradeType.Shop, 3);
-		hero.GetComponent<CharacterBehaviour>().Champion = true;
-		var room = new GameObject("boss room");
-		room.transform.position = Dungeon.active.grid.GetCell(8, 18).ToWorld();
-		room.AddComponent<BossRoomBehaviour>().elevatorPrefab = Resources.Load<GameObject>("Prefabs/Special/elevatorA_pre");
-		Engine.Run(4f);
-
-		Play.Tap(Camp.At("elevatorA_pre", 18, 8), 1f);
-
-		Assert.True(Camp.RunUntilLevel(0));
-		for (int i = 0; i < 3; i++) {
-			Engine.Run(2f);
-			Assert.NotNull(Play.Find<CharacterDialogPopupUI>());
-			Assert.True(Commands.Click("Button"));
-		}
-		Engine.Run(15f);
-		Assert.NotNull(GameObject.Find("GUI/UI Layer/PopupPanel(Clone)/GameEndContent(Clone)"));
-		Assert.True(Commands.Click("CloseButton"));
-		Assert.True(Camp.RunUntilLevel(0));
-		Assert.NotEqual(hero.name, Dungeon.active.Character.name);
-		Assert.Equal(0, Camp.Resources.levelUnlocked);
-		Assert.Equal(3, Camp.Resources.upgrade(UpgradeType.Shop));
-	}
 }
 
 [Collection("engine")]
@@ -177,6 +149,36 @@ public class DeathTests
 		Assert.Equal(0, Camp.Resources.gathered_level);
 		Assert.Equal(0, Camp.Resources.gathered_gold);
 		Assert.Equal(3, DungeonState.hdata.attributesBase[(int)Attribute.Strength]);
+	}
+
+	[Fact]
+	public void TheElevatorThatTheBossRoomSummonsTakesTheChampionToTheGameEnd()
+	{
+		var hero = Camp.Hero();
+		string name = hero.name;
+		Camp.Resources.addUpgrade(UpgradeType.Shop, 3);
+		hero.GetComponent<CharacterBehaviour>().Champion = true;
+		var room = new GameObject("boss room");
+		room.transform.position = Dungeon.active.grid.GetCell(8, 18).ToWorld();
+		room.AddComponent<BossRoomBehaviour>().elevatorPrefab = Resources.Load<GameObject>("Prefabs/Special/elevatorA_pre");
+		Engine.Run(4f);
+
+		Play.Tap(Camp.At("elevatorA_pre", 18, 8), 1f);
+
+		Assert.True(Camp.RunUntilLevel(0));
+		for (int i = 0; i < 3; i++) {
+			Engine.Run(2f);
+			Assert.NotNull(Play.Find<CharacterDialogPopupUI>());
+			Assert.True(Commands.Click("Button"));
+		}
+		Engine.Run(15f);
+		Assert.NotNull(GameObject.Find("GUI/UI Layer/PopupPanel(Clone)/GameEndContent(Clone)"));
+		Assert.True(Commands.Click("CloseButton"));
+		for (int i = 0; i < 900 && (Dungeon.active == null || Dungeon.active.Character == null || Dungeon.active.Character.name == name); i++)
+			Engine.Step();
+		Assert.NotEqual(name, Dungeon.active.Character.name);
+		Assert.Equal(0, Camp.Resources.levelUnlocked);
+		Assert.Equal(3, Camp.Resources.upgrade(UpgradeType.Shop));
 	}
 }
 
