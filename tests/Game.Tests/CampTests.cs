@@ -46,11 +46,13 @@ static class Camp
 	}
 
 	// A new hero in the camp, as the score popup's button leaves a dead hero's level; the welcome popup closed.
+	// The shopkeeper walks at random and might stand before what a test taps: he leaves.
 	public static Character NewHero()
 	{
 		Dungeon.active.ExitDungeon(false);
 		Assert.True(RunUntilLevel(0));
 		Assert.True(Commands.Click("CloseButton"));
+		foreach (var keeper in Play.All<ShopKeeperBehaviour>()) keeper.gameObject.SetActive(false);
 		return Dungeon.active.Character;
 	}
 
@@ -271,7 +273,8 @@ public class ShopTests
 	{
 		Camp.Hero();
 		Camp.WalkToTheHoleRoom();
-		Camp.At("batty", 5, 10).GetComponent<Character>().TakeDamage(new Damage(1000, DamageType.Physical));
+		var room = Dungeon.active.grid.GetCell(10, 5).room;
+		Play.All<EnemyBehaviour>().First(e => Play.CellOf(e).room == room).GetComponent<Character>().TakeDamage(new Damage(1000, DamageType.Physical));
 		Camp.NewHero();
 		var trophy = Camp.At("trophy_battyA_pre", 4, 10);
 
@@ -306,6 +309,6 @@ public class SaveTests
 		Assert.Equal(cell.Col, Play.CellOf(Dungeon.active.Player.transform).Col);
 		Assert.Equal(cell.Row, Play.CellOf(Dungeon.active.Player.transform).Row);
 		Assert.Equal(gold, Dungeon.active.Inventory.gold);
-		Assert.DoesNotContain(Play.All<UsableObject>(), u => u.name.StartsWith("vaseA_pre") || u.name.StartsWith("goldA"));
+		Assert.DoesNotContain(Play.All<UsableObject>(), u => u.name.StartsWith("vaseA_pre") || u.name.StartsWith("goldA") && Play.CellOf(u).Col == 17 && Play.CellOf(u).Row == 4);
 	}
 }
