@@ -37,7 +37,7 @@ public static class Commands
 				case "dragout": Pointer(words[1], "down", "begindrag", "drag", "up", words.Length > 2 ? words[2] : "-"); break;
 				case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); Engine.Step(Frame); break;
 				case "print": Console.Write(Screen()); break;
-				case "quit": return false;
+				case "quit": Application.Quit(); return false;
 				default: Console.WriteLine(Program.Help); break;
 			}
 		} catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException) {
@@ -67,7 +67,7 @@ public static class Commands
 		if (element == null) { Console.WriteLine("no such element"); return; }
 		var data = new PointerEventData { position = element.transform.position, pointerEnter = element };
 		for (int i = 0; i < events.Length; i++) {
-			var handlers = element.GetComponents<IEventSystemHandler>();
+			var handlers = element.GetComponents<IEventSystemHandler>().Where(h => !(h is Behaviour) || ((Behaviour)h).isActiveAndEnabled).ToArray();
 			switch (events[i]) {
 				case "down": foreach (var h in handlers.OfType<IPointerDownHandler>()) h.OnPointerDown(data); break;
 				case "begindrag": foreach (var h in handlers.OfType<IBeginDragHandler>()) h.OnBeginDrag(data); break;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SceneManagement.SceneManager (Unity is not here): scenes are builders registered by the start program; a load takes effect at the start of the next frame.
+// Stand-in for UnityEngine.SceneManagement.SceneManager (Unity is not here): scenes are builders registered by the start program; a load takes effect at the start of the next frame, and the scene's root objects all exist before their Awake.
 using System;
 using System.Collections.Generic;
 
@@ -43,8 +43,13 @@ namespace UnityEngine.SceneManagement
             s_Active = s_Scenes[s_Pending].Key;
             s_Pending = -1;
             Engine.DestroyScene();
+            // As Unity loads a scene: every root object of the scene exists before the first Awake runs.
+            List<GameObject> roots = Engine.s_SceneRoots = new List<GameObject>();
             try { build(); }
             catch (Exception e) { Debug.LogException(e); }
+            Engine.s_SceneRoots = null;
+            foreach (GameObject root in roots)
+                if (!root.m_Destroyed && root.activeInHierarchy) Engine.Activate(root);
         }
 
         public static Scene GetActiveScene() { return new Scene { name = s_Active }; }

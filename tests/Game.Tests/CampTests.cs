@@ -51,6 +51,7 @@ static class Camp
 	{
 		Dungeon.active.ExitDungeon(false);
 		Assert.True(RunUntilLevel(0));
+		for (int i = 0; i < 300 && !UIManager.HasOpenPanels; i++) Engine.Step();
 		Assert.True(Commands.Click("CloseButton"));
 		foreach (var keeper in Play.All<ShopKeeperBehaviour>()) keeper.gameObject.SetActive(false);
 		return Dungeon.active.Character;
@@ -232,16 +233,16 @@ public class ShopTests
 	public void ConsumablesStockThreeAndTooDearItemsCannotBeBought()
 	{
 		Camp.Hero();
-		ShopOpen(55, 0);
+		ShopOpen(170, 0);
 		Assert.True(Commands.Click("ConsumablesTab"));
+		Assert.True(Commands.Click("Buy1"));	// the first consumable: two bear traps for 80
 		Assert.True(Commands.Click("Buy1"));
-		Assert.True(Commands.Click("Buy1"));
-		Assert.Equal(15, Dungeon.active.Inventory.gold);
+		Assert.Equal(10, Dungeon.active.Inventory.gold);
 		Assert.False(Interactable("Buy1"));
 		Dungeon.active.Inventory.AddGold(null, 100);
 		Assert.True(Commands.Click("Buy1"));
 		Assert.False(Interactable("Buy1"));
-		Assert.Equal(95, Dungeon.active.Inventory.gold);
+		Assert.Equal(30, Dungeon.active.Inventory.gold);
 	}
 
 	[Fact]

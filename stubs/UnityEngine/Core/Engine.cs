@@ -20,6 +20,7 @@ namespace UnityEngine
         internal static readonly List<Camera> s_Cameras = new List<Camera>();
         internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         internal static readonly List<PendingDestroy> s_PendingDestroys = new List<PendingDestroy>();
+        internal static List<GameObject> s_SceneRoots;	// while a scene is being built: its roots, activated once all exist
         internal static double s_Time, s_RealTime;
 
         static readonly Dictionary<Type, MethodInfo[]> s_Messages = new Dictionary<Type, MethodInfo[]>();

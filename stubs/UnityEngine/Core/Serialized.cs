@@ -159,7 +159,8 @@ namespace UnityEngine
                 }
                 if (parent != null && placement != Placement.Given)
                     t.SetParent(parent, placement == Placement.World);
-                if (copy.activeInHierarchy) Engine.Activate(copy);
+                if (Engine.s_SceneRoots != null && t.m_Parent == null) Engine.s_SceneRoots.Add(copy);
+                else if (copy.activeInHierarchy) Engine.Activate(copy);
                 return (Object)map[original];
             }
             if (original is ScriptableObject)
