@@ -49,7 +49,7 @@ public class MushyA02AreaAttack : Skill
 
         var mask = Cell.Type.Walkable;
         var radius = Mathf.CeilToInt(maxRange);
-		hitCells = Grid.GetCellsInsideSquareDistance(actor.transform.position, radius, mask);
+		hitCells = Grid.GetCellsInsideSquareDistance(actor.transform.position, radius, mask, false);
         animator.Set(anticipationTrigger);
 
         if (attackMarkerPrefab != null)

@@ -42,7 +42,7 @@ public class AreaAttack : Skill
 
 		Cell.Type walkable = Cell.Type.Walkable;
         var range = Mathf.FloorToInt(maxRange);
-        cells = Grid.GetCellsInsideSquareDistance(actor.transform.position, range, walkable);
+        cells = Grid.GetCellsInsideSquareDistance(actor.transform.position, range, walkable, false);
 	    if (character != null)
 	    {
 	        IEnumerable<Character> enemies = Dungeon.active.GetEnemies(character);
