@@ -1,0 +1,239 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// C4 C5 C6: enemies decide, attack with their skills, and the dragon's pattern; in level 1 of a first start, with the
+// enemies placed by the game's own DungeonCreator.CreateEnemy (as a spawner does) and hurt through Character.TakeDamage.
+[Collection("engine")]
+public class EnemyTests
+{
+	static Cell At(int col, int row)
+	{
+		return Dungeon.active.grid.GetCell(row, col);
+	}
+
+	static Character Spawn(string name, int col, int row)
+	{
+		var creator = GameObject.Find("DungeonCreator_pre").GetComponent<DungeonCreator>();
+		var prefab = Resources.Load<GameObject>("Prefabs/Enemies/" + name + "__setA_001_rig_pre");
+		return creator.CreateEnemy(prefab, At(col, row)).GetComponent<Character>();
+	}
+
+	static void Hurt(Character ch, int amount)
+	{
+		ch.TakeDamage(new Damage(amount, DamageType.Physical));
+	}
+
+	static bool RunUntil(System.Func<bool> done, float seconds)
+	{
+		for (int i = 0; i < seconds * 30 && !done(); i++)
+			Engine.Step();
+		return done();
+	}
+
+	// A tap once the toasts are gone (the welcome toast comes a moment after the hero lands).
+	static void Tap(UsableObject obj, float seconds)
+	{
+		RunUntil(() => !UIManager.HasOpenPanels, 10f);
+		Play.Tap(obj, seconds);
+	}
+
+	static void Tap(Cell cell, float seconds)
+	{
+		RunUntil(() => !UIManager.HasOpenPanels, 10f);
+		Play.Tap(cell, seconds);
+	}
+
+	static float Distance(Component a, Component b)
+	{
+		return (a.transform.position - b.transform.position).magnitude;
+	}
+
+	// The hero leaves his room (16,4 to 20,10) through the door at 15,10 into the tunnel; the room hides behind him.
+	static void LeaveTheRoom()
+	{
+		Tap(Play.All<DoorBehaviour>().First(d => Play.CellOf(d) == At(15, 10)).GetComponent<UsableObject>(), 4f);
+		Tap(At(13, 10), 3f);
+	}
+
+	// From the tunnel the hero opens the door at 14,10 and stands in it: the room shows, but he is not in it.
+	static void LookIntoTheRoom()
+	{
+		Tap(Play.All<DoorBehaviour>().First(d => Play.CellOf(d) == At(14, 10)).GetComponent<UsableObject>(), 1f);
+	}
+
+	[Fact]
+	public void C4_ASleepingEnemyWakesWhenTheHeroComesFollowsAndBitesHim()
+	{
+		var hero = Play.Hero();
+		LeaveTheRoom();
+		var snail = Spawn("tursnailA", 19, 8);
+		LookIntoTheRoom();
+		Assert.True(snail.gameObject.activeInHierarchy);
+		Assert.True(snail.Is(Character.State.Sleeping));
+		int hp = hero.hitpoints;
+
+		Tap(At(16, 9), 0f);
+
+		Assert.True(RunUntil(() => !snail.Is(Character.State.Sleeping), 3f));
+		Assert.True(RunUntil(() => hero.hitpoints < hp, 10f));
+		Assert.True(Distance(snail, hero) < 1.5f);
+	}
+
+	[Fact]
+	public void C5_AnEnemyUsesItsSpecialSkill()
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		var mushy = Spawn("mushyE", 17, 8);
+		int hp = hero.hitpoints;
+		var used = new List<Skill>();
+		mushy.GetComponent<CombatBehaviour>().OnAfterUseSkill += used.Add;
+
+		Assert.True(RunUntil(() => used.Count > 0, 6f));
+
+		Assert.IsType<AreaAttack>(used[0]);
+		Assert.True(hero.hitpoints < hp);
+	}
+
+	// The boss room as BossRoomBehaviour sets it up: the dragon in its centre, pillars, the exit the code opens on its death.
+	static Character Dragon(Character hero, List<string> pattern)
+	{
+		var room = new GameObject("boss room");
+		room.SetActive(false);
+		room.transform.position = At(18, 9).ToWorld();
+		room.AddComponent<BossRoomBehaviour>().elevatorPrefab = Resources.Load<GameObject>("Prefabs/Special/exitA_pre");
+		room.SetActive(true);
+		foreach (var cell in new[] { At(16, 5), At(20, 5) })
+			Object.Instantiate(Resources.Load<GameObject>("Prefabs/Special/dragon_pillarA_pre"), cell.ToWorld(), Quaternion.identity).transform.parent = cell.room.gameObject.transform;
+		var dragon = Spawn("dragonA", 18, 9);
+		var animator = dragon.GetComponent<Animator>();
+		dragon.GetComponent<CombatBehaviour>().OnUseSkill += s => pattern.Add((pattern.Count == 0 && animator.GetBool("OpenTrigger") ? "roar " : "") + s.GetType().Name);
+		return dragon;
+	}
+
+	[Fact]
+	public void C6_TheDragonRoarsBitesBreathesFireChargesAndItsDeathOpensTheWayOut()
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		Tap(At(18, 8), 1f);
+		var pattern = new List<string>();
+		var dragon = Dragon(hero, pattern);
+
+		Assert.True(RunUntil(() => pattern.Contains("DragonBiteAttack") && pattern.Contains("DragonFireAttack") && pattern.Contains("DragonChargeAttack"), 90f));
+		Assert.StartsWith("roar ", pattern[0]);
+		Assert.True(Play.All<DragonPillarBehaviour>().Count() < 2 || Play.All<DragonPillarBehaviour>().Any(p => p.Destroyed) || hero.hitpoints < hero.hitpointsMax);
+
+		Hurt(dragon, 1000);
+
+		Assert.True(RunUntil(() => !dragon.gameObject.activeInHierarchy, 3f));
+		Assert.True(RunUntil(() => Play.All<DungeonExitBehaviour>().Any(), 5f));
+		Assert.True(hero.GetComponent<CharacterBehaviour>().Champion);
+	}
+
+	[Fact]
+	public void DragonOpensWithARoarAndNeverRepeatsAnAttack()
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		Tap(At(18, 8), 1f);
+		var pattern = new List<string>();
+		Dragon(hero, pattern);
+
+		Engine.Run(60f);
+
+		Assert.True(pattern.Count >= 6);
+		Assert.StartsWith("roar ", pattern[0]);
+		for (int i = 1; i < pattern.Count; i++)
+			Assert.NotEqual(pattern[i - 1].Replace("roar ", ""), pattern[i]);
+	}
+
+	[Fact]
+	public void SleepingEnemyIsImmuneFollowsAPebbleAndSleepsAgain()
+	{
+		var hero = Play.Hero();
+		LeaveTheRoom();
+		var worm = Spawn("wormyA", 19, 8);
+		LookIntoTheRoom();
+		Assert.True(worm.Is(Character.State.Sleeping));
+
+		Hurt(worm, 3);
+		Assert.Equal(worm.hitpointsMax, worm.hitpoints);
+
+		worm.PebbleUsed(At(17, 7));
+		Assert.True(RunUntil(() => Play.CellOf(worm) == At(17, 7), 5f));
+		Assert.True(RunUntil(() => worm.Is(Character.State.Sleeping), 3f));
+		Assert.Equal(At(14, 10), Play.CellOf(hero));
+	}
+
+	[Fact]
+	public void FollowerKeepsToTheHeroAndAHitEnemyStepsAway()
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		// A hit between two of its pecks (a running attack would stop the step).
+		var bird = Spawn("birdyA", 18, 7);
+		bird.GetComponent<CombatBehaviour>().OnAfterUseSkill += s => { if (bird.hitpoints == bird.hitpointsMax) Hurt(bird, 1); };
+		Assert.True(RunUntil(() => bird.hitpoints < bird.hitpointsMax, 5f));
+		Assert.True(RunUntil(() => Distance(bird, hero) >= 2f, 3f));
+
+		var pest = Spawn("mosskiltoB", 19, 5);
+		Tap(At(20, 9), 3f);
+		Assert.True(RunUntil(() => Distance(pest, hero) < 1.5f, 4f));
+	}
+
+	[Fact]
+	public void SpawnerKeepsTwoSpawnlingsAndReplacesADeadOne()
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		Spawn("spawnerA", 19, 8);
+		System.Func<List<Character>> lickers = () => Play.All<Character>().Where(c => c.name == "lickerA" && !c.Is(Character.State.Dead)).ToList();
+
+		Assert.True(RunUntil(() => lickers().Count == 2, 15f));
+		Engine.Run(10f);
+		Assert.Equal(2, lickers().Count);
+
+		Hurt(lickers()[0], 100);
+		Engine.Step();
+		Assert.Single(lickers());
+		Assert.True(RunUntil(() => lickers().Count == 2, 10f));
+	}
+
+	[Fact]
+	public void AnEnemyComesInRangeBeforeItBitesAndBitesOncePerCooldown()
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		var bat = Spawn("battyA", 19, 7);
+		var bite = bat.GetComponent<CombatBehaviour>().skills.Single();
+		int bites = 0;
+		bat.GetComponent<CombatBehaviour>().OnUseSkill += s => {
+			bites++;
+			Assert.True(s.InRange(bat.transform.position, hero));
+			Assert.True(Distance(bat, hero) < 1.5f);
+		};
+
+		Engine.Run(12f);
+
+		Assert.Equal(1.2f, bite.cooldown, 3);
+		Assert.InRange(bites, 4, (int)(12f / (bite.cooldown + bite.duration)) + 1);
+	}
+
+	[Fact]
+	public void ABuggerflyShieldsAnAllyAgainstOneHit()
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		var bat = Spawn("battyA", 19, 5);
+		Spawn("buggerflyB", 19, 9);
+
+		Assert.True(RunUntil(() => bat.transform.Find("shield(Clone)") != null, 6f));
+		Hurt(bat, 2);
+		Assert.Equal(bat.hitpointsMax, bat.hitpoints);
+		Hurt(bat, 2);
+		Assert.Equal(bat.hitpointsMax - 2, bat.hitpoints);
+	}
+}
