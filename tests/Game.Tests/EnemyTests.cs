@@ -236,4 +236,33 @@ public class EnemyTests
 		Hurt(bat, 2);
 		Assert.Equal(bat.hitpointsMax - 2, bat.hitpoints);
 	}
+
+	// ShopKeeperAI on a shopkeeper with the components the camp's moving shopkeeper carries (its prefab is the camp's).
+	[Fact]
+	public void TheShopkeeperWandersTheCampAwayFromTheExitAndTheHero()
+	{
+		Play.Hero();
+		GameState.NextDungeon(0);
+		Assert.True(RunUntil(() => Play.All<CampExitBehaviour>().Any() && !UIManager.HasOpenPanels, 60f));
+		var exit = Play.CellOf(Play.All<CampExitBehaviour>().Single());
+		var keeper = new GameObject("shopkeeper");
+		keeper.SetActive(false);
+		keeper.transform.position = At(5, 5).ToWorld();
+		keeper.AddComponent<Character>().side = Character.Side.None;
+		keeper.AddComponent<CharacterMovement2>();
+		keeper.AddComponent<AutomaticBehaviour>();
+		keeper.AddComponent<ShopKeeperAI>();
+		keeper.AddComponent<ShopKeeperBehaviour>();
+		keeper.SetActive(true);
+		var stops = new HashSet<Cell>();
+		for (int i = 0; i < 60 * 30; i++) {
+			Engine.Step();
+			if (!keeper.GetComponent<CharacterMovement2>().IsMoving) stops.Add(Play.CellOf(keeper.transform));
+		}
+		var heroCell = Play.CellOf(Dungeon.active.Character);
+
+		Assert.True(stops.Count >= 3);
+		Assert.DoesNotContain(stops, c => System.Math.Abs(c.Col - exit.Col) <= 1 && System.Math.Abs(c.Row - exit.Row) <= 1);
+		Assert.DoesNotContain(stops, c => System.Math.Abs(c.Col - heroCell.Col) <= 1 && System.Math.Abs(c.Row - heroCell.Row) <= 1);
+	}
 }
