@@ -169,6 +169,36 @@ public class EnemyTests
 	}
 
 	[Fact]
+	public void WhileTheHeroIsAwayABirdPicksUpTheGoldOfItsRoom()
+	{
+		Play.Hero();
+		LeaveTheRoom();
+		var bird = Spawn("birdyA", 19, 8);
+		LookIntoTheRoom();
+		var gold = Play.All<GoldBehaviour>().Single(g => Play.CellOf(g).room == Play.CellOf(bird).room);
+		int before = Dungeon.active.Inventory.gold;
+
+		Assert.True(RunUntil(() => !gold.gameObject.activeInHierarchy, 10f));
+		Assert.Same(Play.CellOf(gold), Play.CellOf(bird));
+		Assert.True(Dungeon.active.Inventory.gold > before);
+	}
+
+	[Fact]
+	public void TheSporeMushroomStaysAndReleasesItsSporesOnlyAtAnAdjacentHero()
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		var mushy = Spawn("mushyB", 18, 7);
+		Engine.Run(5f);
+		Assert.Equal(hero.hitpointsMax, hero.hitpoints);
+
+		Tap(At(17, 7), 5f);
+
+		Assert.Equal(At(18, 7), Play.CellOf(mushy));
+		Assert.True(hero.hitpoints < hero.hitpointsMax);
+	}
+
+	[Fact]
 	public void FollowerKeepsToTheHeroAndAHitEnemyStepsAway()
 	{
 		var hero = Play.Hero();
