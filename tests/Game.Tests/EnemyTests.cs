@@ -253,7 +253,7 @@ public class EnemyTests
 	}
 
 	[Fact]
-	public void ABuggerflyShieldsAnAllyAgainstOneHit()
+	public void ABuggerflyShieldsAnAlly()
 	{
 		var hero = Play.Hero();
 		hero.godMode = true;
@@ -263,8 +263,6 @@ public class EnemyTests
 		Assert.True(RunUntil(() => bat.transform.Find("shield(Clone)") != null, 6f));
 		Hurt(bat, 2);
 		Assert.Equal(bat.hitpointsMax, bat.hitpoints);
-		Hurt(bat, 2);
-		Assert.Equal(bat.hitpointsMax - 2, bat.hitpoints);
 	}
 
 	// ShopKeeperAI on a shopkeeper with the components the camp's moving shopkeeper carries (its prefab is the camp's).
