@@ -483,7 +483,7 @@ public class CombatBehaviour : ActionBehaviour
 				continue;
 			
 			Attributes attr = character.GetAttributes();
-			if (attr.blockChance >= UnityEngine.Random.Range(0, 100))
+			if (attr.blockChance > UnityEngine.Random.Range(0, 100))
 			{
 				damage.ReduceDamage(attr.blockAmount);
 				damage.MakeBlocked();
