@@ -30,7 +30,7 @@ public class KeyBehaviour : MonoBehaviour {
         InteractiveObject obj2 = target.asInteractiveObj();
         if(obj2 == null) return false;
         DoorBehaviour door = obj2.GetComponent<DoorBehaviour>();
-        if(door == null || !door.gameObject.activeInHierarchy) return false;        
+        if(door == null || !door.gameObject.activeInHierarchy || !door.Locked) return false;        
         door.Unlock(obj2.Owner);
         return true;
     }

@@ -145,6 +145,10 @@ public class DungeonGeneratorTest : MonoBehaviour
 				ltpreRoom2.maxCount = 1;
 				dvData.ltRooms.Add(ltpreRoom2);
 			}
+			else if (text == InstanceType.TrapRoom.ToString())
+			{
+				dvData.ltTrapRooms.Add(new LTPreRoom { name = current, probability = records.Get<int>(current, "prob"), minLevel = num, maxLevel = num2, minCount = 0, maxCount = 1 });
+			}
 		}
 	}
 	
