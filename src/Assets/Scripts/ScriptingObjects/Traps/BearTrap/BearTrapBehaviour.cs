@@ -52,12 +52,12 @@ public class BearTrapBehaviour : MonoBehaviour , Originator<ITrapData>
 
     private void OnEnable()
     {
-        obj.Owner.OnEnter += OnCellEnterListener;
+        if (obj.Owner != null) obj.Owner.OnEnter += OnCellEnterListener;
     }
 
     private void OnDisable()
     {
-		obj.Owner.OnEnter -= OnCellEnterListener;
+		if (obj.Owner != null) obj.Owner.OnEnter -= OnCellEnterListener;
     }
 
     #endregion
