@@ -28,6 +28,7 @@ public static class Commands
 				case "click": Console.WriteLine(Click(string.Join(" ", words.Skip(1))) ? "clicked" : "no such button"); break;
 				case "set": Console.WriteLine(Set(words[1], F(2)) ? "set" : "no such slider"); break;
 				case "tap": Tap(new Vector3(F(1), F(2))); break;
+				case "tapobj": Console.WriteLine(TapObject(words[1], words.Length > 3 ? words[2] + "," + words[3] : null) ? "tapped" : "no such object"); break;
 				case "tapcell": Tap(Camera.main.WorldToScreenPoint(Dungeon.active.grid.CellToWorld(Dungeon.active.grid.GetCell(int.Parse(words[2]), int.Parse(words[1]))))); break;
 				case "drag": Drag(new Vector3(F(1), F(2)), new Vector3(F(3), F(4))); break;
 				case "scroll": Input.SetScroll(F(1)); Engine.Step(Frame); Engine.Step(Frame); break;
@@ -35,6 +36,7 @@ public static class Commands
 				case "up": Pointer(words[1], "up", words.Length > 2 ? words[2] : words[1]); break;
 				case "press": Pointer(words[1], "down", "up", words[1], "click"); break;
 				case "dragout": Pointer(words[1], "down", "begindrag", "drag", "up", words.Length > 2 ? words[2] : "-"); break;
+				case "level": GameState.NextDungeon(int.Parse(words[1])); Engine.Step(Frame); break;
 				case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); Engine.Step(Frame); break;
 				case "print": Console.Write(Screen()); break;
 				case "quit": Application.Quit(); return false;
@@ -120,6 +122,28 @@ public static class Commands
 		Engine.Step(Frame);
 	}
 
+	// The objects of the shown rooms that the player can see (not the hero), with the screen point of each one's indicator.
+	static IEnumerable<KeyValuePair<UsableObject, Vector3>> Seen()
+	{
+		var dungeon = Dungeon.active;
+		foreach (var obj in Engine.SceneRoots.SelectMany(r => r.GetComponentsInChildren<UsableObject>()).Where(o => o.gameObject.activeInHierarchy && o.gameObject != dungeon.Player)) {
+			var indicator = dungeon.GetIndicator(obj);
+			if (indicator != null && indicator.IsEnabled)
+				yield return new KeyValuePair<UsableObject, Vector3>(obj, Camera.main.WorldToScreenPoint(indicator.transform.position));
+		}
+	}
+
+	// Taps where print lists the first object on the screen whose name starts with that name (at that cell, when given).
+	public static bool TapObject(string name, string cell = null)
+	{
+		if (Dungeon.active == null || Dungeon.active.Player == null) return false;
+		var seen = Seen().Where(s => s.Key.name.StartsWith(name) && (cell == null || Cell(s.Key) == cell)
+			&& s.Value.x >= 0 && s.Value.y >= 0 && s.Value.x <= UnityEngine.Screen.width && s.Value.y <= UnityEngine.Screen.height).ToList();
+		if (seen.Count == 0) return false;
+		Tap(seen[0].Value);
+		return true;
+	}
+
 	static string Cell(Component c)
 	{
 		var cell = Dungeon.active.grid != null ? Dungeon.active.grid.WorldToCell(c.transform.position) : null;
@@ -165,14 +189,12 @@ public static class Commands
 				string.Format("{0}{1} cells {2},{3} to {4},{5}", r.tunnel ? "tunnel " : "room ", r.id,
 				r.floors.Min(c => c.Col), r.floors.Min(c => c.Row), r.floors.Max(c => c.Col), r.floors.Max(c => c.Row)))));
 			// The objects of the shown rooms that the player can see, with the screen point where a tap hits each.
-			foreach (var obj in Engine.SceneRoots.SelectMany(r => r.GetComponentsInChildren<UsableObject>()).Where(o => o.gameObject.activeInHierarchy && o.gameObject != dungeon.Player)) {
-				var indicator = dungeon.GetIndicator(obj);
-				if (indicator == null || !indicator.IsEnabled) continue;
-				var point = Camera.main.WorldToScreenPoint(indicator.transform.position);
+			foreach (var seen in Seen()) {
+				var character = seen.Key.GetComponent<Character>();
+				var point = seen.Value;
 				bool off = point.x < 0 || point.y < 0 || point.x > UnityEngine.Screen.width || point.y > UnityEngine.Screen.height;
-				var character = obj.GetComponent<Character>();
-				text.AppendLine(string.Format(CultureInfo.InvariantCulture, "object: {0}, cell {1}, {2}{3}", obj.name.Replace("(Clone)", ""), Cell(obj),
-					off ? "off screen" : string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", point.x, point.y), character != null ? string.Format(", hit points {0}/{1}", character.hitpoints, character.hitpointsMax) : ""));
+				text.AppendLine(string.Format(CultureInfo.InvariantCulture, "object: {0}, cell {1}, {2}{3}", seen.Key.name.Replace("(Clone)", ""), Cell(seen.Key),
+					off ? string.Format(CultureInfo.InvariantCulture, "off screen ({0:0} {1:0})", point.x, point.y) : string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", point.x, point.y), character != null ? string.Format(", hit points {0}/{1}", character.hitpoints, character.hitpointsMax) : ""));
 			}
 			foreach (var label in Live<TextMeshPro>().Where(l => !string.IsNullOrEmpty(l.text)))
 				text.AppendLine("combat text: " + label.text.Replace("\n", " | "));

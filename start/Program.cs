@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 
 public static class Program
 {
-	public const string Help = "commands: wait <seconds> | click <button> | set <slider> <value> | tap <x> <y> | tapcell <col> <row> | drag <x1> <y1> <x2> <y2> | scroll <steps> | key <KeyCode>"
+	public const string Help = "commands: wait <seconds> | click <button> | set <slider> <value> | tap <x> <y> | tapobj <name> [<col> <row>] | tapcell <col> <row> | drag <x1> <y1> <x2> <y2> | scroll <steps> | key <KeyCode> | level <n>"
 		+ " | down <element> | up <element> [<over element> | -] | press <element> | dragout <element> [<over element>] | print | quit";
 
 	public static int Main(string[] args)
