@@ -12,13 +12,20 @@ public class ItemTests
 	const string S = "__setA_001_geo_pre";
 	Character hero;
 
-	// The hero in level 1, once he has landed and the welcome toast is gone.
+	// The hero in level 1, once he has landed and the welcome toast is gone. The level's first gear, which lies at random
+	// cells of his room where its indicator could catch a tap meant for a cell or an object beside it, is taken away.
 	static Character Hero()
 	{
 		var hero = Play.Hero();
 		for (int i = 0; i < 300 && !UIManager.HasOpenPanels; i++)
 			Engine.Step();
 		NoToast();
+		var gear = Play.Find<DungeonCreator>().firstLevelEquipments;
+		foreach (var io in Play.All<InteractiveObject>().Where(o => gear.Contains(o.name)).ToList()) {
+			io.RemoveFromWorld();
+			Object.Destroy(io.gameObject);
+		}
+		Engine.Step();
 		return hero;
 	}
 
@@ -437,14 +444,17 @@ public class ItemTests
 			for (int i = 0; i < 900 && (Dungeon.active == null || Dungeon.active.Character == null); i++)
 				Engine.Step();
 			var traps = Engine.SceneRoots.SelectMany(r => r.GetComponentsInChildren<DataStore.Originator<DataStore2.ITrapData>>(true)).Select(t => ((Component)t).name.Replace("(Clone)", "")).ToList();
-			Assert.Equal(DungeonState.ddata.trapCount, traps.Count);
+			// Every trap record whose prefab keeps its state as a trap (not a barricade) is built.
+			var dd = DungeonState.ddata;
+			var records = Enumerable.Range(0, dd.trapCount).Select(i => dd.trap(i).name).Where(n => Resources.Load<GameObject>("Prefabs/Traps/" + n).GetComponent<DataStore.Originator<DataStore2.ITrapData>>() != null);
+			Assert.Equal(records.OrderBy(n => n), traps.OrderBy(n => n));
 			foreach (var name in traps.Where(n => table.Get<string>(n, "lvl_range") != "")) {
 				var range = table.Get<string>(name, "lvl_range").Split('-').Select(int.Parse).ToArray();
 				Assert.InRange(level, range[0], range[1]);
 				placed.Add(name);
 			}
 		}
-		Assert.Contains("bearTrapA__trap", placed);
+		Assert.Contains("bearTrapB__trap", placed); // a trap of a deeper range (6-16)
 		Assert.Contains("barrel_exploA__trap", placed);
 	}
 }
