@@ -29,7 +29,7 @@ public static class Commands
 				case "set": Console.WriteLine(Set(words[1], F(2)) ? "set" : "no such slider"); break;
 				case "tap": Tap(new Vector3(F(1), F(2))); break;
 				case "tapobj": Console.WriteLine(TapObject(words[1], words.Length > 3 ? words[2] + "," + words[3] : null) ? "tapped" : "no such object"); break;
-				case "tapcell": Tap(Camera.main.WorldToScreenPoint(Dungeon.active.grid.CellToWorld(Dungeon.active.grid.GetCell(int.Parse(words[2]), int.Parse(words[1]))))); break;
+				case "tapcell": TapCell(int.Parse(words[1]), int.Parse(words[2])); break;
 				case "drag": Drag(new Vector3(F(1), F(2)), new Vector3(F(3), F(4))); break;
 				case "scroll": Input.SetScroll(F(1)); Engine.Step(Frame); Engine.Step(Frame); break;
 				case "down": Pointer(words[1], "down"); break;
@@ -142,6 +142,13 @@ public static class Commands
 		if (seen.Count == 0) return false;
 		Tap(seen[0].Value);
 		return true;
+	}
+
+	static void TapCell(int col, int row)
+	{
+		var cell = Dungeon.active != null && Dungeon.active.grid != null ? Dungeon.active.grid.GetCell(row, col) : null;
+		if (cell == null) Console.WriteLine("no such cell");
+		else Tap(Camera.main.WorldToScreenPoint(Dungeon.active.grid.CellToWorld(cell)));
 	}
 
 	static string Cell(Component c)
