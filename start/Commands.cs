@@ -133,12 +133,16 @@ public static class Commands
 		}
 	}
 
+	static bool OnScreen(Vector3 point)
+	{
+		return point.x >= 0 && point.y >= 0 && point.x <= UnityEngine.Screen.width && point.y <= UnityEngine.Screen.height;
+	}
+
 	// Taps where print lists the first object on the screen whose name starts with that name (at that cell, when given).
 	public static bool TapObject(string name, string cell = null)
 	{
 		if (Dungeon.active == null || Dungeon.active.Player == null) return false;
-		var seen = Seen().Where(s => s.Key.name.StartsWith(name) && (cell == null || Cell(s.Key) == cell)
-			&& s.Value.x >= 0 && s.Value.y >= 0 && s.Value.x <= UnityEngine.Screen.width && s.Value.y <= UnityEngine.Screen.height).ToList();
+		var seen = Seen().Where(s => s.Key.name.StartsWith(name) && (cell == null || Cell(s.Key) == cell) && OnScreen(s.Value)).ToList();
 		if (seen.Count == 0) return false;
 		Tap(seen[0].Value);
 		return true;
@@ -199,9 +203,8 @@ public static class Commands
 			foreach (var seen in Seen()) {
 				var character = seen.Key.GetComponent<Character>();
 				var point = seen.Value;
-				bool off = point.x < 0 || point.y < 0 || point.x > UnityEngine.Screen.width || point.y > UnityEngine.Screen.height;
 				text.AppendLine(string.Format(CultureInfo.InvariantCulture, "object: {0}, cell {1}, {2}{3}", seen.Key.name.Replace("(Clone)", ""), Cell(seen.Key),
-					off ? string.Format(CultureInfo.InvariantCulture, "off screen ({0:0} {1:0})", point.x, point.y) : string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", point.x, point.y), character != null ? string.Format(", hit points {0}/{1}", character.hitpoints, character.hitpointsMax) : ""));
+					!OnScreen(point) ? string.Format(CultureInfo.InvariantCulture, "off screen ({0:0} {1:0})", point.x, point.y) : string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", point.x, point.y), character != null ? string.Format(", hit points {0}/{1}", character.hitpoints, character.hitpointsMax) : ""));
 			}
 			foreach (var label in Live<TextMeshPro>().Where(l => !string.IsNullOrEmpty(l.text)))
 				text.AppendLine("combat text: " + label.text.Replace("\n", " | "));
