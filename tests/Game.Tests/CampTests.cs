@@ -11,7 +11,7 @@ static class Camp
 	{
 		var hero = Play.Hero();
 		for (int i = 0; i < 150 && !UIManager.HasOpenPanels; i++) Engine.Step();
-		for (int i = 0; i < 300 && UIManager.HasOpenPanels; i++) Engine.Step();
+		Play.NoPanels();
 		return hero;
 	}
 

@@ -14,11 +14,6 @@ public class CombatTests
 		return System.Math.Max(System.Math.Abs(a.Col - b.Col), System.Math.Abs(a.Row - b.Row));
 	}
 
-	static Cell At(int col, int row)
-	{
-		return Dungeon.active.grid.GetCell(row, col);
-	}
-
 	static Character Bat()
 	{
 		return Play.All<Character>().Single(c => c.side == Character.Side.Enemies && Play.CellOf(c).room.id == 3);
@@ -32,11 +27,11 @@ public class CombatTests
 	// Through room 2's door and the tunnel into room 3, where the bat wakes up.
 	static Character IntoRoom3(Character hero)
 	{
-		Play.Tap(At(16, 11));
-		Play.Tap(At(16, 14));
-		Play.Tap(At(16, 15), 2f);
-		Play.Tap(At(17, 18), 0.2f);
-		for (int i = 0; i < 300 && (Play.CellOf(hero) != At(17, 18) || hero.GetComponent<CharacterMovement2>().IsMoving); i++)
+		Play.Tap(Play.At(16, 11));
+		Play.Tap(Play.At(16, 14));
+		Play.Tap(Play.At(16, 15), 2f);
+		Play.Tap(Play.At(17, 18), 0.2f);
+		for (int i = 0; i < 300 && (Play.CellOf(hero) != Play.At(17, 18) || hero.GetComponent<CharacterMovement2>().IsMoving); i++)
 			Engine.Step();
 		return Bat();
 	}

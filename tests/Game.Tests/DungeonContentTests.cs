@@ -22,17 +22,10 @@ public class DungeonContentTests
 		for (int i = 0; i < 900 && (Dungeon.active == null || Dungeon.active.Player == null); i++)
 			Engine.Step();
 		Engine.Run(3f);
-		Settle();
+		Play.NoPanels(900);
 		UnityEngine.Random.InitState(level);
 		Assert.Equal(level, DungeonState.ddata.level);
 		return Dungeon.active.Character;
-	}
-
-	// Until the toasts are gone (a tap on the dungeon would close them instead).
-	static void Settle()
-	{
-		for (int i = 0; i < 900 && UIManager.HasOpenPanels; i++)
-			Engine.Step();
 	}
 
 	static IEnumerable<T> All<T>() where T : Component
@@ -239,7 +232,7 @@ public class DungeonContentTests
 		Assert.True(vaultDoor.Locked);
 		Assert.False(Play.CellOf(vaultDoor).Walkable);
 
-		Settle();
+		Play.NoPanels(900);
 		Commands.Run("press ConsubarSlotContent(Clone)");
 		Play.Tap(Usable(vaultDoor));
 		Assert.False(vaultDoor.Locked);

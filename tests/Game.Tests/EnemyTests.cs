@@ -8,16 +8,11 @@ using Xunit;
 [Collection("engine")]
 public class EnemyTests
 {
-	static Cell At(int col, int row)
-	{
-		return Dungeon.active.grid.GetCell(row, col);
-	}
-
 	static Character Spawn(string name, int col, int row)
 	{
 		var creator = GameObject.Find("DungeonCreator_pre").GetComponent<DungeonCreator>();
 		var prefab = Resources.Load<GameObject>("Prefabs/Enemies/" + name + "__setA_001_rig_pre");
-		return creator.CreateEnemy(prefab, At(col, row)).GetComponent<Character>();
+		return creator.CreateEnemy(prefab, Play.At(col, row)).GetComponent<Character>();
 	}
 
 	static void Hurt(Character ch, int amount)
@@ -35,13 +30,13 @@ public class EnemyTests
 	// A tap once the toasts are gone (the welcome toast comes a moment after the hero lands).
 	static void Tap(UsableObject obj, float seconds)
 	{
-		RunUntil(() => !UIManager.HasOpenPanels, 10f);
+		Play.NoPanels();
 		Play.Tap(obj, seconds);
 	}
 
 	static void Tap(Cell cell, float seconds)
 	{
-		RunUntil(() => !UIManager.HasOpenPanels, 10f);
+		Play.NoPanels();
 		Play.Tap(cell, seconds);
 	}
 
@@ -53,14 +48,14 @@ public class EnemyTests
 	// The hero leaves his room (16,4 to 20,10) through the door at 15,10 into the tunnel; the room hides behind him.
 	static void LeaveTheRoom()
 	{
-		Tap(Play.All<DoorBehaviour>().First(d => Play.CellOf(d) == At(15, 10)).GetComponent<UsableObject>(), 4f);
-		Tap(At(13, 10), 3f);
+		Tap(Play.All<DoorBehaviour>().First(d => Play.CellOf(d) == Play.At(15, 10)).GetComponent<UsableObject>(), 4f);
+		Tap(Play.At(13, 10), 3f);
 	}
 
 	// From the tunnel the hero opens the door at 14,10 and stands in it: the room shows, but he is not in it.
 	static void LookIntoTheRoom()
 	{
-		Tap(Play.All<DoorBehaviour>().First(d => Play.CellOf(d) == At(14, 10)).GetComponent<UsableObject>(), 1f);
+		Tap(Play.All<DoorBehaviour>().First(d => Play.CellOf(d) == Play.At(14, 10)).GetComponent<UsableObject>(), 1f);
 	}
 
 	[Fact]
@@ -74,7 +69,7 @@ public class EnemyTests
 		Assert.True(snail.Is(Character.State.Sleeping));
 		int hp = hero.hitpoints;
 
-		Tap(At(16, 9), 0f);
+		Tap(Play.At(16, 9), 0f);
 
 		Assert.True(RunUntil(() => !snail.Is(Character.State.Sleeping), 3f));
 		Assert.True(RunUntil(() => hero.hitpoints < hp, 10f));
@@ -102,10 +97,10 @@ public class EnemyTests
 	{
 		var room = new GameObject("boss room");
 		room.SetActive(false);
-		room.transform.position = At(18, 9).ToWorld();
+		room.transform.position = Play.At(18, 9).ToWorld();
 		room.AddComponent<BossRoomBehaviour>().elevatorPrefab = Resources.Load<GameObject>("Prefabs/Special/exitA_pre");
 		room.SetActive(true);
-		foreach (var cell in new[] { At(16, 5), At(20, 5) })
+		foreach (var cell in new[] { Play.At(16, 5), Play.At(20, 5) })
 			Object.Instantiate(Resources.Load<GameObject>("Prefabs/Special/dragon_pillarA_pre"), cell.ToWorld(), Quaternion.identity).transform.parent = cell.room.gameObject.transform;
 		var dragon = Spawn("dragonA", 18, 9);
 		var animator = dragon.GetComponent<Animator>();
@@ -118,7 +113,7 @@ public class EnemyTests
 	{
 		var hero = Play.Hero();
 		hero.godMode = true;
-		Tap(At(18, 8), 1f);
+		Tap(Play.At(18, 8), 1f);
 		var pattern = new List<string>();
 		var dragon = Dragon(hero, pattern);
 
@@ -138,7 +133,7 @@ public class EnemyTests
 	{
 		var hero = Play.Hero();
 		hero.godMode = true;
-		Tap(At(18, 8), 1f);
+		Tap(Play.At(18, 8), 1f);
 		var pattern = new List<string>();
 		Dragon(hero, pattern);
 
@@ -162,10 +157,10 @@ public class EnemyTests
 		Hurt(worm, 3);
 		Assert.Equal(worm.hitpointsMax, worm.hitpoints);
 
-		worm.PebbleUsed(At(17, 7));
-		Assert.True(RunUntil(() => Play.CellOf(worm) == At(17, 7), 5f));
+		worm.PebbleUsed(Play.At(17, 7));
+		Assert.True(RunUntil(() => Play.CellOf(worm) == Play.At(17, 7), 5f));
 		Assert.True(RunUntil(() => worm.Is(Character.State.Sleeping), 3f));
-		Assert.Equal(At(14, 10), Play.CellOf(hero));
+		Assert.Equal(Play.At(14, 10), Play.CellOf(hero));
 	}
 
 	[Fact]
@@ -192,9 +187,9 @@ public class EnemyTests
 		Engine.Run(5f);
 		Assert.Equal(hero.hitpointsMax, hero.hitpoints);
 
-		Tap(At(17, 7), 5f);
+		Tap(Play.At(17, 7), 5f);
 
-		Assert.Equal(At(18, 7), Play.CellOf(mushy));
+		Assert.Equal(Play.At(18, 7), Play.CellOf(mushy));
 		Assert.True(hero.hitpoints < hero.hitpointsMax);
 	}
 
@@ -210,7 +205,7 @@ public class EnemyTests
 		Assert.True(RunUntil(() => Distance(bird, hero) >= 2f, 3f));
 
 		var pest = Spawn("mosskiltoB", 19, 5);
-		Tap(At(20, 9), 3f);
+		Tap(Play.At(20, 9), 3f);
 		Assert.True(RunUntil(() => Distance(pest, hero) < 1.5f, 4f));
 	}
 
@@ -275,7 +270,7 @@ public class EnemyTests
 		var exit = Play.CellOf(Play.All<CampExitBehaviour>().Single());
 		var keeper = new GameObject("shopkeeper");
 		keeper.SetActive(false);
-		keeper.transform.position = At(5, 5).ToWorld();
+		keeper.transform.position = Play.At(5, 5).ToWorld();
 		keeper.AddComponent<Character>().side = Character.Side.None;
 		keeper.AddComponent<CharacterMovement2>();
 		keeper.AddComponent<AutomaticBehaviour>();

@@ -19,7 +19,7 @@ public class ItemTests
 		var hero = Play.Hero();
 		for (int i = 0; i < 300 && !UIManager.HasOpenPanels; i++)
 			Engine.Step();
-		NoToast();
+		Play.NoPanels();
 		var gear = Play.Find<DungeonCreator>().firstLevelEquipments;
 		foreach (var io in Play.All<InteractiveObject>().Where(o => gear.Contains(o.name)).ToList()) {
 			io.RemoveFromWorld();
@@ -66,12 +66,6 @@ public class ItemTests
 		int n = Play.All<ConsubarSlotUI>().ToList().IndexOf(Slot(item)) + 1;
 		Assert.True(n > 0, item + " is not in the bar");
 		Commands.Run("press ConsubarSlotContent(Clone)#" + n);
-	}
-
-	static void NoToast()
-	{
-		for (int i = 0; i < 300 && UIManager.HasOpenPanels; i++)
-			Engine.Step();
 	}
 
 	static Character Enemy(Cell cell)
@@ -237,7 +231,7 @@ public class ItemTests
 		Play.Tap(Play.CellOf(hero), 0.5f);
 		Assert.IsType<HasteModifier>(Assert.Single(hero.activeModifiers));
 		Assert.NotNull(Slot("consu_bottleG"));
-		NoToast();
+		Play.NoPanels();
 		Engine.Run(5f);
 		Assert.Empty(hero.activeModifiers);
 		Assert.Equal(speed, hero.GetSpeed());
@@ -285,7 +279,7 @@ public class ItemTests
 		Assert.Equal(mana - 5, hero.mana);
 
 		Engine.Run(4f);
-		NoToast();
+		Play.NoPanels();
 		enemy = Enemy(cell);
 		Press("rune_spellEarthBoltA");
 		Play.Tap(enemy.GetComponent<UsableObject>(), 0.5f);

@@ -59,6 +59,19 @@ static class Play
 		return Dungeon.active.Character;
 	}
 
+	// The dungeon's cell at that column and row.
+	public static Cell At(int col, int row)
+	{
+		return Dungeon.active.grid.GetCell(row, col);
+	}
+
+	// Until no panel is open (a tap on the dungeon would only close a toast), at most that many frames.
+	public static void NoPanels(int frames = 300)
+	{
+		for (int i = 0; i < frames && UIManager.HasOpenPanels; i++)
+			Engine.Step();
+	}
+
 	public static Cell CellOf(Component c)
 	{
 		return Dungeon.active.grid.WorldToCell(c.transform.position);
