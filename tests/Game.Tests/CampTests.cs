@@ -269,6 +269,30 @@ public class ShopTests
 		Assert.False(Interactable("SpeedButton"));
 	}
 
+	static int BarSlots()
+	{
+		return Play.All<MultiSpriteImage>().Count(m => m.transform.parent != null && m.transform.parent.parent != null && m.transform.parent.parent.GetComponent<ConsubarUI>() != null);
+	}
+
+	[Fact]
+	public void TwoBackpackUpgradesGiveTheSameBarInTheCampAndAfterARestart()
+	{
+		Camp.Hero();
+		string data = Application.persistentDataPath;
+		ShopOpen(0, 10);
+		Assert.True(Commands.Click("HeroUpgradeTab"));
+		Assert.True(Commands.Click("BackpackButton"));
+		Assert.True(Commands.Click("BackpackButton"));
+		Engine.Step();
+		Assert.Equal(6, BarSlots());
+
+		Application.Quit();
+		Play.Start(data);
+
+		Assert.True(Camp.RunUntilLevel(0));
+		Assert.Equal(6, BarSlots());
+	}
+
 	[Fact]
 	public void AKilledMonstersTrophyGivesATailThenTellsOfTheMonster()
 	{

@@ -260,6 +260,28 @@ public class EnemyTests
 		Assert.Equal(bat.hitpointsMax, bat.hitpoints);
 	}
 
+	// The camp's training dummy takes a sword's hits and does not wear the sword.
+	[Fact]
+	public void TheCampsDummyTakesSwordHitsWithoutWearingTheSword()
+	{
+		Play.Hero();
+		Camp.NewHero();
+		GameObject go;
+		Dungeon.active.CreateItem("swordA__setA_001_geo_pre", out go);
+		Assert.True(Dungeon.active.Inventory.AddToInventory(go.GetComponent<InteractiveObject>()));
+		Commands.Run("press ConsubarSlotContent(Clone)");
+		var sword = go.GetComponent<EquipBehaviour>();
+		int durability = sword.durability;
+		var dummy = Play.All<DummyAI>().Single().GetComponent<Character>();
+		Tap(Play.At(6, 5), 3f);
+
+		Tap(dummy.GetComponent<UsableObject>(), 2f);
+		Tap(dummy.GetComponent<UsableObject>(), 2f);
+
+		Assert.True(dummy.hitpoints < dummy.hitpointsMax);
+		Assert.Equal(durability, sword.durability);
+	}
+
 	// ShopKeeperAI on a shopkeeper with the components the camp's moving shopkeeper carries (its prefab is the camp's).
 	[Fact]
 	public void TheShopkeeperWandersTheCampAwayFromTheExitAndTheHero()
@@ -270,7 +292,7 @@ public class EnemyTests
 		var exit = Play.CellOf(Play.All<CampExitBehaviour>().Single());
 		var keeper = new GameObject("shopkeeper");
 		keeper.SetActive(false);
-		keeper.transform.position = Play.At(5, 5).ToWorld();
+		keeper.transform.position = Play.At(4, 5).ToWorld();
 		keeper.AddComponent<Character>().side = Character.Side.None;
 		keeper.AddComponent<CharacterMovement2>();
 		keeper.AddComponent<AutomaticBehaviour>();
