@@ -155,6 +155,12 @@ public static class Commands
 		else Tap(Camera.main.WorldToScreenPoint(Dungeon.active.grid.CellToWorld(cell)));
 	}
 
+	// The consumable bar's slots: the background image of each, filled or empty.
+	public static IEnumerable<MultiSpriteImage> BarSlots()
+	{
+		return Live<MultiSpriteImage>().Where(m => m.transform.parent != null && m.transform.parent.parent != null && m.transform.parent.parent.GetComponent<ConsubarUI>() != null);
+	}
+
 	static string Cell(Component c)
 	{
 		var cell = Dungeon.active.grid != null ? Dungeon.active.grid.WorldToCell(c.transform.position) : null;
@@ -187,7 +193,7 @@ public static class Commands
 			if (hud.Any()) text.AppendLine("hud: " + string.Join(", ", hud));
 			// The consumable bar: each slot with the item its icon shows, the stack and whether it is equipped.
 			int slot = 0, content = 0;
-			foreach (var background in Live<MultiSpriteImage>().Where(m => m.transform.parent != null && m.transform.parent.parent != null && m.transform.parent.parent.GetComponent<ConsubarUI>() != null)) {
+			foreach (var background in BarSlots()) {
 				var ui = background.GetComponentInChildren<ConsubarSlotUI>();
 				var images = ui == null ? new Image[0] : ui.GetComponentsInChildren<Image>();
 				var item = images.FirstOrDefault(i => i.gameObject.name == "Item");

@@ -269,11 +269,6 @@ public class ShopTests
 		Assert.False(Interactable("SpeedButton"));
 	}
 
-	static int BarSlots()
-	{
-		return Play.All<MultiSpriteImage>().Count(m => m.transform.parent != null && m.transform.parent.parent != null && m.transform.parent.parent.GetComponent<ConsubarUI>() != null);
-	}
-
 	[Fact]
 	public void TwoBackpackUpgradesGiveTheSameBarInTheCampAndAfterARestart()
 	{
@@ -283,14 +278,13 @@ public class ShopTests
 		Assert.True(Commands.Click("HeroUpgradeTab"));
 		Assert.True(Commands.Click("BackpackButton"));
 		Assert.True(Commands.Click("BackpackButton"));
-		Engine.Step();
-		Assert.Equal(6, BarSlots());
+		Assert.Equal(6, Commands.BarSlots().Count());
 
 		Application.Quit();
 		Play.Start(data);
 
 		Assert.True(Camp.RunUntilLevel(0));
-		Assert.Equal(6, BarSlots());
+		Assert.Equal(6, Commands.BarSlots().Count());
 	}
 
 	[Fact]
