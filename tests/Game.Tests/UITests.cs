@@ -51,6 +51,25 @@ public class UITests
 		Assert.Equal(new[] { next }, Dialogs());
 	}
 
+	// D7: the elevator popup sets its levels from the levels and the unlocked level alone, and its level buttons still
+	// answer after the popup was hidden and shown again.
+	[Fact]
+	public void ElevatorPopupSetsItsLevelsAndItsButtonsAnswerAfterAHide()
+	{
+		Engine.Reset();
+		ElevatorPopupUI.ResetSelectedWaypoint();
+		var results = new List<CloseActionArgs>();
+		var panel = UIManager.Show(WindowType.Popup, Resources.Load<GameObject>("UI/ElevatorContent"), results.Add, Constants.LEVELS, 4);
+		Engine.Step();
+		Assert.Contains("4-16", panel.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
+
+		panel.gameObject.SetActive(false);
+		panel.gameObject.SetActive(true);
+		Assert.True(Commands.Click("Level4"));
+		Assert.True(Commands.Click("StartButton"));
+		Assert.Equal(1, (int)results.Single().data);
+	}
+
 	// D4: a press and release in place is a tap; a press, a long move and a release is a drag; the wheel zooms.
 	[Fact]
 	public void PointerGivesTapsDragsAndZooms()

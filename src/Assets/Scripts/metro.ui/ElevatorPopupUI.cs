@@ -76,8 +76,6 @@ public class ElevatorPopupUI : MonoBehaviour
                 Debug.LogError("No button given!");
             }
 
-            this.button.onClick.AddListener(OnButtonClickListener);
-
             this.levelText = levelText;
             if (this.levelText == null)
             {
@@ -123,6 +121,14 @@ public class ElevatorPopupUI : MonoBehaviour
             if (this.tick != null)
             {
                 this.tick.SelectedSprite = (int)state;
+            }
+        }
+
+        public void RegisterListeners()
+        {
+            if (this.button != null)
+            {
+                this.button.onClick.AddListener(OnButtonClickListener);
             }
         }
 
@@ -197,6 +203,7 @@ public class ElevatorPopupUI : MonoBehaviour
         foreach (LevelButton btn in buttons)
         {
             btn.OnLevelButtonClick += OnLevelButtonClickListener;
+            btn.RegisterListeners();
         }
 
         startButton.onClick.AddListener(OnStartButtonClickListener);
@@ -224,7 +231,10 @@ public class ElevatorPopupUI : MonoBehaviour
             levelUnlocked = (int)data[1];
 
             string upkeepMessageKey = ScriptLocalization.phrases.elevator_upkeep_dialog;
-            upkeepMessage.text = string.Format(upkeepMessageKey, (int)data[2]);
+            if (data.Length > 2)
+            {
+                upkeepMessage.text = string.Format(upkeepMessageKey, (int)data[2]);
+            }
 
             int pastFloor = 0;
 
