@@ -117,6 +117,27 @@ public class ScreenTests
 		Assert.Null(Play.Find<HeroInfoUI>());
 	}
 
+	// S5: the HUD's bars start in a dungeon that has no hero (his saved cell was not found) and throw nothing.
+	[Fact]
+	public void S5_TheHudStartsInADungeonWithoutAHero()
+	{
+		Play.Hero();
+		Dungeon.active.Player.SetActive(false);
+		Assert.Null(Dungeon.active.Character);
+		var ui = Resources.Load<GameObject>("Scenes/maze_03d/UI").transform;
+		var log = new StringWriter();
+		var old = System.Console.Out;
+		System.Console.SetOut(log);
+		try {
+			Object.Instantiate(ui.Find("HealthStats").gameObject);
+			Object.Instantiate(ui.Find("ManaStats").gameObject);
+			Engine.Step();
+		} finally {
+			System.Console.SetOut(old);
+		}
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
 	[Fact]
 	public void S6_ToastsDialogsHintsAndHeldValuesShowTheirMessages()
 	{

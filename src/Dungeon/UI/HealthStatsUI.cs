@@ -65,8 +65,8 @@ public class HealthStatsUI : MonoBehaviour
 				character.OnXpGained+=OnXpGainedListener;
 				character.OnAttributesChanged+=OnAttributeChangedListener;
 				character.OnCharacterLevelUp+=OnAttributeChangedListener;
+				OnAttributeChangedListener();
 			}
-			OnAttributeChangedListener();
 		}
 	}
 

@@ -55,8 +55,8 @@ public class ManaStatsUI : MonoBehaviour
 				character.OnCharacterReplenishMana+=OnManaChangedListener;
 				character.OnAttributesChanged+=OnAttributeChangedListener;
 				character.OnCharacterLevelUp+=OnAttributeChangedListener;
+				OnAttributeChangedListener();
 			}
-			OnAttributeChangedListener();
 		}
 	}
 
