@@ -3,6 +3,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using DataStore2;
 using Xunit;
 
 public class UITests
@@ -68,6 +69,22 @@ public class UITests
 		Assert.True(Commands.Click("Level4"));
 		Assert.True(Commands.Click("StartButton"));
 		Assert.Equal(1, (int)results.Single().data);
+	}
+
+	// J22: a slot that holds an item answers a tap after the bar was hidden and shown again.
+	[Fact]
+	public void BarSlotAnswersAfterTheBarWasHiddenAndShown()
+	{
+		var hero = Play.Hero();
+		var wand = Play.All<EquipBehaviour>().Single(e => e.weaponType == WeaponType.Wand).GetComponent<UsableObject>();
+		for (int i = 0; i < 300 && (Dungeon.active.GetIndicator(wand) == null || UIManager.HasOpenPanels); i++)
+			Engine.Step();
+		Play.Tap(wand);
+		var bar = Play.Find<ConsubarUI>().gameObject;
+		bar.SetActive(false);
+		bar.SetActive(true);
+		Commands.Run("press ConsubarSlotContent(Clone)");
+		Assert.Equal(WeaponType.Wand, hero.weaponType);
 	}
 
 	// D4: a press and release in place is a tap; a press, a long move and a release is a drag; the wheel zooms.

@@ -110,6 +110,12 @@ public class ConsubarUI : MonoBehaviour
             this.loadout.OnLoseDurability += OnLoseDurabilityListener;
         }
 
+        foreach (var slot in this.slots)
+        {
+            if (slot.content == null) { continue; }
+            RegisterSlotListeners(slot);
+        }
+
         Interaction.Instance.OnInteractionTap += OnInteractionTapListener;
     }
 
