@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -85,6 +86,34 @@ public class UITests
 		bar.SetActive(true);
 		Commands.Run("press ConsubarSlotContent(Clone)");
 		Assert.Equal(WeaponType.Wand, hero.weaponType);
+	}
+
+	// An indicator's fade-in ends at the indicator's own scale.
+	[Fact]
+	public void IndicatorFadeInEndsAtItsOwnScale()
+	{
+		Engine.Reset();
+		var indicator = new GameObject("indicator");
+		indicator.transform.localScale = new Vector3(2f, 2f, 2f);
+		indicator.AddComponent<IndicatorFadeIn>();
+		Engine.Run(1f);
+		Assert.Equal(new Vector3(2f, 2f, 2f), indicator.transform.localScale);
+	}
+
+	// A tiled texture animation shows one tile of its 2x2 atlas at a time. (The class is the game's own internal one; the
+	// stand-in material keeps its texture scales to itself.)
+	[Fact]
+	public void TiledTextureShowsOneTileAtATime()
+	{
+		Engine.Reset();
+		var go = new GameObject("tiles");
+		var material = new Material();
+		go.AddComponent<MeshRenderer>().material = material;
+		var type = typeof(Dungeon).Assembly.GetType("AnimateTiledTexture");
+		typeof(GameObject).GetMethod("AddComponent", System.Type.EmptyTypes).MakeGenericMethod(type).Invoke(go, null);
+		Engine.Run(1f);
+		var scales = (Dictionary<string, Vector2>)typeof(Material).GetField("m_TextureScales", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(material);
+		Assert.Equal(new Vector2(0.5f, 0.5f), scales["_MainTex"]);
 	}
 
 	// D4: a press and release in place is a tap; a press, a long move and a release is a drag; the wheel zooms.

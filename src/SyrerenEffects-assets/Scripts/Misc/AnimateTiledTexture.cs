@@ -20,7 +20,7 @@ internal class AnimateTiledTexture : MonoBehaviour {
 
     IEnumerator updateTiling() {
         while (true) {
-            GetComponent<Renderer>().sharedMaterial.SetTextureScale("_MainTex", new Vector2(1f, 1f));
+            GetComponent<Renderer>().sharedMaterial.SetTextureScale("_MainTex", new Vector2(1f / columns, 1f / rows));
             // Move to the next index
             index++;
             if (index >= rows * columns) {

@@ -33,6 +33,6 @@ public class IndicatorFadeIn : MonoBehaviour
             elapsed += Time.deltaTime;
         }
 
-        transform.localScale = Vector3.one;
+        transform.localScale = origScale;
     }
 }
