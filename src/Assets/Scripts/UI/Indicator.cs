@@ -97,6 +97,7 @@ public class Indicator : MonoBehaviour
         if (prefab == null)
         {
             Debug.LogError("No prefab for indicator type: " + type);
+            return;
         }
 
         instance.indicator = Instantiate(prefab, target.position, Quaternion.identity);

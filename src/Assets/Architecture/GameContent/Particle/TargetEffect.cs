@@ -10,6 +10,7 @@ public class TargetEffect : SkillEffect
 		if (this.target == null)
 		{
 			Debug.LogError("No target for this effect!");
+			return;
 		}
 		this.character = this.target.GetComponent<Character>();
 		base.transform.position = this.target.transform.position;

@@ -71,6 +71,7 @@ public class ThoughtBubble : MonoBehaviour
 			ch = follow.GetComponent<Character>();
 			if(ch!=null)
 			{
+				ch.OnCharacterDeath-=CharacterDeathListener;
 				ch.OnCharacterDeath+=CharacterDeathListener;
 			}
 			gameObject.SetActive (true);

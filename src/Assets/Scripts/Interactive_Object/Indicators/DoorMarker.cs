@@ -74,7 +74,8 @@ public class DoorIndicator : MonoBehaviour
                 bool visibility = objA != null && objA.Owner.room.explored &&
                   (objB != null && !objB.Owner.room.explored);
 
-                if (objA.Owner.room.visibility == Room.Visibility.Hidden &&
+                if (objA != null && objB != null &&
+                    objA.Owner.room.visibility == Room.Visibility.Hidden &&
                     objB.Owner.room.visibility == Room.Visibility.Hidden)
                 {
                     if (visibility)

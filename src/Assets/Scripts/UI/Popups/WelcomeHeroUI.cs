@@ -20,6 +20,7 @@ public class WelcomeHeroUI : MonoBehaviour
         Character character = Dungeon.active.Character;
         if(character == null) {
             Debug.LogError("No hero character found!");
+            return;
         }
         
         CameraMovementDungeon cameraMovement = Camera.main.GetComponent<CameraMovementDungeon>();

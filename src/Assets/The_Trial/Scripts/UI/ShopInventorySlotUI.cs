@@ -236,7 +236,7 @@ public class ShopInventorySlotUI : MonoBehaviour
         }
         else
         {
-            enabled = price <= gold;
+            bool enabled = price <= gold;
             priceText.gameObject.SetActive(true);
             priceText.text = string.Format("{0:D}", price);
             priceText.outlineColor = enabled
