@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using DataStore2;
 using Xunit;
 
 public class UITests
@@ -49,6 +51,69 @@ public class UITests
 
 		Assert.True(UIManager.HasOpenPanels);
 		Assert.Equal(new[] { next }, Dialogs());
+	}
+
+	// D7: the elevator popup sets its levels from the levels and the unlocked level alone, and its level buttons still
+	// answer after the popup was hidden and shown again.
+	[Fact]
+	public void ElevatorPopupSetsItsLevelsAndItsButtonsAnswerAfterAHide()
+	{
+		Engine.Reset();
+		ElevatorPopupUI.ResetSelectedWaypoint();
+		var results = new List<CloseActionArgs>();
+		var panel = UIManager.Show(WindowType.Popup, Resources.Load<GameObject>("UI/ElevatorContent"), results.Add, Constants.LEVELS, 4);
+		Engine.Step();
+		Assert.Contains("4-16", panel.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
+
+		panel.gameObject.SetActive(false);
+		panel.gameObject.SetActive(true);
+		Assert.True(Commands.Click("Level4"));
+		Assert.True(Commands.Click("StartButton"));
+		Assert.Equal(1, (int)results.Single().data);
+	}
+
+	// J22: a slot that holds an item answers a tap after the bar was hidden and shown again.
+	[Fact]
+	public void BarSlotAnswersAfterTheBarWasHiddenAndShown()
+	{
+		var hero = Play.Hero();
+		var wand = Play.All<EquipBehaviour>().Single(e => e.weaponType == WeaponType.Wand).GetComponent<UsableObject>();
+		for (int i = 0; i < 300 && (Dungeon.active.GetIndicator(wand) == null || UIManager.HasOpenPanels); i++)
+			Engine.Step();
+		Play.Tap(wand);
+		var bar = Play.Find<ConsubarUI>().gameObject;
+		bar.SetActive(false);
+		bar.SetActive(true);
+		Commands.Run("press ConsubarSlotContent(Clone)");
+		Assert.Equal(WeaponType.Wand, hero.weaponType);
+	}
+
+	// An indicator's fade-in ends at the indicator's own scale.
+	[Fact]
+	public void IndicatorFadeInEndsAtItsOwnScale()
+	{
+		Engine.Reset();
+		var indicator = new GameObject("indicator");
+		indicator.transform.localScale = new Vector3(2f, 2f, 2f);
+		indicator.AddComponent<IndicatorFadeIn>();
+		Engine.Run(1f);
+		Assert.Equal(new Vector3(2f, 2f, 2f), indicator.transform.localScale);
+	}
+
+	// A tiled texture animation shows one tile of its 2x2 atlas at a time. (The class is the game's own internal one; the
+	// stand-in material keeps its texture scales to itself.)
+	[Fact]
+	public void TiledTextureShowsOneTileAtATime()
+	{
+		Engine.Reset();
+		var go = new GameObject("tiles");
+		var material = new Material();
+		go.AddComponent<MeshRenderer>().material = material;
+		var type = typeof(Dungeon).Assembly.GetType("AnimateTiledTexture");
+		typeof(GameObject).GetMethod("AddComponent", System.Type.EmptyTypes).MakeGenericMethod(type).Invoke(go, null);
+		Engine.Run(1f);
+		var scales = (Dictionary<string, Vector2>)typeof(Material).GetField("m_TextureScales", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(material);
+		Assert.Equal(new Vector2(0.5f, 0.5f), scales["_MainTex"]);
 	}
 
 	// D4: a press and release in place is a tap; a press, a long move and a release is a drag; the wheel zooms.
