@@ -54,6 +54,10 @@ public class ForgDAttack : Skill
         {
             this.targetCell = targetCell;
         }
+        else
+        {
+            return false;
+        }
 
 
 
