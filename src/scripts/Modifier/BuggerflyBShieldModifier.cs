@@ -53,7 +53,7 @@ public class BuggerflyBShieldModifier : Modifier
                 yield return new WaitForSeconds(preDelay);
             }
 
-            if (target == null)
+            if (target == null || target.Is(Character.State.Dead))
             {
                 yield break;
             }
@@ -63,7 +63,7 @@ public class BuggerflyBShieldModifier : Modifier
                 yield break;
             }
             yield return target.StartCoroutine(Utils.TranslateGameObject(shieldGo, target.gameObject, offset, null, AnimationCurve.Linear(0f, 0f, 1f, 1f), duration));
-            if (target == null)
+            if (target == null || target.Is(Character.State.Dead))
             {
                 Object.Destroy(shieldGo);
                 yield break;
@@ -108,7 +108,7 @@ public class BuggerflyBShieldModifier : Modifier
                     target.OnCharacterDeath -= CharacterDeathListener;
                     target.OnImmunityCheck -= ImmunityCheckListener;
                 }
-                return false;
+                return true;
             }
             return true;
         }
