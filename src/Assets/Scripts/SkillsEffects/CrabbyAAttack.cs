@@ -142,7 +142,7 @@ public class CrabbyAAttack : Skill
             }
         }
 
-        if (delay < anticipationDuration)
+        if (delay <= anticipationDuration)
         {
             yield return new WaitForSeconds(anticipationDuration - delay);
             delay = anticipationDuration;

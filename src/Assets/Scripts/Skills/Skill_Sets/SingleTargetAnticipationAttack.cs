@@ -130,7 +130,7 @@ public class SingleTargetAnticipationAttack : Skill
         }
 
         // Should not happen but just in case to guarantee max delay is applied
-        if (delay < anticipationDuration)
+        if (delay <= anticipationDuration)
         {
             yield return new WaitForSeconds(anticipationDuration - delay);
             delay = anticipationDuration;
