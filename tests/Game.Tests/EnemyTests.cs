@@ -257,7 +257,82 @@ public class EnemyTests
 
 		Assert.True(RunUntil(() => bat.transform.Find("shield(Clone)") != null, 6f));
 		Hurt(bat, 2);
+		Hurt(bat, 2);
 		Assert.Equal(bat.hitpointsMax, bat.hitpoints);
+		Hurt(bat, 2);
+		Assert.True(bat.hitpoints < bat.hitpointsMax);
+	}
+
+	// The ally dies in the frame its shield is given: no shield flies to the dead bat and stays behind it.
+	[Fact]
+	public void NoShieldIsLeftBehindForAnAllyThatDied()
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		var bat = Spawn("battyA", 19, 5);
+		Spawn("buggerflyB", 19, 9);
+		Assert.True(RunUntil(() => bat.activeModifiers != null && bat.activeModifiers.OfType<BuggerflyBShieldModifier>().Any(), 6f));
+
+		Hurt(bat, 100);
+		Engine.Run(2f);
+
+		Assert.False(bat.gameObject.activeSelf);
+		Assert.DoesNotContain(Play.All<Transform>(), t => t.name == "shield(Clone)");
+	}
+
+	// A timed effect at the end of the anticipation (its delay equals it) still lets the attack's animation play.
+	[Theory]
+	[InlineData("panderpA")]
+	[InlineData("crabbyA")]
+	public void AnAnticipatingEnemyPlaysItsAttackWhenAnEffectEndsTheAnticipation(string name)
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		var enemy = Spawn(name, 17, 7);
+		var combat = enemy.GetComponent<CombatBehaviour>();
+		var skill = combat.skills.Single(s => s is SingleTargetAnticipationAttack || s is CrabbyAAttack);
+		var swipe = skill as SingleTargetAnticipationAttack;
+		float anticipation = swipe != null ? swipe.anticipationDuration : ((CrabbyAAttack)skill).anticipationDuration;
+		skill.effects = new List<SkillsEffect> { new SkillsEffect { condition = EffectCondition.Time, delay = anticipation, effect = Resources.Load<GameObject>("Prefabs/Effects/hitA") } };
+		var used = new List<Skill>();
+		combat.OnAfterUseSkill += used.Add;
+
+		Assert.True(RunUntil(() => used.Count > 0, 6f));
+
+		Assert.True(enemy.GetComponent<Animator>().GetBool(skill.animationTrigger.ToString()));
+	}
+
+	// The hero stands in the door, out of the forg's room: its spit there is no blast at a cell it never marked.
+	[Fact]
+	public void TheForgSpitsNotAtAHeroOutsideItsRoom()
+	{
+		var hero = Play.Hero();
+		LeaveTheRoom();
+		var forg = Spawn("forgD", 16, 9);
+		LookIntoTheRoom();
+		var combat = forg.GetComponent<CombatBehaviour>();
+		int hp = hero.hitpoints;
+
+		string log = Logged(() => {
+			Assert.True(combat.UseSkill(combat.skills.Single(), hero.gameObject));
+			Engine.Run(3f);
+		});
+
+		Assert.DoesNotContain("Exception", log);
+		Assert.Equal(hp, hero.hitpoints);
+	}
+
+	static string Logged(System.Action run)
+	{
+		var log = new System.IO.StringWriter();
+		var old = System.Console.Out;
+		System.Console.SetOut(log);
+		try {
+			run();
+		} finally {
+			System.Console.SetOut(old);
+		}
+		return log.ToString();
 	}
 
 	// The camp's training dummy takes a sword's hits and does not wear the sword.
