@@ -133,7 +133,7 @@ public class RotatingAttack : Skill
         float t = 0;
         DamageCell(currentCell);
 
-        NeighborMask currentNeighbor = NeighborMask.North;
+        NeighborMask currentNeighbor = Utils.GetDirection(actor.transform.rotation.eulerAngles.y);
         
         while (true)
         {
