@@ -62,7 +62,7 @@ public class OctopyAAttack : Skill
         float attackTime = 0;
 
         Transform cloudTr = cloudGo.transform;
-        Transform targetTr = target.transform;
+        Transform targetTr = target != null ? target.transform : null;
 
         while (true) {
             if (elapsed >= duration) {
