@@ -74,7 +74,7 @@ public class CrabbyBShellAttack : Skill {
 				break;
 			}
 
-			var t = Mathf.Clamp01(elapsed / duration);
+			var t = Mathf.Clamp01(elapsed / rotationStartDuration);
 			var rotation = rotationCurve.Evaluate(t);
 			actor.transform.rotation *= Quaternion.Euler(new Vector3(0, rotation * 360.0f));
 			

@@ -589,7 +589,7 @@ public static class Utils {
 
             float t = Mathf.Clamp01(elapsed / duration);
 
-            float td = 0f;
+            float td = t;
             float th = 0f;
 
             if (positionCurve != null) {

@@ -51,7 +51,7 @@ public class FisterCAttack : Skill
 
     protected override bool OnPostDelay()
     {
-        if (actor == null || target == null) {
+        if (actor == null) {
             return false;
         }
         if (hit) {

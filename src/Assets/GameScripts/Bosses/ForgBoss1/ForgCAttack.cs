@@ -126,7 +126,7 @@ public class ForgCAttack : RangeAttack
             }
         }
 
-        if (delay < anticipationDuration)
+        if (delay <= anticipationDuration)
         {
             yield return new WaitForSeconds ((anticipationDuration - delay));
             delay = anticipationDuration;

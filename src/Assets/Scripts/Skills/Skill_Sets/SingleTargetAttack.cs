@@ -38,7 +38,7 @@ public class SingleTargetAttack : Skill
 
         animator.Set(animationTrigger);
 
-        if (movement != null && positionCurve.length > 0)
+        if (movement != null && target != null && positionCurve.length > 0)
         {
             var distance = (target.transform.position - actor.transform.position).magnitude;
             movement.TranslateForward(distance + distanceOffset, duration, positionCurve, null);
@@ -125,7 +125,7 @@ public class SingleTargetAttack : Skill
         }
 
         // Orient the character immediately
-        if (target != null)
+        if (target != null && movement != null)
             yield return movement.StartCoroutine(movement.OrientCoroutine(target.transform.position));
 
         // 1. Pre delay

@@ -38,7 +38,7 @@ public class SlashRabbitAAttack : SingleTargetAttack
 			{
 				movement.Orient(target.transform.position);
 			}
-			if (positionCurve.length > 0)
+			if (target != null && positionCurve.length > 0)
 			{
 				float distance = (target.transform.position - actor.transform.position).magnitude;
 				movement.TranslateForward(distance + distanceOffset, duration, positionCurve);
@@ -46,7 +46,7 @@ public class SlashRabbitAAttack : SingleTargetAttack
 		}
 		
 
-		combat.StartCoroutine(Attacks(attackHits.TakeRandom(Random.Range(minAttacks, maxAttacks))));
+		combat.StartCoroutine(Attacks(attackHits.TakeRandom(Random.Range(minAttacks, maxAttacks + 1))));
 		animator.Set(animationTrigger);
 		duration = normalAttackDuration;
 

@@ -38,6 +38,7 @@ public class SimpleProjectile : MonoBehaviour {
                         yield break;
                     }
                     Destroy(gameObject);
+                    yield break;
                 }
             }
 			if (elapsed > duration) {
