@@ -43,4 +43,26 @@ public class DungeonGeneratorTests
 		Assert.Contains(path, p => p.x == 2 && p.y == 4);
 		Assert.DoesNotContain(path, p => p.x == 2 && p.y < 4);
 	}
+
+	// The tool's levels hold more rooms than the table's count (the default room's minCount) and fewer when placement
+	// gives up (here after 5 tries): every room placed gets its tunnels.
+	[Fact]
+	public void EveryPlacedRoomGetsATunnel()
+	{
+		var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+		for (int level = 1; level <= 16; level++) {
+			Engine.Reset();
+			var tool = Object.Instantiate(Resources.Load<GameObject>("Scenes/tools/DungeonGeneratorTest")).GetComponent<DungeonGeneratorTest>();
+			tool.level = level;
+			Engine.Step();
+			var dvData = (DVData)typeof(DungeonGeneratorTest).GetField("dvData", flags).GetValue(tool);
+			foreach (int attempts in new[] { 100, 5 }) {
+				DungeonGenerator.GenerateLevel2(dvData, out var genData, attempts);
+				DungeonGenerator.Finalize(dvData, genData);
+				DungeonGenerator.GenerateTunnels(dvData, genData);
+				foreach (var rect in genData.rects)
+					Assert.Contains(genData.paths, t => rect.IsInside(t.coords[0].x, t.coords[0].y) || rect.IsInside(t.coords.Last().x, t.coords.Last().y));
+			}
+		}
+	}
 }

@@ -163,12 +163,12 @@ public class DungeonGenerator {
 		genData.paths = new List<Tunnel>();
 
 		List<ComplexRect> rects = genData.rects;
-		int[,] graph = new int[data.roomCount,data.roomCount];
+		int[,] graph = new int[rects.Count,rects.Count];
 
-		for(int i = 0; i < data.roomCount; i++) {
-			for(int j = i+1; j < data.roomCount; j++) {
+		for(int i = 0; i < rects.Count; i++) {
+			for(int j = i+1; j < rects.Count; j++) {
 				graph[j,i] = ComplexRect.DistanceSqr(rects[i], rects[j]);
-				for(int k = 0; k < data.roomCount; k++) {
+				for(int k = 0; k < rects.Count; k++) {
 					int distI = ComplexRect.DistanceSqr(rects[k], rects[i]);
 					int distJ = ComplexRect.DistanceSqr(rects[k], rects[j]);
 					if(distI < graph[j,i] && distJ < graph[j,i]) {
