@@ -65,4 +65,23 @@ public class DungeonGeneratorTests
 			}
 		}
 	}
+
+	// A tunnel from room A to room C through room B becomes two tunnels that meet in the middle of B, one joining A and B,
+	// the other B and C.
+	[Fact]
+	public void TunnelThroughARoomSplitsInsideIt()
+	{
+		var genData = new DungeonGenerator.GOData { map = new Recti(-3, 33, -3, 11), rects = new List<DungeonGenerator.ComplexRect>() };
+		foreach (int x in new[] { 0, 11, 22 })
+			genData.rects.Add(new DungeonGenerator.ComplexRect(new Recti(x, x + 8, 0, 8)));
+		genData.paths = new List<Tunnel> { new Tunnel { coords = Enumerable.Range(3, 23).Select(x => new MathUtils.Pointi(x, 3)).ToList() } };
+		var grid = new Grid();
+
+		Assert.True(grid.FromData(genData));
+		var roomB = genData.rooms[1];
+		Assert.Equal(2, genData.paths.Count);
+		Assert.Same(roomB, grid.GetCell(3 + 3, genData.paths[0].coords.Last().x + 3).room);
+		Assert.Same(roomB, grid.GetCell(3 + 3, genData.paths[1].coords.First().x + 3).room);
+		Assert.Equal(2, roomB.doors.Count);
+	}
 }

@@ -651,9 +651,9 @@ public class Grid
                 Room room = visitedRooms.ElementAt(j);
                 int start   = -1;
                 int end     = -1;
-                if (cells.SkipWhile(c => start++ < length && (c == null || c.room != room)).TakeWhile(c => end++ < length && c != null && c.room == room).Any())
+                if (cells.SkipWhile(c => start++ < length && (c == null || c.room != room)).TakeWhile(c => end++ < length && c != null && c.room == room).Count() > 0)
                 {
-                    int mid = start + (end - start) / 2;
+                    int mid = start + end / 2;
                     genData.paths.Add(new Tunnel { coords = tunnel.coords.GetRange(mid, tunnel.coords.Count - mid) });
                     tunnel.coords.RemoveRange(mid, tunnel.coords.Count - mid);
                 }
