@@ -351,4 +351,29 @@ public class DungeonContentTests
 			}
 		}
 	}
+
+	// A door with no door beside it (here a cage door set on a floor cell of the first room) opens as a unit enters its
+	// cell and closes as it leaves; locked with the unit in it, it shuts; unlocked, it opens for the unit again.
+	[Fact]
+	public void ADoorWithoutAPartnerClosesLocksAndUnlocks()
+	{
+		var hero = Play.Hero().gameObject;
+		var cell = Play.At(19, 7);
+		var door = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Special/door_cageA_pre"), cell.ToWorld(), Quaternion.identity).GetComponent<DoorBehaviour>();
+		cell.Reserve(hero, 1);
+		cell.Enter();
+		Assert.True(door.open);
+		cell.Free(hero);
+		cell.Leave();
+		Assert.False(door.open);
+
+		cell.Reserve(hero, 1);
+		cell.Enter();
+		door.Lock(cell);
+		Assert.True(door.Locked);
+		Assert.False(door.open);
+		door.Unlock(cell);
+		Assert.False(door.Locked);
+		Assert.True(door.open);
+	}
 }

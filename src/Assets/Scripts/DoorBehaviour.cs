@@ -114,8 +114,10 @@ public class DoorBehaviour : MonoBehaviour, Originator<IDoorData> {
 
 		if (obj.Owner == lockcell) {
 			Cell neighbor = Room.TryGetNeighborDoor (lockcell);
-			DoorBehaviour neighed = neighbor.gameObject.GetComponent<DoorBehaviour> ();
-			neighed.Lock (lockcell);
+			if (neighbor != null && neighbor.gameObject != null) {
+				DoorBehaviour neighed = neighbor.gameObject.GetComponent<DoorBehaviour> ();
+				neighed.Lock (lockcell);
+			}
 		}
 
 		if (lockcell.Reserver != default(GameObject)) {
@@ -134,8 +136,10 @@ public class DoorBehaviour : MonoBehaviour, Originator<IDoorData> {
 
 		if (obj.Owner == unlockCell) {
 			Cell neighbor = Room.TryGetNeighborDoor (unlockCell);
-			DoorBehaviour neighed = neighbor.gameObject.GetComponent<DoorBehaviour> ();
-			neighed.Unlock (unlockCell);
+			if (neighbor != null && neighbor.gameObject != null) {
+				DoorBehaviour neighed = neighbor.gameObject.GetComponent<DoorBehaviour> ();
+				neighed.Unlock (unlockCell);
+			}
 		}
 
 		if (unlockCell.Reserver != default(GameObject)) {
@@ -148,7 +152,7 @@ public class DoorBehaviour : MonoBehaviour, Originator<IDoorData> {
 		if (!open) return;
 
 		Cell neighbor = Room.TryGetNeighborDoor (obj.Owner);
-		if (neighbor.Reserver == default(GameObject)) {
+		if (neighbor == null || neighbor.Reserver == default(GameObject)) {
 			Close (true);
 
 			if (neighbor != null && neighbor.gameObject != null) {
