@@ -85,6 +85,20 @@ public class DungeonContentTests
 		return c.GetComponent<UsableObject>();
 	}
 
+	// What the game logs while that runs.
+	static string Logged(System.Action run)
+	{
+		var log = new StringWriter();
+		var old = Console.Out;
+		Console.SetOut(log);
+		try {
+			run();
+		} finally {
+			Console.SetOut(old);
+		}
+		return log.ToString();
+	}
+
 	// D1: level 3 holds the champion room of Rooms.asset and the trap room that pre_rooms asks from Instance_cnf; tunnels
 	// enter a pre-made room only through the doors of its features, and every such door got its door.
 	[Fact]
@@ -375,5 +389,20 @@ public class DungeonContentTests
 		door.Unlock(cell);
 		Assert.False(door.Locked);
 		Assert.True(door.open);
+	}
+
+	// D6: a boss room whose boss is gone (as in a saved level where the dragon died) lets the hero walk in, with no drop.
+	[Fact]
+	public void BossRoomWithoutItsBossLetsTheHeroIn()
+	{
+		var hero = Camp.Hero();
+		var boss = new GameObject("boss room");
+		boss.transform.position = Play.At(6, 9).ToWorld();
+		boss.AddComponent<BossRoomBehaviour>();
+		Engine.Run(1f);
+
+		string log = Logged(() => { Camp.WalkToTheHoleRoom(); Play.Tap(Play.At(6, 9), 3f); });
+		Assert.Same(Play.At(6, 9).room, Play.CellOf(hero).room);
+		Assert.DoesNotContain("Exception", log);
 	}
 }

@@ -142,6 +142,8 @@ public class BossRoomBehaviour : MonoBehaviour
 
     IEnumerator EnterRoom()
     {
+        if (boss == null) { yield break; }
+
         CameraMovementDungeon camera = Camera.main.GetComponent<CameraMovementDungeon>();
         if (camera != null)
         {
