@@ -405,4 +405,19 @@ public class DungeonContentTests
 		Assert.Same(Play.At(6, 9).room, Play.CellOf(hero).room);
 		Assert.DoesNotContain("Exception", log);
 	}
+
+	// D5: the camera focuses on a vase that is destroyed before the focus ends: the camera stays where it got to.
+	[Fact]
+	public void CameraFocusOnAnObjectThatGoesStops()
+	{
+		Play.Hero();
+		var camera = Camera.main.GetComponent<CameraMovementDungeon>();
+		var vase = Play.All<BreakableBehaviour>().First().gameObject;
+		camera.Focus(vase.transform, Vector2.zero, 0.25f);
+		Engine.Run(0.1f);
+		UnityEngine.Object.Destroy(vase);
+
+		string log = Logged(() => Engine.Run(1f));
+		Assert.DoesNotContain("Exception", log);
+	}
 }

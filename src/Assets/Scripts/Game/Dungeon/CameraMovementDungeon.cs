@@ -270,6 +270,7 @@ public class CameraMovementDungeon : MonoBehaviour {
         }
 
         // snap to the final position
+        if (target == null) { yield break; }
         float scale2 = camera.orthographicSize * camera.aspect;
         Vector3 worldOffset2 = scale2 * (transform.localRotation * (Vector3)offset);
         Vector3 position2 = target.transform.position + cameraOffset + worldOffset2;
