@@ -420,4 +420,27 @@ public class DungeonContentTests
 		string log = Logged(() => Engine.Run(1f));
 		Assert.DoesNotContain("Exception", log);
 	}
+
+	// J13: a moving blade set to run west (its cells lie the other way round) sweeps to and fro between its end cells.
+	[Fact]
+	public void BladeRunningWestSweepsBetweenItsEnds()
+	{
+		Play.Hero();
+		var cell = Play.At(18, 5);
+		var prefab = Resources.Load<GameObject>("Prefabs/Traps/bladeA__trap");
+		var trap = UnityEngine.Object.Instantiate(prefab, cell.ToWorld(), Quaternion.identity);
+		trap.GetComponent<MovingBladeTrapBehaviour>().direction = NeighborMask.West;
+		trap.GetComponent<InteractiveObject>().AddToWorld(cell.ToWorld(), true);
+		DataStore.Factory.CreateTrapFromData(trap, DataStore.Factory.CreateTrap(prefab));
+		var blade = trap.transform.GetChild(trap.transform.childCount - 1);
+
+		var xs = new List<float>();
+		for (int i = 0; i < 120; i++) {
+			Engine.Step();
+			xs.Add(blade.position.x);
+		}
+		Assert.Equal(cell.ToWorld().x - 1f, xs.Min(), 2);
+		Assert.Equal(cell.ToWorld().x + 1f, xs.Max(), 2);
+		Assert.All(xs.Skip(1).Zip(xs), p => Assert.True(Math.Abs(p.First - p.Second) < 0.5f));
+	}
 }

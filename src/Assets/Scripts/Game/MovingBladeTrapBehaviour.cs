@@ -93,14 +93,14 @@ public class MovingBladeTrapBehaviour : MonoBehaviour
         float min = minPosition.x + minPosition.z;
         float max = maxPosition.x + maxPosition.z;
         float n = (t - min) / (max - min);
-        float dt = bladeDir.x + bladeDir.z;
+        float dt = (bladeDir.x + bladeDir.z) / (max - min);
         if((n >= 1f && dt > 0f) || (n <= 0f && dt < 0f)) {
             bladeDir *= -1f;
         }
 
         position += bladeDir * bladeSpeed * Time.deltaTime;
-        position.x = Mathf.Clamp(position.x, minPosition.x, maxPosition.x);
-        position.z = Mathf.Clamp(position.z, minPosition.z, maxPosition.z);
+        position.x = Mathf.Clamp(position.x, Mathf.Min(minPosition.x, maxPosition.x), Mathf.Max(minPosition.x, maxPosition.x));
+        position.z = Mathf.Clamp(position.z, Mathf.Min(minPosition.z, maxPosition.z), Mathf.Max(minPosition.z, maxPosition.z));
         bladeTr.position = position;
  
         foreach(Character ch in Dungeon.active.Characters) {
