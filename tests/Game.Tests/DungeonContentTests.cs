@@ -443,4 +443,25 @@ public class DungeonContentTests
 		Assert.Equal(cell.ToWorld().x + 1f, xs.Max(), 2);
 		Assert.All(xs.Skip(1).Zip(xs), p => Assert.True(Math.Abs(p.First - p.Second) < 0.5f));
 	}
+
+	// J13: a wall frog fires down the column of the hero, four cells off; its bullet, still flying when the frog's
+	// interval (here half a second) ends, flies on and hits him.
+	[Fact]
+	public void WallFrogBulletFliesOnPastItsInterval()
+	{
+		var hero = Play.Hero();
+		var wall = Play.At(16, 3);
+		Assert.True(wall.IsType(global::Cell.Type.Wall));
+		var prefab = Resources.Load<GameObject>("Prefabs/Traps/wall_frog__trap");
+		var trap = UnityEngine.Object.Instantiate(prefab, wall.ToWorld(), Quaternion.identity);
+		trap.SetActive(false);	// as in its room before the room shows
+		trap.GetComponent<WallFrogBehaviour>().bulletInterval = 0.5f;
+		trap.GetComponent<InteractiveObject>().AddToWorld(wall.ToWorld(), true);
+		DataStore.Factory.CreateTrapFromData(trap, DataStore.Factory.CreateTrap(prefab));
+		trap.SetActive(true);
+		float hitpoints = hero.hitpoints;
+
+		Engine.Run(2f);
+		Assert.True(hero.hitpoints < hitpoints);
+	}
 }

@@ -32,6 +32,7 @@ public class WallFrogBehaviour : MonoBehaviour, Originator<ITrapData>
 
     private bool active;
     private GameObject bullet;
+    private GameObject firedBullet;
     private GameObject wall;
     private Cell wallCell;
 
@@ -120,6 +121,7 @@ public class WallFrogBehaviour : MonoBehaviour, Originator<ITrapData>
         {
             DestroyBullet(bullet);
         }
+        DestroyBullet(firedBullet);
     }
 
     public void Fire()
@@ -166,7 +168,9 @@ public class WallFrogBehaviour : MonoBehaviour, Originator<ITrapData>
 
         // Move the bullet
         MasterAudio.PlaySound3DAtVector3(AudioParameters.WallFrogShoot, transform.position);
-        StartCoroutine(MoveBullet(bullet, wall.transform.forward));
+        firedBullet = bullet;
+        bullet = null;
+        StartCoroutine(MoveBullet(firedBullet, wall.transform.forward));
 
         // Next
         yield return new WaitForSeconds(bulletInterval);
