@@ -464,4 +464,20 @@ public class DungeonContentTests
 		Engine.Run(2f);
 		Assert.True(hero.hitpoints < hitpoints);
 	}
+
+	// J13: a combine's blade (held still) hits the hero 0.2 from its edge, inside its radius of 0.25, and not 0.4 from it.
+	[Fact]
+	public void CombineHitsWithinItsRadius()
+	{
+		var hero = Play.Hero();
+		var trap = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Traps/trap_bladeB_GRP"), hero.transform.position + new Vector3(0.4f, 0f, -0.75f), Quaternion.identity);
+		trap.GetComponent<Rotate>().speed = 0f;
+		float hitpoints = hero.hitpoints;
+		Engine.Run(1f);
+		Assert.Equal(hitpoints, hero.hitpoints);
+
+		trap.transform.position = hero.transform.position + new Vector3(0.2f, 0f, -0.75f);
+		Engine.Run(1f);
+		Assert.True(hero.hitpoints < hitpoints);
+	}
 }

@@ -65,7 +65,7 @@ public class CombineBehaviour : MonoBehaviour, Originator<ITrapData>
 			Vector2 p2 = new Vector2(end.x, end.z);
 			Vector2 p3 = new Vector2(centerPos.x, centerPos.z);
 
-			if (Utils.SqDistPointSegment(p1, p2, p3) < this.radius)
+			if (Utils.SqDistPointSegment(p1, p2, p3) < this.radius * this.radius)
 			{
 				StartCoroutine(DamageCharacter(character));
 			}
