@@ -84,4 +84,21 @@ public class DungeonGeneratorTests
 		Assert.Same(roomB, grid.GetCell(3 + 3, genData.paths[1].coords.First().x + 3).room);
 		Assert.Equal(2, roomB.doors.Count);
 	}
+
+	// J5: the edge band of a floor whose room lies off the origin runs along that room's bottom and right sides.
+	[Fact]
+	public void FloorEdgeRunsAlongTheRoomsBottomAndRight()
+	{
+		var fm = new GameObject("floor maker").AddComponent<FloorMaker>();
+		fm.rng = new PseudoRandom(7);
+		fm.minSplotches = fm.maxSplotches = 0;
+		fm.splotchMaterials = new List<FloorMaker.SplotchMaterial> { new FloorMaker.SplotchMaterial { type = Splotch.Type.Base }, new FloorMaker.SplotchMaterial { type = Splotch.Type.Edge } };
+		var floor = new GameObject("floor");
+		fm.CreateFloorGameObject(floor, new[] { new Rect(0f, 10f, 8f, 8f), new Rect(0.5f, 10.5f, 7f, 7f) }, true);
+
+		var edge = floor.GetComponent<MeshFilter>().mesh.vertices.Where(v => v.y > -0.04f).ToList();	// the base lies at -0.045
+		float width = fm.maxWidth + fm.maxWidth2;
+		Assert.Contains(edge, v => v.x < 1f);
+		Assert.All(edge, v => Assert.True(v.z <= 10f + width || v.x >= 8f - width));
+	}
 }

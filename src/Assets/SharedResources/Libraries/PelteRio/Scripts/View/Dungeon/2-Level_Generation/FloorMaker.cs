@@ -443,7 +443,7 @@ public class FloorMaker : MonoBehaviour
             float x1 = rect.xMin + theta * up + rng.NextFloat(-tolerance, tolerance);
             x1 = Mathf.Clamp(x1, rect.xMin, rect.xMax);
 
-            float radius = rng.NextFloat(minWidth, maxWidth);
+            float radius = rect.yMin + rng.NextFloat(minWidth, maxWidth);
             radius = Mathf.Min(radius, yMax);
             subjectIn.Add(new IntPoint(x1 * multiplier, radius * multiplier));
 
