@@ -412,19 +412,20 @@ public class Dungeon : MonoBehaviour
 			return;
 
 		IList<LTGameObject> loots = query(lootTable);
+		if (cacheThrown)
+		{
+			if (_throwCache == null)
+				_throwCache = new List<LTGameObject>();
+			else
+				_throwCache.Clear();
+		}
 		foreach (var loot in loots)
 		{
 			if (loot.name == "null")
 				continue;
 
 			if (cacheThrown)
-			{
-				if (_throwCache == null)
-					_throwCache = new List<LTGameObject>();
-				else
-					_throwCache.Clear();
 				_throwCache.Add(loot);
-			}
 
 			GameObject go;
 			active.CreateItem(loot, out go);

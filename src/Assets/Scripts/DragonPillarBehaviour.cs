@@ -79,7 +79,7 @@ public class DragonPillarBehaviour : MonoBehaviour, IBreakable {
 
 	public void ShakePillar(bool dragonHit = false) {
 
-		if (destroyed)
+		if (destroyed || shaking)
 			return;
 
 		StartCoroutine (ShakePillar (shakeDuration, shakePostDelay, dragonHit));

@@ -28,16 +28,20 @@ public class ManalampBehaviour : MonoBehaviour {
 	void OnEnable () {
 		obj.OnUse += OnUseListener;
 	}
+
+	void OnDisable () {
+		obj.OnUse -= OnUseListener;
+	}
     #endregion
 
     bool OnUseListener (InteractiveObject obj, GameObject user) {
         if(used) return false;
         Character ch = user.GetComponent<Character>();
         if(ch != null && ch.mana < ch.manaMax) {
-            ch.ReplenishMana(10f);
+            ch.ReplenishMana(manaReserve);
         }
 
-        if(manaTrailPrefab != null) {
+        if(manaTrailPrefab != null && ch != null) {
             StartCoroutine(ManaTrail(ch.gameObject));
         }
 

@@ -143,7 +143,7 @@ public class ProximityTrapBehaviour : MonoBehaviour, DataStore.Originator<DataSt
 		yield return null;
 		while (!activated)
 		{
-			MasterAudio.PlaySound3DAtVector3 (AudioParameters.BeepA, transform.position);
+			MasterAudio.PlaySound3DAtVector3 (normalBeep, transform.position);
 			yield return new WaitForSeconds (normalBeepDelay);
 		}
 	}
@@ -152,7 +152,7 @@ public class ProximityTrapBehaviour : MonoBehaviour, DataStore.Originator<DataSt
 	{
 		while (activated && !deleted)
 		{
-			MasterAudio.PlaySound3DAtVector3 (AudioParameters.BeepB, transform.position);
+			MasterAudio.PlaySound3DAtVector3 (activeBeep, transform.position);
 			yield return new WaitForSeconds (activeBeepDelay);
 		}
 	}

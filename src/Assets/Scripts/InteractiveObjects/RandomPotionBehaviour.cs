@@ -61,7 +61,7 @@ public class RandomPotionBehaviour : MonoBehaviour
 			obj.OnUseWith += new InteractiveObject.OnDropHandler (OnUseWithListener);
 		}
 
-		positive = new List<Modifier> () { new RegenModifier (regenRate, regenAmount, regenDuration, RegenType.Health), new RegenModifier (regenRate, regenAmount, regenDuration, RegenType.Health), new XPBoostModifier () { 
+		positive = new List<Modifier> () { new RegenModifier (regenRate, regenAmount, regenDuration, RegenType.Health), new RegenModifier (regenRate, regenAmount, regenDuration, RegenType.Mana), new XPBoostModifier () { 
 				value = xpBoost, 
 				message = I2.Loc.ScriptLocalization.phrases.xp_boost, 
 				effectPrefab = gainXpEffect 

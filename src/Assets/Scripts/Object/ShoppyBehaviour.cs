@@ -148,7 +148,7 @@ DataStore.Originator<DataStore2.IResourceData> {
     void CloseShop() {
         if (shopKeeper != null) {
             if (puffEffectPrefab != null) {
-                Instantiate(puffEffectPrefab, shopKeeper.transform.position + shopKeeperOffset, transform.rotation);
+                Instantiate(puffEffectPrefab, shopKeeper.transform.position + puffEffectOffset, transform.rotation);
             }
             Destroy(shopKeeper);
         }

@@ -59,7 +59,7 @@ public class InteractiveObject : UsableObject, Originator<IItemData>
 
     void OnEnable()
     {
-        if (usable) Dungeon.active.SetInteractiveActive(this, true);
+        if (usable && Dungeon.active != null) Dungeon.active.SetInteractiveActive(this, true);
     }
 
     void OnDisable()

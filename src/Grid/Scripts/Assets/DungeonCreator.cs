@@ -188,7 +188,7 @@ public class DungeonCreator : MonoBehaviour
             for (int i = dvData.minRoomSize; i <= dvData.maxRoomSize; i++) {
                 float value = Mathf.Max(0f, roomWidthPdf.Evaluate((float)i/(float)dvData.maxRoomSize));
                 dvData.roomWidthPdf.Add(new LTValue<int>(i, value));
-                dvData.roomHeightPdf.Add(new LTValue<int>(i, value));
+                dvData.roomHeightPdf.Add(new LTValue<int>(i, Mathf.Max(0f, roomHeightPdf.Evaluate((float)i/(float)dvData.maxRoomSize))));
             }
         }
 
@@ -1852,7 +1852,7 @@ public class DungeonCreator : MonoBehaviour
         yield return new WaitForSeconds(1.0f);
 
         bool closePopup = false;
-        Vector3 worldPos = Camera.main.WorldToScreenPoint(shopkeeper.transform.position);
+        Vector3 worldPos = shopkeeper.transform.position;
         Cell dCell = sCell.GetNeighbor(NeighborMask.West);
         if (dCell != null) {
             worldPos = dCell.ToWorld();

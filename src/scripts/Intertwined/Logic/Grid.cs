@@ -354,7 +354,7 @@ public class Grid
             Cell current = q.Dequeue();
             visited.Add(current);
 
-            if (visited.Count > N)
+            if (visited.Count >= N)
             {
                 return visited;
             }

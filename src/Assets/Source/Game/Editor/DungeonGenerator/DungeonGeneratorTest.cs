@@ -178,7 +178,7 @@ public class DungeonGeneratorTest : MonoBehaviour
 		{
 			DungeonGenerator.GenerateTunnels(this.dvData, this.genData);
 		}
-		if (Input.GetKeyDown(KeyCode.T))
+		if (Input.GetKeyDown(KeyCode.T) && this.genData != null && this.genData.paths != null)
 		{
 			this.tunnelIdx = (this.tunnelIdx + 1) % (this.genData.paths.Count + 1);
 		}
