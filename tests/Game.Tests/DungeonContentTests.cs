@@ -85,6 +85,20 @@ public class DungeonContentTests
 		return c.GetComponent<UsableObject>();
 	}
 
+	// What the game logs while that runs.
+	static string Logged(System.Action run)
+	{
+		var log = new StringWriter();
+		var old = Console.Out;
+		Console.SetOut(log);
+		try {
+			run();
+		} finally {
+			Console.SetOut(old);
+		}
+		return log.ToString();
+	}
+
 	// D1: level 3 holds the champion room of Rooms.asset and the trap room that pre_rooms asks from Instance_cnf; tunnels
 	// enter a pre-made room only through the doors of its features, and every such door got its door.
 	[Fact]
@@ -350,5 +364,120 @@ public class DungeonContentTests
 				Assert.True(dd.goldCount > golds);
 			}
 		}
+	}
+
+	// A door with no door beside it (here a cage door set on a floor cell of the first room) opens as a unit enters its
+	// cell and closes as it leaves; locked with the unit in it, it shuts; unlocked, it opens for the unit again.
+	[Fact]
+	public void ADoorWithoutAPartnerClosesLocksAndUnlocks()
+	{
+		var hero = Play.Hero().gameObject;
+		var cell = Play.At(19, 7);
+		var door = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Special/door_cageA_pre"), cell.ToWorld(), Quaternion.identity).GetComponent<DoorBehaviour>();
+		cell.Reserve(hero, 1);
+		cell.Enter();
+		Assert.True(door.open);
+		cell.Free(hero);
+		cell.Leave();
+		Assert.False(door.open);
+
+		cell.Reserve(hero, 1);
+		cell.Enter();
+		door.Lock(cell);
+		Assert.True(door.Locked);
+		Assert.False(door.open);
+		door.Unlock(cell);
+		Assert.False(door.Locked);
+		Assert.True(door.open);
+	}
+
+	// D6: a boss room whose boss is gone (as in a saved level where the dragon died) lets the hero walk in, with no drop.
+	[Fact]
+	public void BossRoomWithoutItsBossLetsTheHeroIn()
+	{
+		var hero = Camp.Hero();
+		var boss = new GameObject("boss room");
+		boss.transform.position = Play.At(6, 9).ToWorld();
+		boss.AddComponent<BossRoomBehaviour>();
+		Engine.Run(1f);
+
+		string log = Logged(() => { Camp.WalkToTheHoleRoom(); Play.Tap(Play.At(6, 9), 3f); });
+		Assert.Same(Play.At(6, 9).room, Play.CellOf(hero).room);
+		Assert.DoesNotContain("Exception", log);
+	}
+
+	// D5: the camera focuses on a vase that is destroyed before the focus ends: the camera stays where it got to.
+	[Fact]
+	public void CameraFocusOnAnObjectThatGoesStops()
+	{
+		Play.Hero();
+		var camera = Camera.main.GetComponent<CameraMovementDungeon>();
+		var vase = Play.All<BreakableBehaviour>().First().gameObject;
+		camera.Focus(vase.transform, Vector2.zero, 0.25f);
+		Engine.Run(0.1f);
+		UnityEngine.Object.Destroy(vase);
+
+		string log = Logged(() => Engine.Run(1f));
+		Assert.DoesNotContain("Exception", log);
+	}
+
+	// J13: a moving blade set to run west (its cells lie the other way round) sweeps to and fro between its end cells.
+	[Fact]
+	public void BladeRunningWestSweepsBetweenItsEnds()
+	{
+		Play.Hero();
+		var cell = Play.At(18, 5);
+		var prefab = Resources.Load<GameObject>("Prefabs/Traps/bladeA__trap");
+		var trap = UnityEngine.Object.Instantiate(prefab, cell.ToWorld(), Quaternion.identity);
+		trap.GetComponent<MovingBladeTrapBehaviour>().direction = NeighborMask.West;
+		trap.GetComponent<InteractiveObject>().AddToWorld(cell.ToWorld(), true);
+		DataStore.Factory.CreateTrapFromData(trap, DataStore.Factory.CreateTrap(prefab));
+		var blade = trap.transform.GetChild(trap.transform.childCount - 1);
+
+		var xs = new List<float>();
+		for (int i = 0; i < 120; i++) {
+			Engine.Step();
+			xs.Add(blade.position.x);
+		}
+		Assert.Equal(cell.ToWorld().x - 1f, xs.Min(), 2);
+		Assert.Equal(cell.ToWorld().x + 1f, xs.Max(), 2);
+		Assert.All(xs.Skip(1).Zip(xs), p => Assert.True(Math.Abs(p.First - p.Second) < 0.5f));
+	}
+
+	// J13: a wall frog fires down the column of the hero, four cells off; its bullet, still flying when the frog's
+	// interval (here half a second) ends, flies on and hits him.
+	[Fact]
+	public void WallFrogBulletFliesOnPastItsInterval()
+	{
+		var hero = Play.Hero();
+		var wall = Play.At(16, 3);
+		Assert.True(wall.IsType(global::Cell.Type.Wall));
+		var prefab = Resources.Load<GameObject>("Prefabs/Traps/wall_frog__trap");
+		var trap = UnityEngine.Object.Instantiate(prefab, wall.ToWorld(), Quaternion.identity);
+		trap.SetActive(false);	// as in its room before the room shows
+		trap.GetComponent<WallFrogBehaviour>().bulletInterval = 0.5f;
+		trap.GetComponent<InteractiveObject>().AddToWorld(wall.ToWorld(), true);
+		DataStore.Factory.CreateTrapFromData(trap, DataStore.Factory.CreateTrap(prefab));
+		trap.SetActive(true);
+		float hitpoints = hero.hitpoints;
+
+		Engine.Run(2f);
+		Assert.True(hero.hitpoints < hitpoints);
+	}
+
+	// J13: a combine's blade (held still) hits the hero 0.2 from its edge, inside its radius of 0.25, and not 0.4 from it.
+	[Fact]
+	public void CombineHitsWithinItsRadius()
+	{
+		var hero = Play.Hero();
+		var trap = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Traps/trap_bladeB_GRP"), hero.transform.position + new Vector3(0.4f, 0f, -0.75f), Quaternion.identity);
+		trap.GetComponent<Rotate>().speed = 0f;
+		float hitpoints = hero.hitpoints;
+		Engine.Run(1f);
+		Assert.Equal(hitpoints, hero.hitpoints);
+
+		trap.transform.position = hero.transform.position + new Vector3(0.2f, 0f, -0.75f);
+		Engine.Run(1f);
+		Assert.True(hero.hitpoints < hitpoints);
 	}
 }
