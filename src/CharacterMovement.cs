@@ -569,7 +569,7 @@ public class CharacterMovement2 : MonoBehaviour
     /// </summary>
     public void SetPath(List<NodePosition> p)
     {
-        if (p.Count < 1)
+        if (p.Count < 2)
         {
             Debug.LogWarning("Got degenerate path");
             return ;

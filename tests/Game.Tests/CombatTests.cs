@@ -288,6 +288,21 @@ public class CombatTests
 		Assert.Contains("MISS", Labels());
 	}
 
+	// Rules: an enemy whose skills are all cooling down stays in combat range while the hero is within reach of its
+	// longest skill (a fister's blast, 3), not only of its shortest (the spin, 1.2).
+	[Fact]
+	public void WithNoSkillReadyTheLongestSkillsReachIsTheCombatRange()
+	{
+		var hero = Play.Hero();
+		var go = Play.Find<DungeonCreator>().CreateEnemy(Resources.Load<GameObject>("Prefabs/Enemies/fisterB__setA_001_rig_pre"), Play.At(18, 7));
+		var combat = go.GetComponent<CombatBehaviour>();
+		foreach (var skill in combat.skills)
+			skill.Use();
+		Assert.DoesNotContain(combat.skills, s => s.CanUse(int.MaxValue));
+
+		Assert.True(combat.TargetInCombatRange(hero.gameObject));
+	}
+
 	[Fact]
 	public void XpFollowsTheCurveLevelsUpWithToastEffectAndLootAndStopsAtTheCap()
 	{

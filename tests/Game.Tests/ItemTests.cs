@@ -226,6 +226,8 @@ public class ItemTests
 		Play.Tap(Play.CellOf(hero), 0.5f);
 		Assert.True(hero.Is(Character.State.Haste));
 		Assert.True(hero.GetSpeed() > speed);
+		hero.RemoveState(Character.State.Uber); // a state change that leaves the haste alone (as an exit makes) keeps it
+		Assert.True(hero.Is(Character.State.Haste));
 
 		Press("consu_bottleG");
 		Play.Tap(Play.CellOf(hero), 0.5f);
@@ -339,6 +341,44 @@ public class ItemTests
 		Assert.Null(Slot("helmetA"));
 		Assert.Equal(armor - 1, hero.GetAttributes().armor);
 		Assert.Contains(Play.All<TMPro.TextMeshProUGUI>(), t => t.text == "Helmet destroyed!");
+	}
+
+	// Rules: refreshing equipped gear without a mesh (a helmet) keeps the weapon's element and has no transform to put an
+	// elemental effect on.
+	[Fact]
+	public void RefreshingAHelmetKeepsTheWeaponsElement()
+	{
+		hero = Hero();
+		var loadout = hero.GetComponent<CharacterLoadout>();
+		Pick("helmetA");
+		Pick("swordA");
+		Pick("stoneFireA");
+		Press("helmetA");
+		Press("swordA");
+		Press("stoneFireA");
+		Press("swordA");
+		Assert.Equal(DamageType.Fire, hero.damageType);
+		var helmet = loadout.GetEquipment(EquipmentType.Helmet);
+		loadout.equipmentEffects.Add(new CharacterLoadout.EquipmentEffect { equipmentType = EquipmentType.Helmet, elemetalType = helmet.elementalType, prefab = new GameObject("glow") });
+
+		Assert.Null(loadout.GetEquipmentTransform(EquipmentType.Helmet));
+		loadout.RefreshEquipment(helmet);
+
+		Assert.Equal(DamageType.Fire, hero.damageType);
+	}
+
+	// Rules: an object is used with an item when any of its handlers uses it; item data made without arguments holds values.
+	[Fact]
+	public void UseWithItemCountsEveryHandlerAndItemDataHoldsValues()
+	{
+		var obj = new GameObject("target").AddComponent<UsableObject>();
+		obj.OnUseWithItem += (o, i) => true;
+		obj.OnUseWithItem += (o, i) => false;
+		Assert.True(obj.UseWithItem(null));
+
+		DataStore2.IItemData data = new LocalDataStore.LocalItemData();
+		data.durability = 3;
+		Assert.Equal(3, data.durability);
 	}
 
 	// Rules: the bar holds as many kinds as the backpack's capacity (a kind of consumable stacks), the rest is thrown

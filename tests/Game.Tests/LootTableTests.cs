@@ -30,4 +30,13 @@ public class LootTableTests
 		Assert.Equal(1, drawn.Count(n => n == "once"));
 		Assert.InRange(drawn.Count(n => n == "always"), 2, 3);
 	}
+
+	[Fact]
+	public void QueryCostKeepsMinimumCountsThatPassTheCount()
+	{
+		var gold = new LTGameObject { name = "gold", minCount = 3, cost = 1 };
+		var table = new LootTable<LTGameObject>(new[] { gold }, new PseudoRandom(7));
+
+		Assert.Equal(3, table.QueryCost(10, 2).Count);
+	}
 }

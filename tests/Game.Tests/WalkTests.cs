@@ -62,6 +62,40 @@ public class WalkTests
 		Assert.True(behind.gameObject.activeInHierarchy);
 	}
 
+	// A trigger action (the hero's use of an object) triggers its cell after its delay, however often it is performed.
+	[Fact]
+	public void ATriggerActionTriggersAfterItsDelayEachTime()
+	{
+		var hero = Play.Hero();
+		var cell = Play.CellOf(Play.All<DoorBehaviour>().First(d => Play.CellOf(d).room == Play.CellOf(hero).room));
+		var times = new List<float>();
+		cell.OnTrigger += u => { times.Add(Time.time); return false; };
+		var action = new TriggerAction { actor = hero.gameObject, target = cell, delay = 0.5f, effectDelay = 0.2f, duration = 1f };
+		action.Init();
+
+		for (int i = 0; i < 2; i++) {
+			float start = Time.time;
+			hero.StartCoroutine(action.Perform());
+			Engine.Run(1.5f);
+			Assert.Equal(0.5f, times[i] - start, 1);
+		}
+	}
+
+	// A path of only the cell the hero stands on leaves him there.
+	[Fact]
+	public void APathOfOneCellLeavesTheHeroWhereHeIs()
+	{
+		var hero = Play.Hero();
+		var cell = Play.CellOf(hero);
+		var movement = hero.GetComponent<CharacterMovement2>();
+
+		movement.SetPath(new List<NodePosition> { new NodePosition(cell.Col, cell.Row) });
+		Engine.Run(1f);
+
+		Assert.Same(cell, Play.CellOf(hero));
+		Assert.False(movement.IsMoving);
+	}
+
 	[Fact]
 	public void DragPansAndScrollZoomsTheCamera()
 	{

@@ -256,10 +256,12 @@ public class CharacterLoadout : MonoBehaviour {
 
         if (equipped) {
             character.AddEffect(equip.GetEffect());
-            character.damageType = equip.elementalType;
+            if (equip.equipmentType == EquipmentType.Weapon) {
+                character.damageType = equip.elementalType;
+            }
             if (slot.equipment == equip) {
                 var effectPrefab = GetEffectPrefab(equip.equipmentType, equip.elementalType);
-                if (effectPrefab != null) {
+                if (effectPrefab != null && slot.mesh != null) {
                     var mesh = slot.mesh.transform;
                     slot.effect = GameObject.Instantiate(effectPrefab, mesh.position, mesh.rotation);
                     slot.effect.transform.parent = mesh;
@@ -415,7 +417,7 @@ public class CharacterLoadout : MonoBehaviour {
 
     public Transform GetEquipmentTransform(EquipmentType type) {
         var slot = GetEquipmentSlot(type);
-        if (slot != null) {
+        if (slot != null && slot.mesh != null) {
             return slot.mesh.transform;
         }
         return null;

@@ -76,6 +76,11 @@ public class LootTable<T> : LTObject where T : LTObject
             }
         }
 
+        if (count <= 0)
+        {
+            return result;
+        }
+
         float commulative = 0;
         List<KeyValuePair<T, int>> indices = new List<KeyValuePair<T, int>>(count);
 

@@ -31,14 +31,14 @@ public class TriggerAction : AnimationAction
 
         if (effectDelay < delay && effectDelay > 0f) yield return new WaitForSeconds(effectDelay);
 
-        delay -= effectDelay;
+        float wait = effectDelay < delay && effectDelay > 0f ? delay - effectDelay : delay;
         GameObject effect = null;
         if (effectPrefab != null)
         {
             effect = GameObject.Instantiate(effectPrefab, actor.transform.position, actor.transform.rotation);
             effect.transform.parent = actor.transform;
         }
-        yield return new WaitForSeconds(delay);
+        yield return new WaitForSeconds(wait);
         if (target != null)
         {
             target.Trigger(actor);

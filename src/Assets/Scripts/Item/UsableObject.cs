@@ -49,7 +49,10 @@ public class UsableObject : MonoBehaviour
         bool result = false;
         if (OnUseWithItem != null)
         {
-            result = OnUseWithItem(this, item) || result;
+            foreach (OnUseWithItemHandler handler in OnUseWithItem.GetInvocationList())
+            {
+                result = handler(this, item) || result;
+            }
         }
         return result;
     }

@@ -93,12 +93,12 @@ public class CharacterBehaviour : UsableObject, DataStore.Originator<DataStore2.
 
             // breakable obstacles aren't usable with objects
             // breakable must be treated as a cell, and should be treated with combat action (breaking)
-            if (obj.GetComponent<BreakableObstacleBehaviour>()) return false;
+            if (obj != null && obj.GetComponent<BreakableObstacleBehaviour>()) return false;
 
             // traps use positional action, and once triggered go on cool-down, but they're still set
             // with this arrangement setting triggers leads to subsequent combat action if target is red
             // however setting a target with combat skill hold will not use trigger
-            if (obj.GetComponent<BearTrapBehaviour>() || obj.GetComponent<ProximityTrapBehaviour>()) {
+            if (obj != null && (obj.GetComponent<BearTrapBehaviour>() || obj.GetComponent<ProximityTrapBehaviour>())) {
                 target = new Target(target.position);
             }
         }

@@ -50,6 +50,8 @@ public static class SheetUtils
         float floorGoldWeight = .15f;
 
         float totalWeight = System.Math.Sign(breakableCount)*breakableWeight + System.Math.Sign(chestCount)*chestWeight + System.Math.Sign(bigChestCount)*bigChestWeight + System.Math.Sign(floorGoldCount)*floorGoldWeight;
+        if (totalWeight <= 0)
+            totalWeight = 1;
 
 
         breakableValue = Mathf.RoundToInt(goldBase*(breakableWeight/totalWeight))*System.Math.Sign(breakableCount);

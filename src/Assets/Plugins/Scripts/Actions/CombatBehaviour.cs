@@ -459,7 +459,7 @@ public class CombatBehaviour : ActionBehaviour
 		if (skills.Any(s =>	s.CanUse(character.mana) && s.InRange(transform.position, target)))
 			return true;
 		
-		Skill furthest = skills.MinBy(s => s.maxRange);
+		Skill furthest = skills.MaxBy(s => s.maxRange);
 
 		return furthest != null && furthest.InRange(transform.position, target);
 	}

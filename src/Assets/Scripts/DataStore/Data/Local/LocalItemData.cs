@@ -6,6 +6,8 @@ namespace LocalDataStore
     public struct LocalItemData : IItemData
     {
         public readonly ItemData _data;
+        public LocalItemData() : this(null) { }
+
         public LocalItemData(ItemData data = null)
         {
             if (data == null)

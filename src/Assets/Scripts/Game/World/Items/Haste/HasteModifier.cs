@@ -51,7 +51,7 @@ public class HasteModifier : Modifier {
     }
 
     public override Character.State GetSupportedStates() {
-        return Character.State.Slow;
+        return Character.State.Slow | Character.State.Haste;
     }
 
     public override void DeInit() {
