@@ -152,7 +152,7 @@ public class CharacterMovement2 : MonoBehaviour
             transform.position = Dungeon.active.grid.WorldToCell(transform.position).ToWorld();
         }
 
-        if (animator != null && isActiveAndEnabled)
+        if (animator != null && gameObject.activeInHierarchy)
         {
             animator.Set(AnimationParameters.WalkBool, false);
         }

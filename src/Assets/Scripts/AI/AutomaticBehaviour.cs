@@ -97,9 +97,11 @@ public class AutomaticBehaviour : MonoBehaviour
                     currentDecision.Init();
                 }
 
+                currentAction = action;
                 action.Init();
                 yield return StartCoroutine(action.Perform());
                 action.DeInit();
+                currentAction = null;
                 mode = Mode.Idling;
             }
         }

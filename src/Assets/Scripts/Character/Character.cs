@@ -326,6 +326,7 @@ public class Character : MonoBehaviour, DataStore.Originator<IHeroData>, DataSto
                              : 0;
         
         Dice.GetMinMax(damage, out min, out max);
+        min = min + skillDamageBonus;
         max = max + skillDamageBonus;
     }
 

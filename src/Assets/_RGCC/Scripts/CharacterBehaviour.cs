@@ -313,7 +313,7 @@ public class CharacterBehaviour : UsableObject, DataStore.Originator<DataStore2.
 
     void OnBlockCheckListener(Skill attack, ref Damage damage) {
         foreach (Skill skill in combat.FindUsableSkills(Skill.Aggression.Defensive, Skill.Type.Activated)) {
-            if (!combat.TargetInFront(attack.actor, skill.maxRange)) continue;
+            if (!combat.TargetInFront(attack.actor)) continue;
 
             var attr = character.GetAttributes();
             if (attr.blockChance > UnityEngine.Random.Range(0, 100)) {

@@ -479,7 +479,7 @@ public class CombatBehaviour : ActionBehaviour
 		var skills = FindUsableSkills(Skill.Aggression.Defensive);
 		foreach (var skill in skills)
 		{
-			if (!TargetInFront(attack.actor, skill.maxRange))
+			if (!TargetInFront(attack.actor))
 				continue;
 			
 			Attributes attr = character.GetAttributes();

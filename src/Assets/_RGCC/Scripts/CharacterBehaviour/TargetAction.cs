@@ -150,7 +150,7 @@ public class CombatAction : TargetAction {
     public override void Perform() {
         var attr = character.GetAttributes();
 
-        if (attr.criticalChance >= UnityEngine.Random.Range(1, 100) && combat.FindUsableSkill(Skill.Aggression.Offensive, Skill.Type.Critical) != null) {
+        if (attr.criticalChance >= UnityEngine.Random.Range(1, 101) && combat.FindUsableSkill(Skill.Aggression.Offensive, Skill.Type.Critical) != null) {
             combat.SingleAttack(target.asGameObject(), Skill.Aggression.Offensive, Skill.Type.Critical, true);
         } else {
             combat.SingleAttack(target.asGameObject(), Skill.Aggression.Offensive, Skill.Type.Default, false);
