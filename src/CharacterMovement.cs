@@ -152,7 +152,7 @@ public class CharacterMovement2 : MonoBehaviour
             transform.position = Dungeon.active.grid.WorldToCell(transform.position).ToWorld();
         }
 
-        if (animator != null && isActiveAndEnabled)
+        if (animator != null && gameObject.activeInHierarchy)
         {
             animator.Set(AnimationParameters.WalkBool, false);
         }
@@ -569,7 +569,7 @@ public class CharacterMovement2 : MonoBehaviour
     /// </summary>
     public void SetPath(List<NodePosition> p)
     {
-        if (p.Count < 1)
+        if (p.Count < 2)
         {
             Debug.LogWarning("Got degenerate path");
             return ;
