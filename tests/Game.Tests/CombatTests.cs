@@ -288,6 +288,31 @@ public class CombatTests
 		Assert.Contains("MISS", Labels());
 	}
 
+	// The rotating attack (swordD's critical) starts at the cell the hero faces and sweeps on clockwise from there.
+	[Fact]
+	public void TheRotatingAttackSweepsOnFromTheCellTheHeroFaces()
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		Equip(hero, "swordD__setA_001_geo_pre");
+		Add(hero, Attributes.Type.CriticalChance, 100);
+		Play.NoPanels();
+		Play.Tap(Play.At(17, 7), 2f);
+		var creator = Play.Find<DungeonCreator>();
+		var mushy = Resources.Load<GameObject>("Prefabs/Enemies/mushyB__setA_001_rig_pre");
+		var front = creator.CreateEnemy(mushy, Play.At(18, 7)).GetComponent<Character>();
+		var next = creator.CreateEnemy(mushy, Play.At(18, 6)).GetComponent<Character>();
+		front.hitpoints = next.hitpoints = 100;
+		var hits = new List<Character>();
+		front.OnCharacterTakeDamage += d => hits.Add(front);
+		next.OnCharacterTakeDamage += d => hits.Add(next);
+
+		Play.NoPanels();
+		Play.Tap(front.GetComponent<UsableObject>(), 1.5f);
+
+		Assert.Equal(new[] { front, next }, hits);
+	}
+
 	// Rules: an enemy whose skills are all cooling down stays in combat range while the hero is within reach of its
 	// longest skill (a fister's blast, 3), not only of its shortest (the spin, 1.2).
 	[Fact]
