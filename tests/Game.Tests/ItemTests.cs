@@ -295,7 +295,7 @@ public class ItemTests
 	}
 
 	// Rules: gear wears on hits (not on poison) and is gone at zero; the wrench repairs up to the maximum; an
-	// elemental stone enchants only a weapon.
+	// elemental stone enchants only a weapon, and refreshing other gear keeps the weapon's element.
 	[Fact]
 	public void GearWearsOnHitsBreaksAtZeroAndStonesRepairOrEnchant()
 	{
@@ -325,6 +325,11 @@ public class ItemTests
 		Assert.Null(Slot("stoneFireA"));
 		Assert.Equal(DamageType.Fire, sword.elementalType);
 		Assert.Equal(DamageType.Fire, hero.damageType);
+		// A refreshed helmet keeps the weapon's element and, having no mesh, no transform to put its effect on.
+		loadout.equipmentEffects.Add(new CharacterLoadout.EquipmentEffect { equipmentType = EquipmentType.Helmet, elemetalType = helmet.elementalType, prefab = new GameObject("glow") });
+		Assert.Null(loadout.GetEquipmentTransform(EquipmentType.Helmet));
+		loadout.RefreshEquipment(helmet);
+		Assert.Equal(DamageType.Fire, hero.damageType);
 		int min2, max2;
 		hero.GetDamage(out min2, out max2);
 		Assert.Equal(max + 2, max2);
@@ -341,30 +346,6 @@ public class ItemTests
 		Assert.Null(Slot("helmetA"));
 		Assert.Equal(armor - 1, hero.GetAttributes().armor);
 		Assert.Contains(Play.All<TMPro.TextMeshProUGUI>(), t => t.text == "Helmet destroyed!");
-	}
-
-	// Rules: refreshing equipped gear without a mesh (a helmet) keeps the weapon's element and has no transform to put an
-	// elemental effect on.
-	[Fact]
-	public void RefreshingAHelmetKeepsTheWeaponsElement()
-	{
-		hero = Hero();
-		var loadout = hero.GetComponent<CharacterLoadout>();
-		Pick("helmetA");
-		Pick("swordA");
-		Pick("stoneFireA");
-		Press("helmetA");
-		Press("swordA");
-		Press("stoneFireA");
-		Press("swordA");
-		Assert.Equal(DamageType.Fire, hero.damageType);
-		var helmet = loadout.GetEquipment(EquipmentType.Helmet);
-		loadout.equipmentEffects.Add(new CharacterLoadout.EquipmentEffect { equipmentType = EquipmentType.Helmet, elemetalType = helmet.elementalType, prefab = new GameObject("glow") });
-
-		Assert.Null(loadout.GetEquipmentTransform(EquipmentType.Helmet));
-		loadout.RefreshEquipment(helmet);
-
-		Assert.Equal(DamageType.Fire, hero.damageType);
 	}
 
 	// Rules: an object is used with an item when any of its handlers uses it; item data made without arguments holds values.
