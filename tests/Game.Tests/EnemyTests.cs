@@ -322,6 +322,25 @@ public class EnemyTests
 		Assert.Equal(hp, hero.hitpoints);
 	}
 
+	// A hotdog's flame breath set to outlast its skill: the skill's end releases the flame's helper, and the breath stops there.
+	[Fact]
+	public void AFlameBreathOutlastingTheHotdogsSkillEndsWithIt()
+	{
+		var hero = Play.Hero();
+		hero.godMode = true;
+		var combat = Spawn("hotdogA", 18, 9).GetComponent<CombatBehaviour>();
+		var flame = (HotdogAAttack)combat.skills.Single();
+		flame.attackDuration = flame.duration + 1f;
+
+		string log = Logged(() => {
+			Assert.True(RunUntil(() => combat.IsUsingSkill(), 6f));
+			Assert.True(RunUntil(() => !combat.IsUsingSkill(), 3f));
+			Engine.Run(1f);
+		});
+
+		Assert.DoesNotContain("Exception", log);
+	}
+
 	static string Logged(System.Action run)
 	{
 		var log = new System.IO.StringWriter();

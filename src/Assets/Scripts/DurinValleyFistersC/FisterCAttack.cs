@@ -160,7 +160,7 @@ public class FisterCAttack : Skill
 
         while (currentAction.Current != null) {
             newDelay = currentAction.Current.delay;
-            if (newDelay > duration) { break; }
+            if (newDelay > duration + anticipationDuration) { break; }
             yield return new WaitForSeconds(newDelay - delay);
             delay = newDelay;
             activeEffects.Add(CreateEffect(currentAction.Current));

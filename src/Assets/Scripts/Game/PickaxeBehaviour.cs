@@ -44,7 +44,6 @@ public class PickaxeBehaviour : MonoBehaviour {
             if(Random.Range(0f, 1f) < SheetUtils.pickaxeItemDropChance()) {
                 Dungeon.active.ThrowRandomItem(transform.position);
             }
-            breakable.Break(HitType.Explosion);
             return true;
         }
 

@@ -272,6 +272,9 @@ public class CharacterBehaviour : UsableObject, DataStore.Originator<DataStore2.
 
         Dungeon.active.OnCharacterAdded += OnCharacterAddedListener;
         Dungeon.active.OnCharacterRemoved += OnCharacterRemovedListener;
+        foreach (var ch in Dungeon.active.Characters) {
+            OnCharacterAddedListener(ch);
+        }
     }
 
     void OnDisable() {
@@ -309,6 +312,9 @@ public class CharacterBehaviour : UsableObject, DataStore.Originator<DataStore2.
 
         Dungeon.active.OnCharacterAdded -= OnCharacterAddedListener;
         Dungeon.active.OnCharacterRemoved -= OnCharacterRemovedListener;
+        foreach (var ch in Dungeon.active.Characters) {
+            OnCharacterRemovedListener(ch);
+        }
     }
 
     void OnBlockCheckListener(Skill attack, ref Damage damage) {

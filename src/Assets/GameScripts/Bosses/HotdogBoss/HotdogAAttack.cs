@@ -69,7 +69,7 @@ public class HotdogAAttack : SingleTargetAttack
     private IEnumerator FlameBreath(float duration)
     {
         var elapsed = 0f;
-        while (elapsed < duration)
+        while (elapsed < duration && damagedCharacters != null)
         {
             foreach (var enemy in Dungeon.active.Characters)
             {

@@ -161,7 +161,7 @@ public class RangeAttack : Skill
 
     protected override bool OnPostDelay()
     {       
-        if (actor == null)
+        if (actor == null || target == null)
             return false;
 
         if (!base.OnPostDelay())
