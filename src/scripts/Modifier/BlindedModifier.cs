@@ -1,7 +1,6 @@
 using System.Collections;
 
-using 
-UnityEngine;
+using UnityEngine;
 
 /// <summary>
 /// Blinded modifier.
