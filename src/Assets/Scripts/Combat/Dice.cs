@@ -10,12 +10,12 @@ public struct Dice
     private int sides;
     private int bonus;
 
-    // n is a flat bonus added to the text's own: EquipBehaviour passes the elemental weapon bonus
+    // flatBonus is added to the text's own bonus: EquipBehaviour passes the elemental weapon bonus
     // (fire 2, poison 4, ice 6, shock 8), the same "+2".."+8" that ItemInfoPopupUI shows beside the base damage.
-    public static Dice Parse(string text, int n = 0)
+    public static Dice Parse(string text, int flatBonus = 0)
     {
         var dice = new Dice();
-        dice.bonus = n;
+        dice.bonus = flatBonus;
 
         var s = text == null ? string.Empty : text.Replace(" ", string.Empty).ToLowerInvariant();
         if (s.Length == 0 || s == "-")

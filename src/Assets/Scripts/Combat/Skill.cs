@@ -181,13 +181,13 @@ public abstract class Skill : ScriptableObject, IAction {
 			return null;
 		}
 		effGo.transform.rotation = skillsEffect.effect.transform.rotation;
-		var temp = effGo.GetComponent<SkillEffect>();
-        if (temp == null) {
+		var skillEffect = effGo.GetComponent<SkillEffect>();
+        if (skillEffect == null) {
             return null;
         }
-        InitEffect(temp, target);
-		temp.StartEffect();
-        return temp;
+        InitEffect(skillEffect, target);
+		skillEffect.StartEffect();
+        return skillEffect;
     }
     protected void CreateEffect(GameObject effectPrefab, Vector3 position, float duration = 1.0f) {
         var go = Instantiate(effectPrefab, position, effectPrefab.transform.rotation);
@@ -273,8 +273,7 @@ public abstract class Skill : ScriptableObject, IAction {
 		if (character != null) {
             if (dice != null) {
                 var attr = character.GetAttributes();
-                var d = dice.Value;
-                var power = d.Roll(0);
+                var power = dice.Value.Roll(0);
                 return new Damage(power + attr.power, damageType);
             }
 			return character.GetDamage();

@@ -26,9 +26,9 @@ public class SimpleProjectile : MonoBehaviour {
                 }
                 if (Utils.IntersectsCircleRect(new Circle(transform.position, damageRange), character.HitBoxWorld)) {
                     if (thrower != null) {
-                        var c1 = Dungeon.active.grid.WorldToCell(character.transform.position);
-                        var c2 = Dungeon.active.grid.WorldToCell(thrower.transform.position);
-                        if (c1.room != c2.room) {
+                        var characterCell = Dungeon.active.grid.WorldToCell(character.transform.position);
+                        var throwerCell = Dungeon.active.grid.WorldToCell(thrower.transform.position);
+                        if (characterCell.room != throwerCell.room) {
                             character.MissedDamage();
                             break;
                         }
