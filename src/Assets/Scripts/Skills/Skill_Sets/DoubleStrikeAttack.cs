@@ -27,10 +27,10 @@ public class DoubleStrikeAttack : CriticalAttack
         var enemies = Dungeon.active.GetEnemies(character);
         if (enemies.Any())
         {
-            var v = enemies.MinBy(e => (actorPos - e.transform.position).sqrMagnitude);
-            if (v != null)
+            var nearest = enemies.MinBy(e => (actorPos - e.transform.position).sqrMagnitude);
+            if (nearest != null)
             {
-                target = v.gameObject;
+                target = nearest.gameObject;
                 return;
             }
         }
@@ -80,10 +80,10 @@ public class DoubleStrikeAttack : CriticalAttack
                 DamageVictim(target, GetDamage());
         }
 
-        var iCell = Dungeon.active.grid.WorldToCell(hitPosition);
-        if (iCell != null)
+        var hitCell = Dungeon.active.grid.WorldToCell(hitPosition);
+        if (hitCell != null)
         {
-            var breakable = iCell.GetOccupantOfType<IBreakable>();
+            var breakable = hitCell.GetOccupantOfType<IBreakable>();
             if (breakable != null)
                 breakable.Break(HitType.Normal);
         }

@@ -61,13 +61,13 @@ public class SingleCellIntervalDamageSkill : Skill
 
             if (intervalTime >= interval)
             {
-                var v = victims.Where(e =>
+                var victimsInCell = victims.Where(e =>
                 {
                     var c = Dungeon.active.grid.WorldToCell(e.transform.position);
                     return c == cell;
                 });
 
-                DamageVictims(v, GetDamage());
+                DamageVictims(victimsInCell, GetDamage());
                 intervalTime = 0;
             }
             yield return null;

@@ -75,10 +75,10 @@ public class SingleTargetAttack : Skill
                 }
             }
 
-            var aCell = Dungeon.active.grid.WorldToCell(hitPosition);
-            if (aCell != null)
+            var hitCell = Dungeon.active.grid.WorldToCell(hitPosition);
+            if (hitCell != null)
             {
-                var breakable = aCell.GetOccupantOfType<IBreakable>();
+                var breakable = hitCell.GetOccupantOfType<IBreakable>();
                 if (breakable != null)
                 {
                     if (!breakable.Broken)
@@ -100,10 +100,10 @@ public class SingleTargetAttack : Skill
                 }
             }
 
-            var aCell = Dungeon.active.grid.WorldToCell(hitPosition);
-            if (aCell != null)
+            var hitCell = Dungeon.active.grid.WorldToCell(hitPosition);
+            if (hitCell != null)
             {
-                var breakable = aCell.GetOccupantOfType<IBreakable>();
+                var breakable = hitCell.GetOccupantOfType<IBreakable>();
                 if (breakable != null)
                 {
                     if (!breakable.Broken)

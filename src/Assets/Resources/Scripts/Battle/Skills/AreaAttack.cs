@@ -40,9 +40,8 @@ public class AreaAttack : Skill
 			return false;
 		}
 
-		Cell.Type walkable = Cell.Type.Walkable;
         var range = Mathf.FloorToInt(maxRange);
-        cells = Grid.GetCellsInsideSquareDistance(actor.transform.position, range, walkable, false);
+        cells = Grid.GetCellsInsideSquareDistance(actor.transform.position, range, Cell.Type.Walkable, false);
 	    if (character != null)
 	    {
 	        IEnumerable<Character> enemies = Dungeon.active.GetEnemies(character);

@@ -84,14 +84,13 @@ public class MushyAJumpAttack : Skill
         }
 
         if (!hit) {
-            Vector3 missCell = targetCell.ToWorld();
+            Vector3 missPosition = targetCell.ToWorld();
             var characters = Dungeon.active.Characters;
             foreach (var c in characters) {
                 if (c == character) {
                     continue;
                 }
-                var intersectsCircleRect = Utils.IntersectsCircleRect(new Circle(missCell, hitAreaRadius), c.HitBoxWorld);
-                if (intersectsCircleRect) {
+                if (Utils.IntersectsCircleRect(new Circle(missPosition, hitAreaRadius), c.HitBoxWorld)) {
                     DamageVictim(c, GetDamage());
                 }
             }
