@@ -104,12 +104,12 @@ public class EleFireAAttack : Skill
 
         if (indicatorPrefab != null) {
             foreach (Cell cell in targetCells) {
-                var gameob = Instantiate(indicatorPrefab, cell.ToWorld() + indicatorOffset, Quaternion.identity);
-                TargetMarker t = gameob.GetComponent<TargetMarker>();
-                if (t != null) {
-                    t.ChangeState(delay - indicatorDelay);
+                var indicator = Instantiate(indicatorPrefab, cell.ToWorld() + indicatorOffset, Quaternion.identity);
+                TargetMarker targetMarker = indicator.GetComponent<TargetMarker>();
+                if (targetMarker != null) {
+                    targetMarker.ChangeState(delay - indicatorDelay);
                 }
-                indicatorGos.Add(gameob);
+                indicatorGos.Add(indicator);
             }
         }
         hissSound = MasterAudio.PlaySound3DAtVector3(AudioParameters.BarrelHiss, actor.transform.position);
@@ -152,7 +152,7 @@ public class EleFireAAttack : Skill
                     DamageVictim(victim, GetDamage());
                 }
             }
-            IBreakable breakable = (IBreakable)cell.GetOccupantOfType<IBreakable>();
+            IBreakable breakable = cell.GetOccupantOfType<IBreakable>();
             if(breakable != null) {
                 breakable.Break(HitType.Explosion);
             }

@@ -79,9 +79,9 @@ public class FisterAAttack : SingleTargetAttack
             if (victim != null) {
                 if (Utils.IntersectsCircleRect(new Circle(hitPosition, hitAreaRadius), victim.HitBoxWorld)) {
 
-                   Damage dd = GetDamage();
+                   Damage damage = GetDamage();
 
-                    DamageVictim(victim, dd);
+                    DamageVictim(victim, damage);
                 }
                 else {
                     foreach (Character victim in Dungeon.active.Characters) {
@@ -90,9 +90,9 @@ public class FisterAAttack : SingleTargetAttack
                         }
                         if (Utils.IntersectsCircleRect(new Circle(hitPosition, hitAreaRadius), victim.HitBoxWorld)) {
 
-                            Damage dd = GetDamage();
+                            Damage damage = GetDamage();
 
-                            DamageVictim(victim, dd);
+                            DamageVictim(victim, damage);
 
                         }
                     }

@@ -68,7 +68,7 @@ public class FisterBAttack : Skill
                     new Vector2(endPos.x, endPos.z),
                     new Vector2(testPoint.x, testPoint.z));
                 if (sqDist < hitWidth * hitWidth) {
-                    IBreakable breakable = (IBreakable)c.GetOccupantOfType<IBreakable>();
+                    IBreakable breakable = c.GetOccupantOfType<IBreakable>();
                     if (breakable != null) {
                         breakable.Break(HitType.Explosion);
                     }

@@ -135,7 +135,7 @@ public class FisterBRotatingAttack : Skill
                 DamageVictim(target, damage);
             }
         }
-        IBreakable breakable = (IBreakable)cell.GetOccupantOfType<IBreakable>();
+        IBreakable breakable = cell.GetOccupantOfType<IBreakable>();
         if (breakable != null && !breakable.Broken) {
             
                 breakable.Break(HitType.Normal);

@@ -12,7 +12,7 @@ public class CapelingAAttack : SingleTargetAttack
 	
 	public float attackDuration = 0.71456f;
 	private GameObject laserHelper;
-	private Transform tr;
+	private Transform damageJoint;
 	private System.Collections.Generic.List<Character> damagedCharacters;
 	
 	public override void Init()
@@ -24,15 +24,15 @@ public class CapelingAAttack : SingleTargetAttack
 			Debug.LogError("No combat component attached!");
 		}
 
-		tr = actor.transform.Find(damageTransform);
-		if (tr == null)
+		damageJoint = actor.transform.Find(damageTransform);
+		if (damageJoint == null)
 		{
-			tr = actor.transform;
+			damageJoint = actor.transform;
 		}
 		
 		laserHelper = new GameObject("LaserHelper");
 		laserHelper.transform.position = actor.transform.position + actor.transform.forward * (maxRange + 0.5f);
-		laserHelper.transform.parent = tr;
+		laserHelper.transform.parent = damageJoint;
 		
 		damagedCharacters = new System.Collections.Generic.List<Character>();
 	}
@@ -78,15 +78,15 @@ public class CapelingAAttack : SingleTargetAttack
 					continue;
 				}
 
-				Vector3 p0 = tr.position;
+				Vector3 p0 = damageJoint.position;
 				Vector3 p1 = laserHelper.transform.position;
 				Vector3 p2 = ch.transform.position;
 				
 				p1.y = 0f;
 				
-				var l = Utils.SqDistPointSegment(new Vector2(p0.x, p0.z), new Vector2(p1.x, p1.z), new Vector2(p2.x, p2.z));
+				var sqDist = Utils.SqDistPointSegment(new Vector2(p0.x, p0.z), new Vector2(p1.x, p1.z), new Vector2(p2.x, p2.z));
 
-				if (l < hitAreaRadius * hitAreaRadius)
+				if (sqDist < hitAreaRadius * hitAreaRadius)
 				{
 					combat.StartCoroutine(DamageCharacter(ch, damageInterval));
 				}

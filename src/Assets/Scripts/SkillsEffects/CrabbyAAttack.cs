@@ -119,14 +119,14 @@ public class CrabbyAAttack : Skill
 
         var active = effects.FindAll(p => p.condition == EffectCondition.Time).OrderBy(p => p.delay);
 
-        var eff2 = active.GetEnumerator();
+        var effectEnumerator = active.GetEnumerator();
 
-        eff2.MoveNext();
+        effectEnumerator.MoveNext();
 
         float delay = 0f;
-        while (eff2.Current != null)
+        while (effectEnumerator.Current != null)
         {
-            float newDelay = eff2.Current.delay;
+            float newDelay = effectEnumerator.Current.delay;
             if (newDelay > anticipationDuration)
             {
                 break;
@@ -134,10 +134,10 @@ public class CrabbyAAttack : Skill
             
             yield return new WaitForSeconds(newDelay - delay); 
             delay = newDelay;
-            activeEffects.Add(CreateEffect(eff2.Current, null));
-            if (!eff2.MoveNext())
+            activeEffects.Add(CreateEffect(effectEnumerator.Current, null));
+            if (!effectEnumerator.MoveNext())
             {
-                eff2 = active.GetEnumerator();
+                effectEnumerator = active.GetEnumerator();
                 break;
             }
         }
@@ -159,9 +159,9 @@ public class CrabbyAAttack : Skill
             animator.Set(animationTrigger);
         }
 
-        while (eff2.Current != null)
+        while (effectEnumerator.Current != null)
         {
-            float newDelay = eff2.Current.delay;
+            float newDelay = effectEnumerator.Current.delay;
             if (newDelay > _attackDelay)
             {
                 break;
@@ -169,10 +169,10 @@ public class CrabbyAAttack : Skill
             
             yield return new WaitForSeconds(newDelay - delay); 
             delay = newDelay;
-            activeEffects.Add(CreateEffect(eff2.Current, null));
-            if (!eff2.MoveNext())
+            activeEffects.Add(CreateEffect(effectEnumerator.Current, null));
+            if (!effectEnumerator.MoveNext())
             {
-                eff2 = active.GetEnumerator();
+                effectEnumerator = active.GetEnumerator();
                 break;
             }
         }
@@ -189,9 +189,9 @@ public class CrabbyAAttack : Skill
             yield break;
         }
 
-        while (eff2.Current != null)
+        while (effectEnumerator.Current != null)
         {
-            float newDelay = eff2.Current.delay;
+            float newDelay = effectEnumerator.Current.delay;
             if (newDelay > duration)
             {
                 break;
@@ -199,8 +199,8 @@ public class CrabbyAAttack : Skill
 
             yield return new WaitForSeconds(newDelay - delay);
             delay = newDelay;
-            activeEffects.Add(CreateEffect(eff2.Current, null));
-            if (!eff2.MoveNext())
+            activeEffects.Add(CreateEffect(effectEnumerator.Current, null));
+            if (!effectEnumerator.MoveNext())
             {
                 break;
             }

@@ -130,14 +130,12 @@ public class CrabbyBDefence : Skill
         
         if (reflectAmount > 0)
         {
-            float dmgValue = damage.Total;
+            Damage dmg = new Damage(damage.Total * reflectAmount, DamageType.Pure);
             
-            Damage dmg = new Damage(dmgValue * reflectAmount, DamageType.Pure);
-            
-            var c = attack.actor.GetComponent<Character>();
-            if (c != null && combat != null)
+            var attacker = attack.actor.GetComponent<Character>();
+            if (attacker != null && combat != null)
             {
-                combat.StartCoroutine(DealDamage(c, dmg, attack.delay));
+                combat.StartCoroutine(DealDamage(attacker, dmg, attack.delay));
             }
         }
 

@@ -23,7 +23,7 @@ public class ForgCAttack : RangeAttack
             return false;
         }
 
-        var projectile = (GameObject) Instantiate (simpleProjectilePrefab, spawnJoint.position, actor.transform.rotation);
+        var projectile = Instantiate (simpleProjectilePrefab, spawnJoint.position, actor.transform.rotation);
         var sProjectile = projectile.GetComponent<SimpleProjectile>();
 
         if (sProjectile == null)

@@ -73,13 +73,13 @@ public class ForgDAttack : Skill
 
         if (indicatorPrefab != null)
         {
-            var go = (GameObject) Instantiate(indicatorPrefab,
+            var go = Instantiate(indicatorPrefab,
                 this.targetCell.ToWorld() + indicatorOffset,
                 Quaternion.identity);
-            var tm = go.GetComponent<TargetMarker>();
-            if (tm != null)
+            var targetMarker = go.GetComponent<TargetMarker>();
+            if (targetMarker != null)
             {
-                tm.ChangeState(delay - indicatorDelay);
+                targetMarker.ChangeState(delay - indicatorDelay);
             }
 
             indicatorGos.Add(go);

@@ -13,7 +13,7 @@ public class HotdogAAttack : SingleTargetAttack
     public float damageInterval = 0.5f;
     public float attackDuration = 0.71456f;
     private GameObject flameHelper;
-    private Transform tr;
+    private Transform damageJoint;
     private List<Character> damagedCharacters;
 
     public override void Init()
@@ -25,15 +25,15 @@ public class HotdogAAttack : SingleTargetAttack
             Debug.LogError("No combat component attached!");
         }
 
-        tr = actor.transform.Find(damageTransform);
-        if (tr == null)
+        damageJoint = actor.transform.Find(damageTransform);
+        if (damageJoint == null)
         {
-            tr = actor.transform;
+            damageJoint = actor.transform;
         }
 
         flameHelper = new GameObject("FlameHelper");
         flameHelper.transform.position = actor.transform.position + actor.transform.forward*(maxRange + .5f);
-        flameHelper.transform.parent = tr;
+        flameHelper.transform.parent = damageJoint;
 
         damagedCharacters = new List<Character>();
     }
@@ -78,7 +78,7 @@ public class HotdogAAttack : SingleTargetAttack
                     continue;
                 }
 
-                var A = tr.position;
+                var A = damageJoint.position;
                 var B = flameHelper.transform.position;
                 var P = enemy.transform.position;
 
