@@ -28,7 +28,7 @@ public class PermaStatsModifier : Modifier
 
 		if (effectPrefab != null)
 		{
-			GameObject go = GameObject.Instantiate(effectPrefab, target.transform.position, Quaternion.identity) as GameObject;
+			GameObject go = GameObject.Instantiate(effectPrefab, target.transform.position, Quaternion.identity);
 			go.transform.parent = target.transform;
 		}
 

@@ -29,7 +29,7 @@ public class StatsModifier : Modifier
 
 		if (effectPrefab != null)
 		{
-			effectGo = GameObject.Instantiate(effectPrefab, target.transform.position, Quaternion.identity) as GameObject;
+			effectGo = GameObject.Instantiate(effectPrefab, target.transform.position, Quaternion.identity);
 			effectGo.transform.parent = target.transform;
 		}
 

@@ -15,7 +15,7 @@ public class XPBoostModifier : Modifier
 
 		if (effectPrefab != null)
 		{
-			GameObject go = GameObject.Instantiate(effectPrefab, target.transform.position, Quaternion.identity) as GameObject;
+			GameObject go = GameObject.Instantiate(effectPrefab, target.transform.position, Quaternion.identity);
 			go.transform.parent = target.transform;
 		}
 		return false;

@@ -19,9 +19,8 @@ public class Modifier {
 
     public bool IsSupported() {
         Character.State supported = GetSupportedStates();
-        Character.State unsupported = (Character.State)(2047 & ~(int)supported);
-        bool result = !target.IsAny(unsupported);
-        return result;
+        Character.State unsupported = Character.State.All & ~supported;
+        return !target.IsAny(unsupported);
     }
 
     public virtual Character.State GetSupportedStates() {

@@ -27,12 +27,12 @@ public class HasteModifier : Modifier {
         float speed = target.GetSpeed();
         int boostedSpeed = Mathf.FloorToInt(speed * haste);
 
-        AttributeModifier speedDecrease = new AttributeModifier();
-        speedDecrease.type = Attributes.Type.Speed;
-        speedDecrease.value = boostedSpeed;
+        AttributeModifier speedIncrease = new AttributeModifier();
+        speedIncrease.type = Attributes.Type.Speed;
+        speedIncrease.value = boostedSpeed;
 
         effect = new Effect();
-        effect.Add(speedDecrease);
+        effect.Add(speedIncrease);
 
         target.RaiseState(Character.State.Haste);
         target.AddEffect(effect);
