@@ -184,8 +184,7 @@ public class CrabbyBShellAttack : Skill {
 			Debug.LogError("Could not get major neighbors for crabby!");
 			return null;
 		}
-		var nearest = neighbors.MinBy(c => (c.ToWorld() - targetPos).sqrMagnitude);
-		return nearest;
+		return neighbors.MinBy(c => (c.ToWorld() - targetPos).sqrMagnitude);
 	}
 	public override void DeInit() {
 		base.DeInit();

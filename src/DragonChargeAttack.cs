@@ -95,10 +95,10 @@ public class DragonChargeAttack : Skill {
 		if (Random.Range(0f, 1f) < pillarHitChance) {
 			List<Cell> cells = new List<Cell>();
 			foreach (var c in cell.room.floors) {
-				var obj = c.GetOccupantOfType<DragonPillarBehaviour>();
-				if (obj == null) continue;
-				var p = obj.GetComponent<DragonPillarBehaviour>();
-				if (p == null || p.Destroyed) continue;
+				var occupant = c.GetOccupantOfType<DragonPillarBehaviour>();
+				if (occupant == null) continue;
+				var pillar = occupant.GetComponent<DragonPillarBehaviour>();
+				if (pillar == null || pillar.Destroyed) continue;
 				cells.Add(c);
 			}
 			if (cells.Any()) targetCell = cells.TakeOneRandom();
@@ -184,10 +184,10 @@ public class DragonChargeAttack : Skill {
 			}
 
 			var occupants = currentCell.GetOccupants();
-			foreach (var obj in occupants) {
-				var p = obj.GetComponent<DragonPillarBehaviour>();
-				if (p == null) continue;
-				p.DestroyPillar();
+			foreach (var occupant in occupants) {
+				var pillar = occupant.GetComponent<DragonPillarBehaviour>();
+				if (pillar == null) continue;
+				pillar.DestroyPillar();
 			}
 
 			yield return null;

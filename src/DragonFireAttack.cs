@@ -88,13 +88,13 @@ public class DragonFireAttack : Skill {
 					 where c.Row == targetCell.Row && c.Walkable
 					 orderby c.Col descending
 					 select c;
-		var dist = 0f;
+		var rowDelay = 0f;
 		for (int i = 0; i < cells.Count(); i++) {
-			dist = delayBetweenRows * i;
-			combat.StartCoroutine(TorchRow(cells.ElementAt(i), dist));
+			rowDelay = delayBetweenRows * i;
+			combat.StartCoroutine(TorchRow(cells.ElementAt(i), rowDelay));
 		}
 
-		combat.StartCoroutine(ReturnInteractivity(dist - delayBetweenRows));
+		combat.StartCoroutine(ReturnInteractivity(rowDelay - delayBetweenRows));
 		
 		return true;
 	}
@@ -214,8 +214,8 @@ public class DragonFireAttack : Skill {
 
 		if (fireballPrefab == null) yield break;
 		DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtVector3(AudioParameters.DragonFlameA, curCell.ToWorld());
-		GameObject obj = Instantiate(fireballPrefab, curCell.ToWorld(), fireballPrefab.transform.rotation);
-		DragonFireball fireball = obj.GetComponent<DragonFireball>();
+		GameObject fireballGo = Instantiate(fireballPrefab, curCell.ToWorld(), fireballPrefab.transform.rotation);
+		DragonFireball fireball = fireballGo.GetComponent<DragonFireball>();
 		var damage = GetDamage();
 		damage.MultiplyDamage(Random.Range(damageMultiplier, 1f));
 		fireball.Roll(dragonAAI.direction, damage);
