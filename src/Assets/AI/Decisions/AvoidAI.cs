@@ -40,8 +40,8 @@ public class AvoidAI : DecisionBehaviour
         }
         takenHit = false;
         var cell = Dungeon.active.grid.WorldToCell(transform.position);
-        var pCell = Dungeon.active.grid.WorldToCell(Dungeon.active.Player.transform.position);
-        if (cell == null || pCell == null) return null;
+        var playerCell = Dungeon.active.grid.WorldToCell(Dungeon.active.Player.transform.position);
+        if (cell == null || playerCell == null) return null;
         var choices = cell.GetNeighbors().Where(c => c.Walkable).ToList();
         if (choices == null || !choices.Any())
         {
@@ -49,7 +49,7 @@ public class AvoidAI : DecisionBehaviour
         }
 
 
-        var moveCell = choices.MinBy(c => (pCell.ToWorld() - c.ToWorld()).sqrMagnitude * -1f);
+        var moveCell = choices.MinBy(c => (playerCell.ToWorld() - c.ToWorld()).sqrMagnitude * -1f);
 
         // Last option;
         if (moveCell == null)

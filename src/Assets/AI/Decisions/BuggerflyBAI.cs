@@ -40,8 +40,8 @@ public class BuggerflyBAI : DecisionBehaviour
         if (enemy == null) return null;
 
         var choices = cell.room.floors.Where(c => c.Walkable);
-        var cPts = choices.OrderByDescending(c => (c.ToWorld() - enemy.transform.position).sqrMagnitude).Take(5);
-        var moveCell = cPts.TakeOneRandom();
+        var farthestCells = choices.OrderByDescending(c => (c.ToWorld() - enemy.transform.position).sqrMagnitude).Take(5);
+        var moveCell = farthestCells.TakeOneRandom();
         if (moveCell == cell)
         {
             // Stay put.
@@ -58,27 +58,27 @@ public class BuggerflyBAI : DecisionBehaviour
 
     private GameObject ChooseFriendly()
     {
-        var f = Dungeon.active.GetFriendlies(character);
-        var r = f.Where(f2 => Dungeon.active.InSameRoom(gameObject, f2.gameObject));
-        if (r.IsNullOrEmpty()) return null;
-        var r2 = r.Where(r1 =>
+        var friendlies = Dungeon.active.GetFriendlies(character);
+        var inRoom = friendlies.Where(friendly => Dungeon.active.InSameRoom(gameObject, friendly.gameObject));
+        if (inRoom.IsNullOrEmpty()) return null;
+        var unshielded = inRoom.Where(friendly =>
         {
-            if (r1.GetInstanceID() == character.GetInstanceID()) return false;
-            var t = r1.transform.Find(shieldGoName);
-            if (t != null) return false;
+            if (friendly.GetInstanceID() == character.GetInstanceID()) return false;
+            var shield = friendly.transform.Find(shieldGoName);
+            if (shield != null) return false;
             return true;
         });
-        var r3 = r2.ElementAtOrDefault(0);
-        if (r3 == null) return null;
-        return r3.gameObject;
+        var first = unshielded.ElementAtOrDefault(0);
+        if (first == null) return null;
+        return first.gameObject;
     }
 
     private Character ChooseEnemy()
     {
-        var e = Dungeon.active.GetEnemies(character);
-        var r = e.Where(e2 => Dungeon.active.InSameRoom(gameObject, e2.gameObject));
-        if (r.IsNullOrEmpty()) return null;
+        var enemies = Dungeon.active.GetEnemies(character);
+        var inRoom = enemies.Where(enemy => Dungeon.active.InSameRoom(gameObject, enemy.gameObject));
+        if (inRoom.IsNullOrEmpty()) return null;
         var pos = transform.position;
-        return r.MinBy(e2 => (pos - e2.transform.position).sqrMagnitude);
+        return inRoom.MinBy(enemy => (pos - enemy.transform.position).sqrMagnitude);
     }
 }

@@ -20,14 +20,14 @@ public class DummyAI : DecisionBehaviour
     private void Start()
     {
         // orient towards east direction.
-        var c = Dungeon.active.grid.WorldToCell(transform.position);
-        if (c == null) return;
-        var e = c.GetNeighbor(NeighborMask.East);
-        if (e == null) return;
+        var cell = Dungeon.active.grid.WorldToCell(transform.position);
+        if (cell == null) return;
+        var east = cell.GetNeighbor(NeighborMask.East);
+        if (east == null) return;
 
         if (movement != null)
         {
-            movement.Orient(e.ToWorld());
+            movement.Orient(east.ToWorld());
         }
     }
 
@@ -47,7 +47,7 @@ public class DummyAI : DecisionBehaviour
         return new NoAction {duration = 0.5f};
     }
 
-    private void OnCharacterTakeDamageListener(Damage obj)
+    private void OnCharacterTakeDamageListener(Damage damage)
     {
         animator.SetFloat("Blend", Random.Range(0f, 1f));
         animator.Set(AnimationParameters.HitTrigger);

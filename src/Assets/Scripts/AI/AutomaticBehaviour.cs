@@ -113,17 +113,17 @@ public class AutomaticBehaviour : MonoBehaviour
         action = null;
         for (int k = 0; k < decisions.Count(); k++)
         {
-            var d = decisions[k];
+            var candidate = decisions[k];
             if (currentDecision != null)
             {
-                if (d.order > currentDecision.order) return false;
+                if (candidate.order > currentDecision.order) return false;
             }
 
 
-            action = d.PerformAction();
+            action = candidate.PerformAction();
             if (action != null)
             {
-                decision = d;
+                decision = candidate;
                 action.actor = gameObject;
                 return true;
             }

@@ -50,8 +50,8 @@ public class ForgCAI : DecisionBehaviour
             return new NoAction { duration = interval };
         }
 
-        var v = target.transform.position - transform.position;
-        if (v.magnitude >= targetRange)
+        var toTarget = target.transform.position - transform.position;
+        if (toTarget.magnitude >= targetRange)
         {
             return new NoAction { duration = interval };
         }
@@ -63,8 +63,8 @@ public class ForgCAI : DecisionBehaviour
         }
 
         var cells = cell.room.floors.Where(c => c.Walkable);
-        var closeCells = cells.OrderByDescending(c => (c.ToWorld() - target.transform.position).sqrMagnitude).Take(5);
-        var movCell = closeCells.TakeOneRandom();
+        var farthestCells = cells.OrderByDescending(c => (c.ToWorld() - target.transform.position).sqrMagnitude).Take(5);
+        var movCell = farthestCells.TakeOneRandom();
 
         if (movCell == cell)
         {

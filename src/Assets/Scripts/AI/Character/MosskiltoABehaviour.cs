@@ -44,16 +44,16 @@ public class MosskiltoABehaviour : MonoBehaviour
     {
         for (var i = 0; i < swarm.Count; i++)
         {
-            var obj = swarm[i];
+            var member = swarm[i];
             var ratio = (float)i / swarm.Count;
             var show = ratio < character.healthPercent;
 
-            if (obj.activeInHierarchy != show && puffPrefab != null)
+            if (member.activeInHierarchy != show && puffPrefab != null)
             {
-                Instantiate(puffPrefab, obj.transform.position + puffOffset, Quaternion.identity);
+                Instantiate(puffPrefab, member.transform.position + puffOffset, Quaternion.identity);
             }
             
-            obj.SetActive(show);
+            member.SetActive(show);
         }
     }
 }

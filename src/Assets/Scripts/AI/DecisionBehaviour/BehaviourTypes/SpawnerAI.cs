@@ -16,7 +16,7 @@ public class SpawnerAI : DecisionBehaviour
     public AudioParameters audioTrigger = AudioParameters.SpawnerFartA;
 
     Character character;
-    DungeonCreator dc;
+    DungeonCreator dungeonCreator;
     List<Character> spawnlings = new List<Character>();
     Cell cell;
 
@@ -32,13 +32,13 @@ public class SpawnerAI : DecisionBehaviour
             Debug.LogError("No character found!");
         }
 
-        var dcObj = GameObject.Find("DungeonCreator_pre");
-        if (dcObj == null)
+        var dungeonCreatorObject = GameObject.Find("DungeonCreator_pre");
+        if (dungeonCreatorObject == null)
         {
             Debug.LogError("DungeonCreator_pre not found!");
         }
-        this.dc = dcObj.GetComponent<DungeonCreator>();
-        if (dc == null)
+        this.dungeonCreator = dungeonCreatorObject.GetComponent<DungeonCreator>();
+        if (dungeonCreator == null)
         {
             Debug.LogError("No DungeonCreator script found!");
         }
@@ -69,10 +69,10 @@ public class SpawnerAI : DecisionBehaviour
         }
         for (var i = spawnlings.Count - 1; i >= 0; i--)
         {
-            var s = spawnlings[i];
-            if (s.Is(Character.State.Dead))
+            var spawnling = spawnlings[i];
+            if (spawnling.Is(Character.State.Dead))
             {
-                spawnlings.Remove(s);
+                spawnlings.Remove(spawnling);
             }
         }
         if (spawnlings.Count >= maxSpawnCount)
@@ -87,7 +87,7 @@ public class SpawnerAI : DecisionBehaviour
             spawnPrefab = this.spawnPrefab,
             spawnIndicatorPrefab = this.spawnIndicatorPrefab,
             spawnlings = spawnlings,
-            dungeonCreator = dc,
+            dungeonCreator = dungeonCreator,
             cell = cell,
             duration = this.spawnDuration,
             spawnDelay = Random.Range(spawnDelayMin, spawnDelayMax)
@@ -100,8 +100,8 @@ public class SpawnerAI : DecisionBehaviour
         {
             return false;
         }
-        var go = Dungeon.active.Character.gameObject;
-        return Dungeon.active.InSameRoom(gameObject, go);
+        var player = Dungeon.active.Character.gameObject;
+        return Dungeon.active.InSameRoom(gameObject, player);
     }
 }
 

@@ -82,8 +82,8 @@ public class DragonAAI : DecisionBehaviour
                 return new NoAction { duration = 0.1f };
             }
             var position = Dungeon.active.grid.WorldToCell(transform.position);
-            var pPosition = Dungeon.active.grid.WorldToCell(Dungeon.active.PlayerPosition);
-            if (position.GetNeighbors().Contains(pPosition))
+            var playerPosition = Dungeon.active.grid.WorldToCell(Dungeon.active.PlayerPosition);
+            if (position.GetNeighbors().Contains(playerPosition))
             {
                 // close range
                 if (prevAttack != closeAttack && Random.Range(0f, 1f) < 0.5f && closeAttack.CanUse(0))
