@@ -567,9 +567,9 @@ public class CharacterMovement2 : MonoBehaviour
     /// <summary>
     /// Sets up path to given cell and starts moving on it.
     /// </summary>
-    public void SetPath(List<NodePosition> p)
+    public void SetPath(List<NodePosition> positions)
     {
-        if (p.Count < 2)
+        if (positions.Count < 2)
         {
             Debug.LogWarning("Got degenerate path");
             return ;
@@ -577,37 +577,37 @@ public class CharacterMovement2 : MonoBehaviour
 
         if (path == null)
         {
-            path = new List<Vector3>(p.Count);
+            path = new List<Vector3>(positions.Count);
         }
         path.Clear();
-        path.Capacity = p.Count;
+        path.Capacity = positions.Count;
         if (cellPath == null)
         {
-            cellPath = new List<Cell>(p.Count);
+            cellPath = new List<Cell>(positions.Count);
         }
         cellPath.Clear();
-        cellPath.Capacity = p.Count;
+        cellPath.Capacity = positions.Count;
         traversed = 0;
         traversedPath = 0;
         currentWayPoint = 0;
 
-        for (var i = 0; i < p.Count; ++i)
+        for (var i = 0; i < positions.Count; ++i)
         {
-            var cell = Dungeon.active.grid.GetCell(p[i].y, p[i].x);
+            var cell = Dungeon.active.grid.GetCell(positions[i].y, positions[i].x);
             path.Add(cell.ToWorld());
             cellPath.Add(cell);
         }
 
         var currentPosition = transform.position;
         currentPosition.y = 0;
-        var d1 = Vector3.SqrMagnitude(path[1] - currentPosition);
-        var d2 = Vector3.SqrMagnitude(path[1] - path[0]);
-        if (d1 - d2 > Mathf.Epsilon)
+        var fromCurrent = Vector3.SqrMagnitude(path[1] - currentPosition);
+        var fromStart = Vector3.SqrMagnitude(path[1] - path[0]);
+        if (fromCurrent - fromStart > Mathf.Epsilon)
         {
             path.Insert(0, currentPosition);
             cellPath.Insert(0, cellPath[0]);
         }
-        else if (d1 < d2)
+        else if (fromCurrent < fromStart)
         {
             path[0] = transform.position;
             var cell = Dungeon.active.grid.WorldToCell(path[0]);

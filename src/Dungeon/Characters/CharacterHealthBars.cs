@@ -43,7 +43,7 @@ public class CharacterHealthBars : MonoBehaviour
 			return;
 
 		// Create new healthbar
-		GameObject barInstance = Instantiate(enemyHealthBarPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+		GameObject barInstance = Instantiate(enemyHealthBarPrefab, Vector3.zero, Quaternion.identity);
 
 		HealthBar bar = barInstance.GetComponent<HealthBar>();
 		bar.SetTarget(character);

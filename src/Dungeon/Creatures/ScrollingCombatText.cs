@@ -79,10 +79,10 @@ public class ScrollingCombatText : MonoBehaviour
 			return;
 
 		offset = prefab.transform.position + rotation*offset;
-		GameObject instance = Instantiate(prefab, position+offset, rotation) as GameObject;
+		GameObject label = Instantiate(prefab, position+offset, rotation);
 		if (!string.IsNullOrEmpty(message))
 		{
-			var textMesh = instance.GetComponent<TMPro.TextMeshPro>();
+			var textMesh = label.GetComponent<TMPro.TextMeshPro>();
 			textMesh.text = string.Format(textMesh.text, message);
 		}
 

@@ -262,7 +262,7 @@ public class Character : MonoBehaviour, DataStore.Originator<IHeroData>, DataSto
     private Attributes ComputeAttributes()
     {
         attributesTotal = attributesBase + attributesGained + attributesAdd;
-        attributesTotal[Attributes.Type.HitPoints] += levelCap * attributesTotal[Attributes.Type.Health];
+        attributesTotal[Attributes.Type.HitPoints] += 10 * attributesTotal[Attributes.Type.Health];
         attributesTotal[Attributes.Type.Mana] += 3 * attributesTotal[Attributes.Type.Power];
         return attributesTotal;
     }
@@ -303,17 +303,17 @@ public class Character : MonoBehaviour, DataStore.Originator<IHeroData>, DataSto
                              : (type == WeaponType.Wand)  ? attributes[Attributes.Type.Power]
                              : 0;
 
-        Dice r = Dice.Unpack(attributes[Attributes.Type.Damage]);
-        int dmg = r.Roll();
+        Dice dice = Dice.Unpack(attributes[Attributes.Type.Damage]);
+        int dmg = dice.Roll();
         
-        Damage d = new Damage(dmg + skillDamageBonus, damageType);
+        Damage damage = new Damage(dmg + skillDamageBonus, damageType);
 
         if(Is(State.Blinded))
         {
-           d.MakeMissed();
+           damage.MakeMissed();
         }
 
-        return d;
+        return damage;
     }
 
     public void GetDamage(out int min, out int max)
@@ -354,15 +354,15 @@ public class Character : MonoBehaviour, DataStore.Originator<IHeroData>, DataSto
 
     public void AddLevelUpAttribute(AttributeModifier modifier)
     {
-        int hp = hitpointsMax;
-        int mana = manaMax;
+        int hitpointsGain = hitpointsMax;
+        int manaGain = manaMax;
         attributesGained[modifier.type] += modifier.value;
         AttributesChanged();
-        hp = hitpointsMax - hp;
-        mana = manaMax - mana;
+        hitpointsGain = hitpointsMax - hitpointsGain;
+        manaGain = manaMax - manaGain;
 
-        if(hp>0) Heal(hp);
-        if(mana>0) ReplenishMana(mana);
+        if(hitpointsGain>0) Heal(hitpointsGain);
+        if(manaGain>0) ReplenishMana(manaGain);
     }
 
     #endregion

@@ -52,7 +52,7 @@ public class CharacterBehaviour : UsableObject, DataStore.Originator<DataStore2.
         if (state.orientation < 0) {
             transform.rotation = Quaternion.Euler(Vector3.up * 135);
         } else {
-            transform.rotation = Quaternion.Euler(Vector3.up * (float)state.orientation);
+            transform.rotation = Quaternion.Euler(Vector3.up * state.orientation);
         }
 
         champion = state.champion;
@@ -86,19 +86,19 @@ public class CharacterBehaviour : UsableObject, DataStore.Originator<DataStore2.
 
         // don't allow blocking doors
         if(target.Type == Target.TargetType.InteractiveObject) {
-            var obj = target.asInteractiveObj();
-            if(obj != null && obj.GetComponent<DoorBehaviour>() != null) {
+            var interactive = target.asInteractiveObj();
+            if(interactive != null && interactive.GetComponent<DoorBehaviour>() != null) {
                 return false;
             }
 
             // breakable obstacles aren't usable with objects
             // breakable must be treated as a cell, and should be treated with combat action (breaking)
-            if (obj != null && obj.GetComponent<BreakableObstacleBehaviour>()) return false;
+            if (interactive != null && interactive.GetComponent<BreakableObstacleBehaviour>()) return false;
 
             // traps use positional action, and once triggered go on cool-down, but they're still set
             // with this arrangement setting triggers leads to subsequent combat action if target is red
             // however setting a target with combat skill hold will not use trigger
-            if (obj != null && (obj.GetComponent<BearTrapBehaviour>() || obj.GetComponent<ProximityTrapBehaviour>())) {
+            if (interactive != null && (interactive.GetComponent<BearTrapBehaviour>() || interactive.GetComponent<ProximityTrapBehaviour>())) {
                 target = new Target(target.position);
             }
         }
@@ -170,7 +170,7 @@ public class CharacterBehaviour : UsableObject, DataStore.Originator<DataStore2.
         disabled = true;
 
         // save target, so that it can be set after enabling, as it may not be enough information to enable
-        var ta = targetAction;
+        var savedAction = targetAction;
 
         StopAction();
 
@@ -184,8 +184,8 @@ public class CharacterBehaviour : UsableObject, DataStore.Originator<DataStore2.
 
         movement.Stop();
 
-        if (ta != null) {
-            SetTarget(ta.target);
+        if (savedAction != null) {
+            SetTarget(savedAction.target);
         }
     }
 

@@ -37,7 +37,7 @@ public class CombatBehaviour : ActionBehaviour
 		for (int i = 0; i < skills.Count; ++i)
 		{
 			if (skills [i] != null)
-				skills [i] = Instantiate(skills [i]) as Skill;
+				skills [i] = Instantiate(skills [i]);
 		}
 	}
 	
@@ -226,10 +226,9 @@ public class CombatBehaviour : ActionBehaviour
 	{
 		if (skills != null)
 		{
-			var found = skills.Where(s => s.aggr == aggr
+			return skills.Where(s => s.aggr == aggr
 		                         && s.type == type
 		                         && s.CanUse(character.mana));
-			return found;
 		}
 
 		return null;
@@ -266,10 +265,10 @@ public class CombatBehaviour : ActionBehaviour
 			if (target == null || skill.InRange(transform.position, target))
 				break;
 
-			Cell tCell = Dungeon.active.grid.WorldToCell(target.transform.position);
-			if (to != tCell)
+			Cell targetCell = Dungeon.active.grid.WorldToCell(target.transform.position);
+			if (to != targetCell)
 			{
-				to = tCell;
+				to = targetCell;
 
 				bool gotoCell = movement.MoveToCell(to);
 				if (!gotoCell)

@@ -13,7 +13,7 @@ public class UberPotion : MonoBehaviour
     public AnimationCurve restoreCurve = AnimationCurve.Linear(0, 0, 1, 1);
     public AudioParameters audio;
 
-    private InteractiveObject obj;
+    private InteractiveObject potion;
 
     #endregion
 
@@ -21,8 +21,8 @@ public class UberPotion : MonoBehaviour
 
     private void Awake()
     {
-        obj = GetComponent<InteractiveObject>();
-        if (obj == null)
+        potion = GetComponent<InteractiveObject>();
+        if (potion == null)
         {
             Debug.LogError("No InteractiveObject found!");
         }
@@ -30,17 +30,17 @@ public class UberPotion : MonoBehaviour
 
     private void OnEnable()
     {
-        if (obj != null)
+        if (potion != null)
         {
-            obj.OnUseWith += OnUseWithListener;
+            potion.OnUseWith += OnUseWithListener;
         }
     }
 
     private void OnDisable()
     {
-        if (obj != null)
+        if (potion != null)
         {
-            obj.OnUseWith -= OnUseWithListener;    
+            potion.OnUseWith -= OnUseWithListener;    
         }
     }
 
@@ -56,7 +56,7 @@ public class UberPotion : MonoBehaviour
             UberModifier modifier = new UberModifier(effectPrefab, duration, scale, targetCurveDuration, restoreCurveDuration, targetCurve, restoreCurve, audio);
             character.ApplyModifier(modifier);
 
-            obj.deleted = true;
+            potion.deleted = true;
             return true;
         }
 

@@ -40,13 +40,13 @@ public class PositionAction : TargetAction {
                 cb.ClearAction(this);
             }
 
-            var cell1 = Dungeon.active.grid.WorldToCell(target.position);
-            var cell2 = Dungeon.active.grid.WorldToCell(cb.transform.position);
+            var targetCell = Dungeon.active.grid.WorldToCell(target.position);
+            var currentCell = Dungeon.active.grid.WorldToCell(cb.transform.position);
 
-            if (cell1 == cell2) {
+            if (targetCell == currentCell) {
                 // show target reached indicator
                 if (cb.targetReachedPrefab != null) {
-                    UnityEngine.Object.Instantiate(cb.targetReachedPrefab, cell2.ToWorld(), Quaternion.identity);
+                    UnityEngine.Object.Instantiate(cb.targetReachedPrefab, currentCell.ToWorld(), Quaternion.identity);
                 }
             }
         };
@@ -72,7 +72,7 @@ public class PositionAction : TargetAction {
 }
 
 public class InteractiveObjectAction : TargetAction {
-    private InteractiveObject obj;
+    private InteractiveObject interactive;
     private TriggerBehaviour trigger;
     private InteractiveObject.OnUseHandler callback;
 
@@ -81,11 +81,11 @@ public class InteractiveObjectAction : TargetAction {
         this.target = target;
 
         trigger = cb.GetComponent<TriggerBehaviour>();
-        obj = target.asInteractiveObj();
+        interactive = target.asInteractiveObj();
 
-        if (obj.GetComponent<ShoppyBehaviour>()) {
+        if (interactive.GetComponent<ShoppyBehaviour>()) {
             Indicator.Show(target, IndicatorType.Shop);
-        } else if (obj.GetComponent<DungeonExitBehaviour>()) {
+        } else if (interactive.GetComponent<DungeonExitBehaviour>()) {
             Indicator.Show(target, IndicatorType.Exit);
         } else {
             Indicator.Show(target, IndicatorType.Floor);
@@ -97,16 +97,16 @@ public class InteractiveObjectAction : TargetAction {
             return false;
         };
 
-        obj.OnUse += callback;
+        interactive.OnUse += callback;
     }
 
     public override void DeInit() {
         Indicator.Hide(target);
-        obj.OnUse -= callback;
+        interactive.OnUse -= callback;
     }
 
     public override void Perform() {
-        trigger.Trigger(obj);
+        trigger.Trigger(interactive);
     }
 }
 
