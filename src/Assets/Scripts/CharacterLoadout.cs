@@ -76,14 +76,14 @@ public class CharacterLoadout : MonoBehaviour {
 
     void InitializeDefaultEquipment(GameObject equipmentPrefab) {
         IItemData itemData = DataStore.Factory.CreateItem(equipmentPrefab);
-        GameObject go = Instantiate(equipmentPrefab);
-        go.name = itemData.name;
-        EquipBehaviour equip = go.GetComponent<EquipBehaviour>();
+        GameObject equipmentObject = Instantiate(equipmentPrefab);
+        equipmentObject.name = itemData.name;
+        EquipBehaviour equip = equipmentObject.GetComponent<EquipBehaviour>();
         if (equip != null) {
             DataStore.Caretaker<IItemData>.SetState(equip, itemData);
             slots[itemData.equipmentType].defaultEquip = equip;
         }
-        go.SetActive(false);
+        equipmentObject.SetActive(false);
     }    
 
     void Start() {
@@ -113,13 +113,13 @@ public class CharacterLoadout : MonoBehaviour {
     void AssignTransformsRecursive(Transform transform) {
         var type = EquipmentType.Unknown;
         if (transformNames.TryGetValue(transform.name, out type)) {
-            var attachement = new EquipmentSlot();
-            attachement.type = type;
-            attachement.parent = transform;
-            attachement.equipment = null;
-            attachement.mesh = null;
+            var slot = new EquipmentSlot();
+            slot.type = type;
+            slot.parent = transform;
+            slot.equipment = null;
+            slot.mesh = null;
 
-            slots[type] = attachement;
+            slots[type] = slot;
         }
 
         for (int i = 0; i < transform.childCount; i++) {
@@ -358,11 +358,11 @@ public class CharacterLoadout : MonoBehaviour {
     }
 
     public void UnequipAll() {
-        foreach (var s in slots.Values) {
-            if (s.equipment == null) {
+        foreach (var slot in slots.Values) {
+            if (slot.equipment == null) {
                 continue;
             }
-            Unequip(s.equipment);
+            Unequip(slot.equipment);
         }
     }
 

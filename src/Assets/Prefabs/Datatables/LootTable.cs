@@ -202,8 +202,8 @@ public class LootTable<T> : LTObject where T : LTObject
             }
             if (cache != null)
             {
-                LTGameObject obj = p as LTGameObject;
-                if (obj != null && cache.Any(c => c.name.Equals(obj.name)))
+                LTGameObject gameObjectEntry = p as LTGameObject;
+                if (gameObjectEntry != null && cache.Any(c => c.name.Equals(gameObjectEntry.name)))
                 {
                     continue;
                 }

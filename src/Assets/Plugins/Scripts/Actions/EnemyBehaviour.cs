@@ -10,7 +10,7 @@ public class EnemyBehaviour : UsableObject, DataStore.Originator<IEnemyData>, ID
 	private CombatBehaviour combat;
 
 	private int xp;
-	private int value;
+	private int goldValue;
 	private bool champion;
 	private bool disabled;
 
@@ -94,7 +94,7 @@ public class EnemyBehaviour : UsableObject, DataStore.Originator<IEnemyData>, ID
 	{
 		var query = Query.Create("Enemy_cnf", edata.name);
 		xp = Configurations.FindValue<int>(query.Get("xp_value"));
-		value = Configurations.FindValue<int>(query.Get("gold_value"));
+		goldValue = Configurations.FindValue<int>(query.Get("gold_value"));
 		
 		attributes.hitpoints = Configurations.FindValue<int>(query.Get("health"));
 		attributes.damage = Dice.Pack(Configurations.FindValue<string>(query.Get("damage")));
@@ -167,11 +167,11 @@ public class EnemyBehaviour : UsableObject, DataStore.Originator<IEnemyData>, ID
 			UIManager.Show(WindowType.TopInfo, ScriptLocalization.phrases.reward_unlocked);
 		}
 
-		if (value <= 0)
+		if (goldValue <= 0)
 			return;
 
 		Dungeon.active.ThrowLoot(lootTableGold,
-		                         lt => lt.QueryCost(value, 10),
+		                         lt => lt.QueryCost(goldValue, 10),
 		                         transform.position,
 		                         false);
 		
@@ -223,8 +223,8 @@ public class EnemyBehaviour : UsableObject, DataStore.Originator<IEnemyData>, ID
 			GameObject item;
 			Dungeon.active.CreateItem(droppable, out item);
 			item.transform.position = transform.position;
-			var hp = item.GetComponent<InteractiveObject>();
-			Dungeon.active.ThrowToGround(hp); //drop
+			var itemObject = item.GetComponent<InteractiveObject>();
+			Dungeon.active.ThrowToGround(itemObject); //drop
 		}
 	}
 
