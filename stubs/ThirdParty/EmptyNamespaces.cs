@@ -1,8 +1,6 @@
-// Stand-in for namespaces that src/ only imports (Pool Boss, PoolManager, LeanPool, Unity Assertions, velvero, PelteRio, DScript): each just has to exist.
+// Stand-in for namespaces that src/ only imports (Pool Boss, PoolManager, LeanPool, Unity Assertions, velvero): each just has to exist.
 namespace DarkTonic.PoolBoss { internal static class NamespacePlaceholder { } }
 namespace PathologicalGames { internal static class NamespacePlaceholder { } }
 namespace Lean.Pool { internal static class NamespacePlaceholder { } }
 namespace UnityEngine.Assertions { internal static class NamespacePlaceholder { } }
 namespace velvero.system { internal static class NamespacePlaceholder { } }
-namespace PelteRio.Core { internal static class NamespacePlaceholder { } }
-namespace DScript { internal static class NamespacePlaceholder { } }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Text;
 using System.Linq;
-using DScript;
 using DataStore;
 
 public class Tunnel {

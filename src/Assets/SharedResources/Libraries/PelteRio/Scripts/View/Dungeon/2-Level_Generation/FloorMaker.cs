@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using ClipperLib;
-using PelteRio.Core;
 
 public class FloorMaker : MonoBehaviour
 {
