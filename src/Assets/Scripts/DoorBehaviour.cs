@@ -96,8 +96,8 @@ public class DoorBehaviour : MonoBehaviour, Originator<IDoorData> {
 
 			Cell neighbor = Room.TryGetNeighborDoor (obj.Owner);
 			if (neighbor != null && neighbor.gameObject != null) {
-				DoorBehaviour neighed = neighbor.gameObject.GetComponent<DoorBehaviour> ();
-				neighed.Open (false);
+				DoorBehaviour neighborDoor = neighbor.gameObject.GetComponent<DoorBehaviour> ();
+				neighborDoor.Open (false);
 			}
 		}
 	}
@@ -115,8 +115,8 @@ public class DoorBehaviour : MonoBehaviour, Originator<IDoorData> {
 		if (obj.Owner == lockcell) {
 			Cell neighbor = Room.TryGetNeighborDoor (lockcell);
 			if (neighbor != null && neighbor.gameObject != null) {
-				DoorBehaviour neighed = neighbor.gameObject.GetComponent<DoorBehaviour> ();
-				neighed.Lock (lockcell);
+				DoorBehaviour neighborDoor = neighbor.gameObject.GetComponent<DoorBehaviour> ();
+				neighborDoor.Lock (lockcell);
 			}
 		}
 
@@ -137,8 +137,8 @@ public class DoorBehaviour : MonoBehaviour, Originator<IDoorData> {
 		if (obj.Owner == unlockCell) {
 			Cell neighbor = Room.TryGetNeighborDoor (unlockCell);
 			if (neighbor != null && neighbor.gameObject != null) {
-				DoorBehaviour neighed = neighbor.gameObject.GetComponent<DoorBehaviour> ();
-				neighed.Unlock (unlockCell);
+				DoorBehaviour neighborDoor = neighbor.gameObject.GetComponent<DoorBehaviour> ();
+				neighborDoor.Unlock (unlockCell);
 			}
 		}
 
@@ -156,8 +156,8 @@ public class DoorBehaviour : MonoBehaviour, Originator<IDoorData> {
 			Close (true);
 
 			if (neighbor != null && neighbor.gameObject != null) {
-				DoorBehaviour neighed = neighbor.gameObject.GetComponent<DoorBehaviour> ();
-				neighed.Close (false);
+				DoorBehaviour neighborDoor = neighbor.gameObject.GetComponent<DoorBehaviour> ();
+				neighborDoor.Close (false);
 			}
 		}
 	}

@@ -104,7 +104,7 @@ public class DragonPillarBehaviour : MonoBehaviour, IBreakable {
 
 	IEnumerator ShakePillar(float duration, float postDelay, bool dragonHit) {
 		shaking = true;
-		pillar = Instantiate (shakePrefab, transform.position, transform.rotation) as GameObject;
+		pillar = Instantiate (shakePrefab, transform.position, transform.rotation);
 		pillar.transform.parent = transform;
 
 
@@ -136,7 +136,7 @@ public class DragonPillarBehaviour : MonoBehaviour, IBreakable {
 		while (shaking) {
 			yield return null;
 		}
-		GameObject pillar = Instantiate (breakPrefab, transform.position, transform.rotation) as GameObject;
+		GameObject pillar = Instantiate (breakPrefab, transform.position, transform.rotation);
 		pillar.transform.parent = transform;
 
 		// kill static go

@@ -88,7 +88,7 @@ public class DynamiteBehaviour : MonoBehaviour {
 		if(spawnEffect != null) {
 			Vector3 spawnloc = transform.position;
 			spawnloc.y = 0; // better safe than
-			GameObject spawned = Instantiate(spawnEffect, spawnloc, Quaternion.identity) as GameObject;
+			GameObject spawned = Instantiate(spawnEffect, spawnloc, Quaternion.identity);
 			spawned.transform.parent = transform;
 		}
 
@@ -102,7 +102,7 @@ public class DynamiteBehaviour : MonoBehaviour {
 
 		// deliver explosion effect
 		foreach(GameObject eff in effects) {
-			GameObject next = Instantiate(eff, transform.position, eff.transform.rotation) as GameObject;
+			GameObject next = Instantiate(eff, transform.position, eff.transform.rotation);
 		}
 
 		MasterAudio.StopAllSoundsOfTransform(transform);

@@ -93,7 +93,7 @@ public class WallFrogBehaviour : MonoBehaviour, Originator<ITrapData>
         }
 
         // Instantiate wall
-        wall = Instantiate(wallPrefab, wallCell.ToWorld(), Quaternion.identity) as GameObject;
+        wall = Instantiate(wallPrefab, wallCell.ToWorld(), Quaternion.identity);
         wall.transform.parent = transform;
         direction = (trapCell.ToWorld() - wallCell.ToWorld()).normalized;
         wall.transform.rotation = Quaternion.LookRotation(direction);
@@ -139,7 +139,7 @@ public class WallFrogBehaviour : MonoBehaviour, Originator<ITrapData>
         {
             DestroyBullet(bullet);
         }
-        bullet = Instantiate(bulletPrefab) as GameObject;
+        bullet = Instantiate(bulletPrefab);
         bullet.transform.parent = wall.transform;
         bullet.transform.localPosition = bulletSpawnOffset;
 

@@ -49,8 +49,8 @@ public class CageDoorBehaviour : MonoBehaviour
 
 	void OnDoorClosingListener(InteractiveObject door, bool primary)
 	{
-		var dbhv = door.GetComponent<DoorBehaviour>();
-		dbhv.Closed();
+		var doorBehaviour = door.GetComponent<DoorBehaviour>();
+		doorBehaviour.Closed();
 	}
 
 	void OnDoorUnlockListener(InteractiveObject door)

@@ -95,10 +95,10 @@ public class ChestBehaviour : MonoBehaviour, Originator<IChestData>
 		// Random chance to flip your friendly neighbourhood cursed chest.
 		if (Random.Range(0f, 1f) < .03f)
 		{
-			var creEnemy = GameObject.Find("DungeonCreator_pre");
-			if (creEnemy != null)
+			var creatorObject = GameObject.Find("DungeonCreator_pre");
+			if (creatorObject != null)
 			{
-				var creator = creEnemy.GetComponent<DungeonCreator>();
+				var creator = creatorObject.GetComponent<DungeonCreator>();
 				if (creator != null)
 				{
 					var enemyPrefab = creator.GetRandomEnemyPrefab();

@@ -27,11 +27,11 @@ public class KeyBehaviour : MonoBehaviour {
     #endregion
 
     private bool OnUseWithListener(InteractiveObject obj, GameObject user, Target target) {
-        InteractiveObject obj2 = target.asInteractiveObj();
-        if(obj2 == null) return false;
-        DoorBehaviour door = obj2.GetComponent<DoorBehaviour>();
+        InteractiveObject targetObj = target.asInteractiveObj();
+        if(targetObj == null) return false;
+        DoorBehaviour door = targetObj.GetComponent<DoorBehaviour>();
         if(door == null || !door.gameObject.activeInHierarchy || !door.Locked) return false;        
-        door.Unlock(obj2.Owner);
+        door.Unlock(targetObj.Owner);
         return true;
     }
 }

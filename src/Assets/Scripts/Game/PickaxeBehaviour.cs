@@ -30,13 +30,13 @@ public class PickaxeBehaviour : MonoBehaviour {
     #endregion
 
     private bool OnUseWithListener(InteractiveObject obj, GameObject user, Target target) {
-        InteractiveObject target2 = target.asInteractiveObj();
-        if(target2 == null || target2.Owner == null) return false;
-        BreakableObstacleBehaviour breakableObstacle = target2.GetComponent<BreakableObstacleBehaviour>();
+        InteractiveObject targetObj = target.asInteractiveObj();
+        if(targetObj == null || targetObj.Owner == null) return false;
+        BreakableObstacleBehaviour breakableObstacle = targetObj.GetComponent<BreakableObstacleBehaviour>();
         if(breakableObstacle == null) return false;
         IBreakable breakable = breakableObstacle.GetComponent<IBreakable>();
         if(breakable == null || breakable.Broken) return false;
-        Vector3 position = target2.Owner.ToWorld();
+        Vector3 position = targetObj.Owner.ToWorld();
         if(obj.AddToWorld(position, false)) {
             transform.position = obj.Owner.ToWorld();
             obj.deleted = true;

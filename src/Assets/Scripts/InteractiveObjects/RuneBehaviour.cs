@@ -64,7 +64,7 @@ public class RuneBehaviour : MonoBehaviour
 		if (_cached_skill != null)
 			return _cached_skill;
 
-		return _cached_skill = Object.Instantiate(skill) as Skill;
+		return _cached_skill = Object.Instantiate(skill);
 	}
 
 	bool OnUseWithListener(InteractiveObject obj, GameObject user, Target target)

@@ -59,7 +59,7 @@ DataStore.Originator<DataStore2.IResourceData> {
     void Start() {
         shopKeeper = CreateMovingShopKeeper();
         if (tutorialIndicatorPrefab && DB.Instance.GetHeroCount() <= 2) {
-            tutorialIndicator = (GameObject)Instantiate(tutorialIndicatorPrefab, transform.position, Quaternion.identity);
+            tutorialIndicator = Instantiate(tutorialIndicatorPrefab, transform.position, Quaternion.identity);
             tutorialIndicator.transform.parent = transform;
             tutorialIndicator.transform.localPosition = tutorialIndicatorOffset;
             tutorialIndicator.transform.localRotation = Quaternion.identity;
@@ -180,9 +180,7 @@ DataStore.Originator<DataStore2.IResourceData> {
         if (puffEffectPrefab != null) {
             Instantiate(puffEffectPrefab, shopSpawn.ToWorld() + puffEffectOffset, transform.rotation);
         }
-        var shopKeeperClone = (GameObject)Instantiate(movingShopKeeperPrefab, shopSpawn.ToWorld(), Quaternion.identity);
-
-        return shopKeeperClone;
+        return Instantiate(movingShopKeeperPrefab, shopSpawn.ToWorld(), Quaternion.identity);
     }
 
     GameObject CreateStaticShopKeeper() {
@@ -198,11 +196,8 @@ DataStore.Originator<DataStore2.IResourceData> {
 
         var vecToHero = heroPos - transform.position;
 
-        var shopKeeper =
-         (GameObject)Instantiate(staticShopKeeperPrefab,
+        return Instantiate(staticShopKeeperPrefab,
                                  transform.position + shopKeeperOffset,
                                  Quaternion.LookRotation(vecToHero));
-
-        return shopKeeper;
     }
 }

@@ -28,7 +28,7 @@ public class CampTrophies : MonoBehaviour
                 continue;
             }
 
-            var instance = Instantiate(t.prefab, transform.position, Quaternion.identity) as GameObject;
+            var instance = Instantiate(t.prefab, transform.position, Quaternion.identity);
             instance.transform.parent = transform;
             instance.transform.localPosition = t.prefab.transform.position;
             instance.transform.localRotation = t.prefab.transform.rotation;

@@ -43,8 +43,7 @@ public class LTGameObject : LTObject
     public UnityEngine.GameObject Instantiate(UnityEngine.Vector3 position)
     {
         var prefab = Load();
-        var instance = UnityEngine.Object.Instantiate(prefab, position, prefab.transform.rotation) as UnityEngine.GameObject;
-        return instance;
+        return UnityEngine.Object.Instantiate(prefab, position, prefab.transform.rotation);
     }
 
     public override string ToString()
@@ -82,7 +81,7 @@ public class LTPrefab : LTObject
 
     public UnityEngine.GameObject Instantiate()
     {
-        return UnityEngine.Object.Instantiate(prefab) as UnityEngine.GameObject;
+        return UnityEngine.Object.Instantiate(prefab);
     }
 
     public static implicit operator UnityEngine.GameObject(LTPrefab p)

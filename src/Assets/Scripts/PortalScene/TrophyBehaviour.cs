@@ -36,7 +36,7 @@ public class TrophyBehaviour : MonoBehaviour
             }
             if (unrevealedPrefab != null)
             {
-                noticeGo = Instantiate(unrevealedPrefab, transform.position, Quaternion.identity) as GameObject;
+                noticeGo = Instantiate(unrevealedPrefab, transform.position, Quaternion.identity);
             }
         }
         else
@@ -49,7 +49,7 @@ public class TrophyBehaviour : MonoBehaviour
                 // Show reward notice
                 if (rewardPrefab != null)
                 {
-                    noticeGo = Instantiate(rewardPrefab, transform.position, Quaternion.identity) as GameObject;
+                    noticeGo = Instantiate(rewardPrefab, transform.position, Quaternion.identity);
                 }
             }
         }

@@ -94,13 +94,12 @@ public class Room {
     }
 
     public static bool EnemiesInRoom(Room room) {
-        var res = Dungeon.active.Characters.Any(c => {
+        return Dungeon.active.Characters.Any(c => {
             if (c == null || c.side != Character.Side.Enemies)
                 return false;
             var cellRoom = Dungeon.active.grid.WorldToRoom(c.transform.position);
             return cellRoom == room;
         });
-        return res;
     }
 
     public override string ToString() {

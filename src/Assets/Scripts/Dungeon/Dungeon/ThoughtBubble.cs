@@ -65,7 +65,7 @@ public class ThoughtBubble : MonoBehaviour
 		}
 
 		if (thoughtPrefab != null) {
-			thoughtGo = Instantiate(thoughtPrefab.prefab, this.transform.position + thoughtPrefab.offset, thoughtPrefab.prefab.transform.rotation) as GameObject;
+			thoughtGo = Instantiate(thoughtPrefab.prefab, this.transform.position + thoughtPrefab.offset, thoughtPrefab.prefab.transform.rotation);
 			thoughtGo.transform.parent = gameObject.transform;
 			thoughtGo.transform.localScale = new Vector3(thoughtPrefab.scale, thoughtPrefab.scale, thoughtPrefab.scale);
 			ch = follow.GetComponent<Character>();

@@ -98,7 +98,7 @@ public class BossRoomBehaviour : MonoBehaviour
         Dungeon.active.OnCharacterRemoved += OnCharacterEvent;
 
         // set event
-        foreach (Cell cell2 in room.doors) { cell2.OnEnter += OnDoorCellEnterListener; }
+        foreach (Cell doorCell in room.doors) { doorCell.OnEnter += OnDoorCellEnterListener; }
 
         // update room
         UpdateRoom();

@@ -44,7 +44,7 @@ public class CameraMovementDungeon : MonoBehaviour {
         camera.orthographicSize = zoom;
         UpdateZoom();
 
-        SetTarget((Transform)null);
+        SetTarget(null);
     }
 
     void Start() {
@@ -150,7 +150,7 @@ public class CameraMovementDungeon : MonoBehaviour {
             transform.position = targetPosition + cameraOffset;
         }
 
-        SetTarget((Transform)null);
+        SetTarget(null);
     }
 
     void OnZoomListener(float amount) {
@@ -271,10 +271,9 @@ public class CameraMovementDungeon : MonoBehaviour {
 
         // snap to the final position
         if (target == null) { yield break; }
-        float scale2 = camera.orthographicSize * camera.aspect;
-        Vector3 worldOffset2 = scale2 * (transform.localRotation * (Vector3)offset);
-        Vector3 position2 = target.transform.position + cameraOffset + worldOffset2;
+        float finalScale = camera.orthographicSize * camera.aspect;
+        Vector3 finalOffset = finalScale * (transform.localRotation * (Vector3)offset);
 
-        transform.position = position2;
+        transform.position = target.transform.position + cameraOffset + finalOffset;
     }
 }

@@ -117,23 +117,23 @@ public class BearTrapBehaviour : MonoBehaviour , Originator<ITrapData>
 
     void Originator<ITrapData>.SetMemento(Memento<ITrapData> memento)
     {
-        var dataStore = memento.GetState();
-        name = dataStore.name;
-        sprung = dataStore.deleted;
+        var state = memento.GetState();
+        name = state.name;
+        sprung = state.deleted;
     }
 
     void Originator<ITrapData>.CreateMemento(Memento<ITrapData> memento)
     {
-        var dataStore = memento.GetState();
-        dataStore.name = name;
-        dataStore.deleted = sprung;
-        if (!dataStore.deleted)
+        var state = memento.GetState();
+        state.name = name;
+        state.deleted = sprung;
+        if (!state.deleted)
         {
-            dataStore.x = obj.Owner.Col;
-            dataStore.y = obj.Owner.Row;
+            state.x = obj.Owner.Col;
+            state.y = obj.Owner.Row;
         }
 
-        memento.SetState(dataStore);
+        memento.SetState(state);
     }
 
     #endregion

@@ -73,10 +73,10 @@ public class TailLockerBehaviour : MonoBehaviour, Originator<ITrapData>
 		gem.transform.position = tailGameObject.transform.position;
 		gem.transform.rotation = tailGameObject.transform.rotation;
 
-		var gObj = gem.GetComponent<InteractiveObject>();
-        if (gObj != null)
+		var gemObj = gem.GetComponent<InteractiveObject>();
+        if (gemObj != null)
 		{
-			gObj.AddToWorld(gem.transform.position, true);
+			gemObj.AddToWorld(gem.transform.position, true);
 		}
 
 	    obj.RemoveFromWorld();

@@ -102,8 +102,8 @@ public class TrapDoorBehaviour : MonoBehaviour
 
     private void OnDoorClosingListener(InteractiveObject door, bool primary)
     {
-        var door_ = door.GetComponent<DoorBehaviour>();
-        door_.Closed();
+        var doorBehaviour = door.GetComponent<DoorBehaviour>();
+        doorBehaviour.Closed();
     }
 
     private void OnDoorUnlockListener(InteractiveObject door)
