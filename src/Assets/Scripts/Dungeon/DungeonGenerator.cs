@@ -46,13 +46,13 @@ public class DungeonGenerator {
 		static IEnumerable<MathUtils.Pointi> Yield(MathUtils.Pointi p) { yield return p; }
 
 		public static int DistanceSqr(ComplexRect a, ComplexRect b) {
-			IEnumerable<MathUtils.Pointi> aa = (a.featureData != null) ? a.featureData.doors.Select(d=>new MathUtils.Pointi(a.bounds.xMin+d.coord.x, a.bounds.yMin+d.coord.y)) : Yield(a.center);
-			IEnumerable<MathUtils.Pointi> bb = (b.featureData != null) ? b.featureData.doors.Select(d=>new MathUtils.Pointi(b.bounds.xMin+d.coord.x, b.bounds.yMin+d.coord.y)) : Yield(b.center);
+			IEnumerable<MathUtils.Pointi> aPoints = (a.featureData != null) ? a.featureData.doors.Select(d=>new MathUtils.Pointi(a.bounds.xMin+d.coord.x, a.bounds.yMin+d.coord.y)) : Yield(a.center);
+			IEnumerable<MathUtils.Pointi> bPoints = (b.featureData != null) ? b.featureData.doors.Select(d=>new MathUtils.Pointi(b.bounds.xMin+d.coord.x, b.bounds.yMin+d.coord.y)) : Yield(b.center);
 
 			float min = float.MaxValue;
-			foreach(var n in aa) {
+			foreach(var n in aPoints) {
 				float na = MathUtils.DistSqr(n, a.center);
-				foreach(var m in bb) {
+				foreach(var m in bPoints) {
 					float nb = MathUtils.DistSqr(m, b.center);
 					float nm = na + nb + MathUtils.DistSqr(n, m);
 					if(nm < min) min = nm;
@@ -153,8 +153,7 @@ public class DungeonGenerator {
 
 		public override float GetCost (MapSearchNode successor)
 		{
-			float cost = pathfinder.hintCost[successor.position.y-yOffset, successor.position.x-xOffset];
-			return cost;
+			return pathfinder.hintCost[successor.position.y-yOffset, successor.position.x-xOffset];
 		}
 	}
 

@@ -15,14 +15,14 @@ public class DungeonGeneratorTest : MonoBehaviour
 	private void Start()
 	{
 		rng = new PseudoRandom(this.seed, this.level);
-		int[] array = new int[11];
-		for (int i = 0; i < array.Length; i++)
+		int[] seeds = new int[11];
+		for (int i = 0; i < seeds.Length; i++)
 		{
-			array[i] = rng.Next();
+			seeds[i] = rng.Next();
 		}
-		int num = 0;
-		rng = new PseudoRandom(array[num], this.level);
-		num++;
+		int seedIndex = 0;
+		rng = new PseudoRandom(seeds[seedIndex], this.level);
+		seedIndex++;
 		this.LoadVariables(this.seed, this.level, out this.dvData);
 		if (this.dvData.minRoomSize > 0 && this.dvData.maxRoomSize > 0)
 		{
@@ -35,29 +35,29 @@ public class DungeonGeneratorTest : MonoBehaviour
 				this.dvData.roomHeightPdf.Add(new LTValue<int>(j, probability));
 			}
 		}
-		DungeonGenerator.rng = new PseudoRandom(array[num], this.level);
-		num++;
-		num++;
-		num++;
+		DungeonGenerator.rng = new PseudoRandom(seeds[seedIndex], this.level);
+		seedIndex++;
+		seedIndex++;
+		seedIndex++;
 		if (this.dvData.roomWidthPdf != null)
 		{
-			this.dvData.roomWidthPdf.rng = new PseudoRandom(array[num], this.level);
+			this.dvData.roomWidthPdf.rng = new PseudoRandom(seeds[seedIndex], this.level);
 		}
-		num++;
+		seedIndex++;
 		if (this.dvData.roomHeightPdf != null)
 		{
-			this.dvData.roomHeightPdf.rng = new PseudoRandom(array[num], this.level);
+			this.dvData.roomHeightPdf.rng = new PseudoRandom(seeds[seedIndex], this.level);
 		}
-		num++;
+		seedIndex++;
 		if (this.dvData.ltRooms != null)
 		{
-			this.dvData.ltRooms.rng = new PseudoRandom(array[num], this.level);
+			this.dvData.ltRooms.rng = new PseudoRandom(seeds[seedIndex], this.level);
 		}
-		num++;
-		num++;
-		num++;
-		num++;
-		num++;
+		seedIndex++;
+		seedIndex++;
+		seedIndex++;
+		seedIndex++;
+		seedIndex++;
 	}
 	
 	private void LoadVariables(int seed, int level, out DVData dvData)
@@ -77,21 +77,21 @@ public class DungeonGeneratorTest : MonoBehaviour
 			{
 				return 0;
 			}
-			string[] array = text.Split(new char[]
+			string[] parts = text.Split(new char[]
 			{
 				'/'
 			});
-			int num2;
-			int.TryParse(array[0], out num2);
-			if (array.Length == 3)
+			int value;
+			int.TryParse(parts[0], out value);
+			if (parts.Length == 3)
 			{
-				int num3;
-				int.TryParse(array[1], out num3);
+				int minValue;
+				int.TryParse(parts[1], out minValue);
 				int maxValue;
-				int.TryParse(array[2], out maxValue);
-				num2 += this.rng.Next(num3, maxValue + 1);
+				int.TryParse(parts[2], out maxValue);
+				value += this.rng.Next(minValue, maxValue + 1);
 			}
-			return num2;
+			return value;
 		};
 		dvData.roomCount = funcFindAndRand("rooms");
 		dvData.preroomCount = funcFindAndRand("pre_rooms");
@@ -102,52 +102,52 @@ public class DungeonGeneratorTest : MonoBehaviour
 		ltpreRoom.minCount = Mathf.Max(2, dvData.roomCount - dvData.preroomCount);
 		ltRooms.Add(ltpreRoom);
 		MiniCSV.Records records = Configurations.FindRecord("Instance_cnf");
-		foreach (string current in records.Keys)
+		foreach (string recordKey in records.Keys)
 		{
-			int num = 0;
-			int num2 = 0;
-			string text = records.Get<string>(current, "lvl_range");
+			int minLevel = 0;
+			int maxLevel = 0;
+			string text = records.Get<string>(recordKey, "lvl_range");
 			if (string.IsNullOrEmpty(text))
 			{
 				continue;
 			}
-			string[] array = text.Split(new char[]
+			string[] levelRange = text.Split(new char[]
 			{
 				'-'
 			});
-			if (array.Length > 1)
+			if (levelRange.Length > 1)
 			{
-				int.TryParse(array[0], out num);
-				int.TryParse(array[1], out num2);
-				if (level < num || level > num2)
+				int.TryParse(levelRange[0], out minLevel);
+				int.TryParse(levelRange[1], out maxLevel);
+				if (level < minLevel || level > maxLevel)
 				{
 					continue;
 				}
 			}
 			else
 			{
-				int.TryParse(array[0], out num);
-				if (level != num)
+				int.TryParse(levelRange[0], out minLevel);
+				if (level != minLevel)
 				{
 					continue;
 				}
-				num2 = num;
+				maxLevel = minLevel;
 			}
-			text = records.Get<string>(current, "type");
+			text = records.Get<string>(recordKey, "type");
 			if (text == InstanceType.DecoRoom.ToString())
 			{
-				LTPreRoom ltpreRoom2 = new LTPreRoom();
-				ltpreRoom2.name = current;
-				ltpreRoom2.probability = records.Get<int>(current, "prob");
-				ltpreRoom2.minLevel = num;
-				ltpreRoom2.maxLevel = num2;
-				ltpreRoom2.minCount = 0;
-				ltpreRoom2.maxCount = 1;
-				dvData.ltRooms.Add(ltpreRoom2);
+				LTPreRoom decoRoom = new LTPreRoom();
+				decoRoom.name = recordKey;
+				decoRoom.probability = records.Get<int>(recordKey, "prob");
+				decoRoom.minLevel = minLevel;
+				decoRoom.maxLevel = maxLevel;
+				decoRoom.minCount = 0;
+				decoRoom.maxCount = 1;
+				dvData.ltRooms.Add(decoRoom);
 			}
 			else if (text == InstanceType.TrapRoom.ToString())
 			{
-				dvData.ltTrapRooms.Add(new LTPreRoom { name = current, probability = records.Get<int>(current, "prob"), minLevel = num, maxLevel = num2, minCount = 0, maxCount = 1 });
+				dvData.ltTrapRooms.Add(new LTPreRoom { name = recordKey, probability = records.Get<int>(recordKey, "prob"), minLevel = minLevel, maxLevel = maxLevel, minCount = 0, maxCount = 1 });
 			}
 		}
 	}
@@ -190,10 +190,10 @@ public class DungeonGeneratorTest : MonoBehaviour
 		{
 			return;
 		}
-		foreach (DungeonGenerator.ComplexRect current in this.genData.rects)
+		foreach (DungeonGenerator.ComplexRect complexRect in this.genData.rects)
 		{
 			Rect rect = default(Rect);
-			rect.Set((float)current.bounds.xMin, (float)current.bounds.yMin, (float)current.bounds.width, (float)current.bounds.height);
+			rect.Set((float)complexRect.bounds.xMin, (float)complexRect.bounds.yMin, (float)complexRect.bounds.width, (float)complexRect.bounds.height);
 			Gizmos.DrawWireCube(rect.center, rect.size);
 		}
 		for (int i = 0; this.genData.paths != null && i < this.genData.paths.Count; i++)
@@ -201,11 +201,11 @@ public class DungeonGeneratorTest : MonoBehaviour
 			if (this.tunnelIdx <= 0 || this.tunnelIdx == i + 1)
 			{
 				Tunnel tunnel = this.genData.paths[i];
-				foreach (MathUtils.Pointi current2 in tunnel.coords)
+				foreach (MathUtils.Pointi coord in tunnel.coords)
 				{
-					Rect rect2 = default(Rect);
-					rect2.Set((float)current2.x, (float)current2.y, 1f, 1f);
-					Gizmos.DrawWireCube(rect2.center, rect2.size);
+					Rect cellRect = default(Rect);
+					cellRect.Set((float)coord.x, (float)coord.y, 1f, 1f);
+					Gizmos.DrawWireCube(cellRect.center, cellRect.size);
 				}
 			}
 		}

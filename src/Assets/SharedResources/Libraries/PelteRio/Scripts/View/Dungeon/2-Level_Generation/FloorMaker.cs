@@ -128,21 +128,21 @@ public class FloorMaker : MonoBehaviour
         // RECTANGLE GENERATION
         List<List<IntPoint>> solution;
         GetBaseSubject(rects, out solution, margin, multiplier);
-        List<List<IntPoint>> final2;
+        List<List<IntPoint>> basePaths;
         if (clips != null)
         {
             // CLIP GENERATION
             List<List<IntPoint>> subject, clip;
             GetClippedBaseSubject(rects, clips, out subject, out clip, margin, multiplier);
 
-            ClipToSolution(subject, clip, out final2, ClipType.ctDifference);
+            ClipToSolution(subject, clip, out basePaths, ClipType.ctDifference);
         }
         else
         {
-            final2 = solution;
+            basePaths = solution;
         }
-        int numberBase = final2.Count;
-        AddPathsToPolys(final2, ref final, -0.045f, multiplier);
+        int numberBase = basePaths.Count;
+        AddPathsToPolys(basePaths, ref final, -0.045f, multiplier);
         
         GenerateSplotches(ref final, rects[0], clips, solution, createEdge, out splotches);
 
@@ -188,7 +188,7 @@ public class FloorMaker : MonoBehaviour
         // Generate splotches
         int count = rng.Next(minSplotches, maxSplotches + 1);
         splotches = new List<SplotchStruct>(count + 1);
-        List<Vector3> tmp = new List<Vector3>();
+        List<Vector3> splotchVertices = new List<Vector3>();
         List<Rect> invalid = new List<Rect>();
         if(clips != null)
         {
@@ -262,8 +262,8 @@ public class FloorMaker : MonoBehaviour
             ssSplotch.lengthIn = solution.Count;
             ssSplotch.indexIn = final.Count - ssSplotch.lengthIn;
 
-            PathsToPoly(solution, ref tmp, multiplier);
-            ssSplotch.dop = DOP8.FromPoints(tmp);
+            PathsToPoly(solution, ref splotchVertices, multiplier);
+            ssSplotch.dop = DOP8.FromPoints(splotchVertices);
             splotches.Add(ssSplotch);
         }
     }
@@ -310,16 +310,16 @@ public class FloorMaker : MonoBehaviour
     private static int SplitRects(ref List<Rect> rects, Vector2 p)
     {
         int result = 0;
-        List<Rect> tmp = new List<Rect>(rects.Count);
+        List<Rect> split = new List<Rect>(rects.Count);
         for (int i = 0; i < rects.Count; i++)
         {
             if (p.y > rects[i].yMax)
             {
-                tmp.Insert(result++, rects[i]);
+                split.Insert(result++, rects[i]);
             }
             else if (p.y < rects[i].yMin)
             {
-                tmp.Add(rects[i]);
+                split.Add(rects[i]);
             }
             else
             {
@@ -327,11 +327,11 @@ public class FloorMaker : MonoBehaviour
                 r1.yMax = p.y;
                 Rect r2 = rects[i];
                 r2.yMin = p.y;
-                tmp.Insert(result++, r1);
-                tmp.Add(r2);
+                split.Insert(result++, r1);
+                split.Add(r2);
             }
         }
-        rects = tmp;
+        rects = split;
         return result;
     }
 
@@ -339,10 +339,10 @@ public class FloorMaker : MonoBehaviour
     {
         int innerCount = clips.Length + 1;
         int[] innerCounts = new int[innerCount + 1];
-        List<Rect> tmp = new List<Rect>(rects.Length);
+        List<Rect> innerRects = new List<Rect>(rects.Length);
         for (int i = 1; i < rects.Length; i++)
         {
-            tmp.Add(rects[i]);
+            innerRects.Add(rects[i]);
         }
         clip = new List<List<IntPoint>>(clips.Length);
         for (int i = 0; i < clips.Length; i++)
@@ -354,10 +354,10 @@ public class FloorMaker : MonoBehaviour
                     new IntPoint(clips[i].xMin * multiplier, clips[i].yMax * multiplier)
                 });
             Vector2 p = ((Vector2)clips[i].min + (Vector2)clips[i].max) * 0.5f;
-            innerCounts[i + 1] = SplitRects(ref tmp, p);
+            innerCounts[i + 1] = SplitRects(ref innerRects, p);
         }
         innerCounts[0] = 0;
-        innerCounts[innerCounts.Length - 1] = tmp.Count;
+        innerCounts[innerCounts.Length - 1] = innerRects.Count;
 
         List<List<IntPoint>>[] rectPaths = new List<List<IntPoint>>[innerCount];
         for (int i = 0; i < innerCount; i++)
@@ -366,8 +366,8 @@ public class FloorMaker : MonoBehaviour
             for (int j = innerCounts[i]; j < innerCounts[i + 1]; j++)
             {
                 Vector2 a, b;
-                a = tmp[j].min;
-                b = tmp[j].max;
+                a = innerRects[j].min;
+                b = innerRects[j].max;
                 rectPaths[i].Add(new List<IntPoint>()
                     {
                         new IntPoint(a.x * multiplier, a.y * multiplier),
@@ -379,13 +379,13 @@ public class FloorMaker : MonoBehaviour
         }
         subject = new List<List<IntPoint>>();
         {
-            List<List<IntPoint>> tmp2 = new List<List<IntPoint>>();
+            List<List<IntPoint>> union = new List<List<IntPoint>>();
             for (int i = 0; i < rectPaths.Length; i++)
             {
                 Clipper clipper = new Clipper();
                 clipper.AddPaths(rectPaths[i], PolyType.ptSubject, true);
-                clipper.Execute(ClipType.ctUnion, tmp2, PolyFillType.pftNonZero, PolyFillType.pftNonZero);
-                subject.AddRange(tmp2);
+                clipper.Execute(ClipType.ctUnion, union, PolyFillType.pftNonZero, PolyFillType.pftNonZero);
+                subject.AddRange(union);
             }
         }
     }
@@ -474,13 +474,13 @@ public class FloorMaker : MonoBehaviour
         subjectIn = new List<IntPoint>(countIn);
         subjectOut = new List<IntPoint>(countIn);
 
-        float halfAngle = Mathf.PI * 2;
-        float maxHalfAngleOffset = halfAngle / (2 * countIn);
+        float fullAngle = Mathf.PI * 2;
+        float maxHalfAngleOffset = fullAngle / (2 * countIn);
         maxHalfAngleOffset *= 0.9f;
         for (int j = 0; j < countIn; j++)
         {
             float theta = (float)j / (float)countIn;
-            float angle = theta * halfAngle;
+            float angle = theta * fullAngle;
             angle += rng.NextFloat(-maxHalfAngleOffset, maxHalfAngleOffset);
 
             float radius = rng.NextFloat(minRadius, maxRadius);
