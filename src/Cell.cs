@@ -213,9 +213,9 @@ public class Cell {
         Cell neighbor = this.GetNeighbor(neighborMask);
         if (neighbor == null) return null;
 
-        IEnumerable<Cell> neghbors = neighbor.GetMajorNeighbors();
+        IEnumerable<Cell> neighbors = neighbor.GetMajorNeighbors();
 
-        return neghbors.Intersect(this.GetNeighbors(NeighborMask.All));
+        return neighbors.Intersect(this.GetNeighbors(NeighborMask.All));
     }
 
     public bool Trigger(GameObject user) {

@@ -768,7 +768,7 @@ public class DungeonCreator : MonoBehaviour
         // Generate indices for the premade starting point and exit
         var rooms = genData.rooms.Where(r => r.isPremade);
         if (!rooms.IsNullOrEmpty()) {
-            var points = rooms.SelectMany(r => r.featureData.startingPoints.Select(c => new ov<DataStore.CoordData, Room>(c, r)));
+            var points = rooms.SelectMany(r => r.featureData.startingPoints.Select(c => new RoomCoord<DataStore.CoordData, Room>(c, r)));
             var point = points.TakeOneRandom(rng);
             if (point != null) {
                 var room = point.room;
@@ -779,7 +779,7 @@ public class DungeonCreator : MonoBehaviour
                 genData.entrance = cell;
             }
 
-            var exits = rooms.SelectMany(r => r.featureData.exitPoints.Select(c => new ov<DataStore.CoordData, Room>(c, r)));
+            var exits = rooms.SelectMany(r => r.featureData.exitPoints.Select(c => new RoomCoord<DataStore.CoordData, Room>(c, r)));
             var exit = exits.TakeOneRandom(rng);
             if (exit != null) {
                 var room = exit.room;
@@ -924,8 +924,8 @@ public class DungeonCreator : MonoBehaviour
             for (int i = 0; i < obstaclesInRoom.Length; i++) {
                 Room room = thinRooms[--count];
                 var candidates = room.floors.Where(f => f.EqualsType(Cell.Type.Floor));
-                int count_ = obstaclesInRoom[i];
-                for (int j = 0; j < count_; j++) {
+                int roomObstacles = obstaclesInRoom[i];
+                for (int j = 0; j < roomObstacles; j++) {
                     Cell cell = candidates.TakeOneRandom(rng);
                     if (cell == null) {
                         break;
@@ -1280,25 +1280,25 @@ public class DungeonCreator : MonoBehaviour
                                     if ((ContentType)container == ContentType.Invalid) {
                                         continue;
                                     }
-                                    Cell kindlingCell = candidates.TakeOneRandom(rng);
-                                    if (kindlingCell == null) {
+                                    Cell floorCell = candidates.TakeOneRandom(rng);
+                                    if (floorCell == null) {
                                         break;
                                     }
                                     if ((ContentType)container == ContentType.Gold) {
                                         var golddata = design.CreateGold();
-                                        golddata.x = kindlingCell.Col;
-                                        golddata.y = kindlingCell.Row;
+                                        golddata.x = floorCell.Col;
+                                        golddata.y = floorCell.Row;
                                         golddata.value = container.cost;
                                         golddata.type = GoldType.Gold;
                                         dsData.ddata.addGold(golddata);
-                                        kindlingCell.RaiseType(Cell.Type.Object);
+                                        floorCell.RaiseType(Cell.Type.Object);
                                     } else if ((ContentType)container == ContentType.Breakable) {
                                         var breakabledata = design.CreateBreakable();
-                                        breakabledata.x = kindlingCell.Col;
-                                        breakabledata.y = kindlingCell.Row;
+                                        breakabledata.x = floorCell.Col;
+                                        breakabledata.y = floorCell.Row;
                                         breakabledata.value = container.cost;
                                         dsData.ddata.addBreakable(breakabledata);
-                                        kindlingCell.RaiseType(Cell.Type.Object);
+                                        floorCell.RaiseType(Cell.Type.Object);
                                     }
                                 }
                             }
@@ -1348,31 +1348,31 @@ public class DungeonCreator : MonoBehaviour
                             for (int i = 0; i < trapsInRoom.Length; i++) {
                                 Room room = trapPossibleRooms[--count];
                                 var candidates = room.floors.Where(f => f.EqualsAnyType(Cell.Type.Floor | Cell.Type.Path));
-                                int count_ = trapsInRoom[i];
-                                for (int j = 0; j < count_; j++) {
+                                int roomTraps = trapsInRoom[i];
+                                for (int j = 0; j < roomTraps; j++) {
                                     Cell trapCell = candidates.TakeOneRandom(rng);
                                     if (trapCell == null) {
                                         break;
                                     }
 
                                     // Try a random trap from the loot table
-                                    int num = dvData.traps.Count;
-                                    int rand = rng.Next(0, num);
-                                    int rand_ = 0;
-                                    while (rand_ < num) {
-                                        string trapName = dvData.traps[rand % num];
-                                        int flags_comp = TestAndAssignTrap(trapName, trapCell, grid, rng);
-                                        if (flags_comp >= 0) {
+                                    int trapTypeCount = dvData.traps.Count;
+                                    int rand = rng.Next(0, trapTypeCount);
+                                    int attempt = 0;
+                                    while (attempt < trapTypeCount) {
+                                        string trapName = dvData.traps[rand % trapTypeCount];
+                                        int trapParameters = TestAndAssignTrap(trapName, trapCell, grid, rng);
+                                        if (trapParameters >= 0) {
                                             var trap = design.CreateTrap();
                                             trap.x = trapCell.Col;
                                             trap.y = trapCell.Row;
                                             trap.name = trapName;
-                                            trap.parameters = flags_comp;
+                                            trap.parameters = trapParameters;
                                             dsData.ddata.addTrap(trap);
                                             trapCell.RaiseType(Cell.Type.Object);
                                             break;
                                         }
-                                        rand_++;
+                                        attempt++;
                                         rand++;
                                     }
 
@@ -1495,9 +1495,9 @@ public class DungeonCreator : MonoBehaviour
             roomgo.transform.position = new Vector3(room.rect.xMin, 0f, room.rect.yMin);
 
             room.gridGameObject = new GameObject("grid-" + room.id);
-            GameObject tmpGridGo = room.gridGameObject;
-            tmpGridGo.transform.parent = roomgo.transform;
-            tmpGridGo.transform.localPosition = Vector3.zero;
+            GameObject gridGo = room.gridGameObject;
+            gridGo.transform.parent = roomgo.transform;
+            gridGo.transform.localPosition = Vector3.zero;
 
             List<GameObject> mbWalls = !useMeshBaking ? null : new List<GameObject>();
             List<GameObject> mbFloors = !useMeshBaking ? null : new List<GameObject>();
@@ -1540,9 +1540,9 @@ public class DungeonCreator : MonoBehaviour
             roomgo.transform.position = new Vector3(room.rect.xMin, 0f, room.rect.yMin);
 
             room.gridGameObject = new GameObject("grid-" + room.id);
-            GameObject tmpGridGo = room.gridGameObject;
-            tmpGridGo.transform.parent = roomgo.transform;
-            tmpGridGo.transform.localPosition = Vector3.zero;
+            GameObject gridGo = room.gridGameObject;
+            gridGo.transform.parent = roomgo.transform;
+            gridGo.transform.localPosition = Vector3.zero;
 
             List<GameObject> mbWalls = !useMeshBaking ? null : new List<GameObject>();
             List<GameObject> mbFloors = !useMeshBaking ? null : new List<GameObject>();
@@ -1713,17 +1713,17 @@ public class DungeonCreator : MonoBehaviour
                             continue;
                         }
 
-                        InteractiveObject i = item.GetComponent<InteractiveObject>();
-                        if (i != null) {                            
+                        InteractiveObject itemObj = item.GetComponent<InteractiveObject>();
+                        if (itemObj != null) {                            
                             Cell c = cell.room.floors.Where(d => d.Walkable && d.IsEmpty).TakeOneRandom();
                             if (c == null) {
                                 c = cell;
                             }
-                            i.transform.position = c.ToWorld();
+                            itemObj.transform.position = c.ToWorld();
                             if (initialObjects == null) {
                                 initialObjects = new List<InteractiveObject>();
                             }
-                            initialObjects.Add(i);
+                            initialObjects.Add(itemObj);
                         }
                     }
                 }
@@ -1765,8 +1765,8 @@ public class DungeonCreator : MonoBehaviour
 
         // Notify all the interactive objects that the level is generated
         if (initialObjects != null) {
-            foreach (var i in initialObjects) {
-                i.AddToWorld(i.transform.position, true);
+            foreach (var initialObject in initialObjects) {
+                initialObject.AddToWorld(initialObject.transform.position, true);
             }
         }
     }
@@ -2098,22 +2098,22 @@ public class DungeonCreator : MonoBehaviour
 
             }
 
-            float msx = 0.2f;
+            float margin = 0.2f;
             Rect[] negativeRects = new Rect[2 + room.doors.Count];
             negativeRects[0] = new Rect(0f, 0f, room.rect.width, room.rect.height);
-            negativeRects[1] = new Rect(0.5f - 0.5f * msx, 0.5f - 0.5f * msx, room.rect.width - 1f + msx, room.rect.height - 1f + msx);
+            negativeRects[1] = new Rect(0.5f - 0.5f * margin, 0.5f - 0.5f * margin, room.rect.width - 1f + margin, room.rect.height - 1f + margin);
             for (int i = 0; i < room.doors.Count; i++) {
                 Cell door = room.doors[i];
                 Vector3 d = door.PivotToWorld() - floor.transform.position;
                 Rect r = new Rect(d.x, d.z, 1f, 1f);
                 NeighborMask doorConnectionMask = GetNeighborMask(grid, door, n => n != null && n.IsType(Cell.Type.Wall));
                 if (IsAnyFlagSet(doorConnectionMask, NeighborMask.East | NeighborMask.West)) {
-                    r.xMin -= 0.5f + 0.5f * msx;
-                    r.xMax += 0.5f + 0.5f * msx;
+                    r.xMin -= 0.5f + 0.5f * margin;
+                    r.xMax += 0.5f + 0.5f * margin;
                 }
                 if (IsAnyFlagSet(doorConnectionMask, NeighborMask.North | NeighborMask.South)) {
-                    r.yMin -= 0.5f + 0.5f * msx;
-                    r.yMax += 0.5f + 0.5f * msx;
+                    r.yMin -= 0.5f + 0.5f * margin;
+                    r.yMax += 0.5f + 0.5f * margin;
                 }
                 NeighborMask roomConnectionMask = GetRoomNeighborMask(grid, door, Cell.Type.Floor);
                 if (IsFlagSet(roomConnectionMask, NeighborMask.West)) {
@@ -2168,45 +2168,45 @@ public class DungeonCreator : MonoBehaviour
             floor.transform.localRotation = Quaternion.identity;
             floor.transform.localScale = Vector3.one;
 
-            float msx = 0.2f;
+            float margin = 0.2f;
             Rect[] negativeRects = new Rect[1 + room.floors.Count + room.doors.Count];
             negativeRects[0] = new Rect(0f, 0f, room.rect.width, room.rect.height);
-            int i_ = 1;
+            int rectIndex = 1;
             foreach (Cell floorTile in room.floors) {
                 Vector3 d = floorTile.PivotToWorld() - floor.transform.position;
                 Rect r = new Rect(d.x, d.z, 1f, 1f);
                 NeighborMask doorConnectionMask = GetNeighborMask(grid, floorTile, n => n != null && n.IsType(Cell.Type.Wall));
                 if (IsFlagSet(doorConnectionMask, NeighborMask.West)) {
-                    r.xMin -= 0.5f + 0.5f * msx;
+                    r.xMin -= 0.5f + 0.5f * margin;
                 }
                 if (IsFlagSet(doorConnectionMask, NeighborMask.East)) {
-                    r.xMax += 0.5f + 0.5f * msx;
+                    r.xMax += 0.5f + 0.5f * margin;
                 }
                 if (IsFlagSet(doorConnectionMask, NeighborMask.South)) {
-                    r.yMin -= 0.5f + 0.5f * msx;
+                    r.yMin -= 0.5f + 0.5f * margin;
                 }
                 if (IsFlagSet(doorConnectionMask, NeighborMask.North)) {
-                    r.yMax += 0.5f + 0.5f * msx;
+                    r.yMax += 0.5f + 0.5f * margin;
                 }
-                negativeRects[i_++] = r;
+                negativeRects[rectIndex++] = r;
             }
             foreach (Cell doorTile in room.doors) {
                 Vector3 d = doorTile.PivotToWorld() - floor.transform.position;
                 Rect r = new Rect(d.x, d.z, 1f, 1f);
                 NeighborMask doorConnectionMask = GetNeighborMask(grid, doorTile, n => n != null && n.IsType(Cell.Type.Wall));
                 if (IsFlagSet(doorConnectionMask, NeighborMask.West)) {
-                    r.xMin -= 0.5f + 0.5f * msx;
+                    r.xMin -= 0.5f + 0.5f * margin;
                 }
                 if (IsFlagSet(doorConnectionMask, NeighborMask.East)) {
-                    r.xMax += 0.5f + 0.5f * msx;
+                    r.xMax += 0.5f + 0.5f * margin;
                 }
                 if (IsFlagSet(doorConnectionMask, NeighborMask.South)) {
-                    r.yMin -= 0.5f + 0.5f * msx;
+                    r.yMin -= 0.5f + 0.5f * margin;
                 }
                 if (IsFlagSet(doorConnectionMask, NeighborMask.North)) {
-                    r.yMax += 0.5f + 0.5f * msx;
+                    r.yMax += 0.5f + 0.5f * margin;
                 }
-                negativeRects[i_++] = r;
+                negativeRects[rectIndex++] = r;
             }
 
             var splotches = fm.CreateFloorGameObject(floor, negativeRects, false, null);
@@ -2804,16 +2804,16 @@ public class DungeonCreator : MonoBehaviour
     private void CreatePlayerGameObject(Dungeon dungeon, Cell cell, IHeroData hdata)
     {
         // Spawn player
-        GameObject mprefab = prefabs.heroAssets.Load<GameObject>(hdata.mesh);
-        Material sprefab = prefabs.heroSkinAssets.Load<Material>(hdata.skin);
-        GameObject player = InstantiatePrefab(mprefab, dungeon.transform, cell.ToWorld());
+        GameObject heroPrefab = prefabs.heroAssets.Load<GameObject>(hdata.mesh);
+        Material skinMaterial = prefabs.heroSkinAssets.Load<Material>(hdata.skin);
+        GameObject player = InstantiatePrefab(heroPrefab, dungeon.transform, cell.ToWorld());
 
         CreateHeroFromData(player, hdata);
 
         // Equip skin
         var skinChanger = player.GetComponent<SkinChanger>();
         if (skinChanger != null) {
-            skinChanger.SetSkin(sprefab);
+            skinChanger.SetSkin(skinMaterial);
         }
     }
 
@@ -2936,10 +2936,10 @@ public class DungeonCreator : MonoBehaviour
             GameObject go = Utils.InstantiatePrefab(idata.name);
             go.transform.position = grid.ToWorld(idata.x, idata.y);
             DataStore.Factory.CreateItemFromData(go, idata);
-            InteractiveObject i_ = go.GetComponent<InteractiveObject>();
-            i_.AddToWorld(go.transform.position, true);
-            i_.transform.localScale = i_.worldScale;
-            i_.transform.localRotation = Quaternion.Euler(i_.worldRotation);
+            InteractiveObject itemObj = go.GetComponent<InteractiveObject>();
+            itemObj.AddToWorld(go.transform.position, true);
+            itemObj.transform.localScale = itemObj.worldScale;
+            itemObj.transform.localRotation = Quaternion.Euler(itemObj.worldRotation);
         }
     }
     #endregion
@@ -3112,11 +3112,11 @@ public class DungeonCreator : MonoBehaviour
                     };
 
                     if (rng.NextFloat() < 0.5f) {
-                        int flags_ = generateFlags(NeighborMask.Main);
-                        return (flags_ == -1) ? generateFlags(NeighborMask.Diagonal) : flags_;
+                        int groupFlags = generateFlags(NeighborMask.Main);
+                        return (groupFlags == -1) ? generateFlags(NeighborMask.Diagonal) : groupFlags;
                     } else {
-                        int flags_ = generateFlags(NeighborMask.Diagonal);
-                        return (flags_ == -1) ? generateFlags(NeighborMask.Main) : flags_;
+                        int groupFlags = generateFlags(NeighborMask.Diagonal);
+                        return (groupFlags == -1) ? generateFlags(NeighborMask.Main) : groupFlags;
                     }
 
                 case TRAP_FLAG_WALL:

@@ -110,17 +110,15 @@ public struct DSData {
     public IHeroData hdata;
 }
 
-#pragma warning disable CS8981 // the name is the callers'
-public class ov<T1, T2> {
+public class RoomCoord<T1, T2> {
     public T1 coord;
     public T2 room;
 
-    public ov(T1 coord, T2 room) {
+    public RoomCoord(T1 coord, T2 room) {
         this.coord = coord;
         this.room = room;
     }
 }
-#pragma warning restore CS8981
 
 // Discrete oriented polytope with 8 sides on the floor plane (x, z): bounds along x, z, x + z and x - z.
 public class DOP8 {

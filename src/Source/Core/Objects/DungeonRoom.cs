@@ -102,7 +102,7 @@ public class DungeonRoom : MonoBehaviour, Originator<IRoomData>
     if(room == pcell.room)
       return true;
 
-    return room.doors.Any(d => { var d2 = Room.TryGetNeighborDoor(d);
-                                 return d2 != null ? d2 == pcell || d2.IsReserved : false;  });
+    return room.doors.Any(d => { var neighborDoor = Room.TryGetNeighborDoor(d);
+                                 return neighborDoor != null ? neighborDoor == pcell || neighborDoor.IsReserved : false;  });
   }
 }

@@ -8,7 +8,7 @@ public class Grid
 {
     private Cell[,] grid = null;
 
-    private List<Cell> C = new List<Cell>();
+    private List<Cell> frontier = new List<Cell>();
 
     private HashSet<Cell> visited = new HashSet<Cell>();
 
@@ -88,7 +88,7 @@ public class Grid
 
     public Vector3 CellToWorld(Cell cell) => new Vector3(cell.Col + 0.5f, 0f, cell.Row + 0.5f);
 
-    public Vector3 CellPivotToWorld(Cell cell) => new Vector3((float)cell.Col, 0.0f, (float)cell.Row);
+    public Vector3 CellPivotToWorld(Cell cell) => new Vector3(cell.Col, 0.0f, cell.Row);
 
     public Vector3 ToWorld(float x, float y) => new Vector3(x, 0, y);
 
@@ -120,7 +120,7 @@ public class Grid
     public static ICollection<Cell> GetCellsInsideManhattanDistance(Vector3 position, int radius, Cell.Type typeMask)
     {
         HashSet<Cell> cells = new HashSet<Cell>();
-        Cell tmp = null;
+        Cell cell = null;
         for (int dirX = -radius; dirX <= radius; dirX++)
         {
             for (int dirZ = -radius; dirZ <= radius; dirZ++)
@@ -128,9 +128,9 @@ public class Grid
                 int dist = Mathf.Abs(dirX) + Mathf.Abs(dirZ);
                 if (dist <= radius)
                 {
-                    tmp = Dungeon.active.grid.WorldToCell(position + new Vector3(dirZ, 0.0f, dirX));
-                    if (tmp != null && tmp.IsAnyType(typeMask))
-                        cells.Add(tmp);
+                    cell = Dungeon.active.grid.WorldToCell(position + new Vector3(dirZ, 0.0f, dirX));
+                    if (cell != null && cell.IsAnyType(typeMask))
+                        cells.Add(cell);
                 }
             }
         }
@@ -141,19 +141,19 @@ public class Grid
     public static ICollection<Cell> GetCellsInsideSquareDistance(Vector3 position, int radius, Cell.Type typeMask, bool exactMask = true)
     {
         HashSet<Cell> cells = new HashSet<Cell>();
-        Cell tmp = null;
+        Cell cell = null;
         for (int dirX = -radius; dirX <= radius; dirX++)
         {
             for (int dirZ = -radius; dirZ <= radius; dirZ++)
             {
-                tmp = Dungeon.active.grid.WorldToCell(position + new Vector3(dirZ, 0.0f, dirX));
+                cell = Dungeon.active.grid.WorldToCell(position + new Vector3(dirZ, 0.0f, dirX));
 
-                if (tmp != null)
+                if (cell != null)
                 {
-                    if (exactMask && tmp.IsType(typeMask))
-                        cells.Add(tmp);
-                    else if (!exactMask && tmp.IsAnyType(typeMask))
-                        cells.Add(tmp);
+                    if (exactMask && cell.IsType(typeMask))
+                        cells.Add(cell);
+                    else if (!exactMask && cell.IsAnyType(typeMask))
+                        cells.Add(cell);
                 }
             }
         }
@@ -165,7 +165,7 @@ public class Grid
     {
         HashSet<Cell> cells = new HashSet<Cell>();
 
-        Cell tmp = null;
+        Cell cell = null;
 
         // Cast current position to a cell
         int col = Mathf.FloorToInt(position.x);
@@ -176,54 +176,54 @@ public class Grid
         int origCellX  = 0;
 
         // Interpolation value
-        int test = 1 - origRadius;
+        int decision = 1 - origRadius;
 
         while (origRadius >= origCellX)
         {
             // 1. 2. 3. 4.
-            tmp = Dungeon.active.grid.WorldToCell(origRadius + col, origCellX + row);
-            if (Cell.IsType(tmp, typeMask))
-                cells.Add(tmp);
+            cell = Dungeon.active.grid.WorldToCell(origRadius + col, origCellX + row);
+            if (Cell.IsType(cell, typeMask))
+                cells.Add(cell);
 
-            tmp = Dungeon.active.grid.WorldToCell(origCellX + col, origRadius + row);
-            if (Cell.IsType(tmp, typeMask))
-                cells.Add(tmp);
+            cell = Dungeon.active.grid.WorldToCell(origCellX + col, origRadius + row);
+            if (Cell.IsType(cell, typeMask))
+                cells.Add(cell);
             // 5. 6. 7. 8.
-            tmp = Dungeon.active.grid.WorldToCell(-origRadius + col, origCellX + row);
-            if (Cell.IsType(tmp, typeMask))
-                cells.Add(tmp);
+            cell = Dungeon.active.grid.WorldToCell(-origRadius + col, origCellX + row);
+            if (Cell.IsType(cell, typeMask))
+                cells.Add(cell);
 
-            tmp = Dungeon.active.grid.WorldToCell(-(float)origCellX + col, origRadius + row);
-            if (Cell.IsType(tmp, typeMask))
-                cells.Add(tmp);
+            cell = Dungeon.active.grid.WorldToCell(-origCellX + col, origRadius + row);
+            if (Cell.IsType(cell, typeMask))
+                cells.Add(cell);
             // 9. 10. 11. 12.
-            tmp = Dungeon.active.grid.WorldToCell(-origRadius + col, -origCellX + row);
-            if (Cell.IsType(tmp, typeMask))
-                cells.Add(tmp);
+            cell = Dungeon.active.grid.WorldToCell(-origRadius + col, -origCellX + row);
+            if (Cell.IsType(cell, typeMask))
+                cells.Add(cell);
 
-            tmp = Dungeon.active.grid.WorldToCell(-origCellX + col, -origRadius + row);
-            if (Cell.IsType(tmp, typeMask))
-                cells.Add(tmp);
+            cell = Dungeon.active.grid.WorldToCell(-origCellX + col, -origRadius + row);
+            if (Cell.IsType(cell, typeMask))
+                cells.Add(cell);
 
-            tmp = Dungeon.active.grid.WorldToCell(origRadius + col, -origCellX + row);
-            if (Cell.IsType(tmp, typeMask))
-                cells.Add(tmp);
+            cell = Dungeon.active.grid.WorldToCell(origRadius + col, -origCellX + row);
+            if (Cell.IsType(cell, typeMask))
+                cells.Add(cell);
 
-            tmp = Dungeon.active.grid.WorldToCell(origCellX + col, -origRadius + row);
-            if (Cell.IsType(tmp, typeMask))
-                cells.Add(tmp);
+            cell = Dungeon.active.grid.WorldToCell(origCellX + col, -origRadius + row);
+            if (Cell.IsType(cell, typeMask))
+                cells.Add(cell);
 
             // Loop calculations
             origCellX++;
 
-            if (test < 0)
+            if (decision < 0)
             {
-                test += 2 * origCellX + 1;
+                decision += 2 * origCellX + 1;
             }
             else
             {
                 origRadius--;
-                test += 2 * (origCellX - origRadius + 1);
+                decision += 2 * (origCellX - origRadius + 1);
             }
         }
 
@@ -437,7 +437,7 @@ public class Grid
 
         Cell first  = null;
         Cell last   = null;
-        Cell temp   = null;
+        Cell neighbor = null;
 
         Queue<Cell> q = new Queue<Cell>();
 
@@ -457,26 +457,26 @@ public class Grid
             while (true)
             {
                 // Prepare west cell
-                temp = first.GetNeighbor(NeighborMask.West);
+                neighbor = first.GetNeighbor(NeighborMask.West);
 
                 // Invalid cell for filling, quit
-                if (temp == null || temp.Boundary || cells != null && !cells.Contains(temp))
+                if (neighbor == null || neighbor.Boundary || cells != null && !cells.Contains(neighbor))
                     break;
 
-                first = temp;   // Current cell becomes a west cell data
+                first = neighbor;   // Current cell becomes a west cell data
             }
 
             // Does the east of the current cell belongs to valid space? Run the loop
             while (true)
             {
                 // Prepare east cell
-                temp = last.GetNeighbor(NeighborMask.East);
+                neighbor = last.GetNeighbor(NeighborMask.East);
 
                 // Invalid cell for filling, quit
-                if (temp == null || temp.Boundary || cells != null && !cells.Contains(temp))
+                if (neighbor == null || neighbor.Boundary || cells != null && !cells.Contains(neighbor))
                     break;
 
-                last = temp; // Current cell becomes an east cell data
+                last = neighbor; // Current cell becomes an east cell data
             }
 
             // (first) represents the most west grid cell and (last) represents the most east grid cell  in the current odd parity
@@ -487,21 +487,21 @@ public class Grid
                 filled.Add(iter); // a current cell is being added
 
                 // A request for pushing an (o)ver grid if it exists
-                temp = iter.GetNeighbor(NeighborMask.North);
+                neighbor = iter.GetNeighbor(NeighborMask.North);
 
-                if (temp != null && !temp.Boundary && !filled.Contains(temp))
+                if (neighbor != null && !neighbor.Boundary && !filled.Contains(neighbor))
                 {
-                    if (cells == null || cells.Contains(temp))
-                        q.Enqueue(temp);
+                    if (cells == null || cells.Contains(neighbor))
+                        q.Enqueue(neighbor);
                 }
 
                 // A request for pushing an (u)nder grid if it exists
-                temp = iter.GetNeighbor(NeighborMask.South);
+                neighbor = iter.GetNeighbor(NeighborMask.South);
 
-                if (temp != null && !temp.Boundary && !filled.Contains(temp)) 
+                if (neighbor != null && !neighbor.Boundary && !filled.Contains(neighbor)) 
                 {
-                    if (cells == null || cells.Contains(temp))
-                        q.Enqueue(temp);
+                    if (cells == null || cells.Contains(neighbor))
+                        q.Enqueue(neighbor);
                 }
 
                 if (iter == last)
@@ -514,7 +514,7 @@ public class Grid
 
     public static Cell GetNearestNeighbourCell(Cell target, Vector3 start, bool walkable = true, bool empty = false)
     {
-        Cell temp = null;
+        Cell nearest = null;
 
         float minSqrDist = 0.0f;
         float dist = -999.0f;
@@ -528,9 +528,9 @@ public class Grid
             if (empty && !c.IsEmpty)
                 continue;
 
-            if (temp == null)
+            if (nearest == null)
             {
-                temp = c;
+                nearest = c;
 
                 Vector3 direction = start - c.ToWorld();
                 minSqrDist = Mathf.Abs(direction.sqrMagnitude);
@@ -540,13 +540,13 @@ public class Grid
                 dist = Mathf.Abs((start - c.ToWorld()).sqrMagnitude);
                 if (dist < minSqrDist)
                 {
-                    temp = c;
+                    nearest = c;
                     minSqrDist = dist;
                 }
             }
         }
 
-        return temp;
+        return nearest;
     }
 
     // Get opposite cell of start cell's position to target cell's position at distance
@@ -695,46 +695,46 @@ public class Grid
                 int col = p.x - map.xMin;
                 return grid[row, col];
             }).Where(cell => cell != null && cell.room != null && !cell.room.tunnel && cell.IsAnyType(Cell.Type.Boundary));
-            foreach (Cell nd in neighborDoors)
+            foreach (Cell neighborDoor in neighborDoors)
             {
-                nd.room.walls.Remove(nd);
-                nd.room.doors.Add(nd);
-                nd.SetType(Cell.Type.Door);
+                neighborDoor.room.walls.Remove(neighborDoor);
+                neighborDoor.room.doors.Add(neighborDoor);
+                neighborDoor.SetType(Cell.Type.Door);
                 
-                int r = nd.Row;
-                int c = nd.Col;
+                int r = neighborDoor.Row;
+                int c = neighborDoor.Col;
 
-                Cell nc = null;
+                Cell outerDoor = null;
                 if (grid[r - 1, c] == null)
                 {
                     grid[r - 1, c] = new Cell(this, r - 1, c);
-                    nc = grid[r - 1, c];
+                    outerDoor = grid[r - 1, c];
                 }
 
                 if (grid[r + 1, c] == null)
                 {
                     grid[r + 1, c] = new Cell(this, r + 1, c);
-                    nc = grid[r + 1, c];
+                    outerDoor = grid[r + 1, c];
                 }
 
                 if (grid[r, c - 1] == null)
                 {
                     grid[r, c - 1] = new Cell(this, r, c - 1);
-                    nc = grid[r, c - 1];
+                    outerDoor = grid[r, c - 1];
                 }
 
                 if (grid[r, c + 1] == null)
                 {
                     grid[r, c + 1] = new Cell(this, r, c + 1);
-                    nc = grid[r, c + 1];
+                    outerDoor = grid[r, c + 1];
                 }
 
-                if (nc == null)
+                if (outerDoor == null)
                 {
                     Debug.LogError("Could not a cell for a neighbor door!");
                     return false;
                 }
-                nc.SetType(Cell.Type.Door);
+                outerDoor.SetType(Cell.Type.Door);
             }
 
             for (int i = 0; i < t.coords.Count; i++)
@@ -873,7 +873,7 @@ public class Grid
             c.RemoveType(Cell.Type.Wall);
             c.SetType(Cell.Type.Floor);
 
-            this.C.Add(c);
+            this.frontier.Add(c);
             this.visited.Add(c);
 
             return true;
@@ -934,15 +934,15 @@ public class Grid
         Cell start = this.grid[UnityEngine.Random.Range(0, height), UnityEngine.Random.Range(0, width)];
         start.SetType(Cell.Type.Floor);
 
-        this.C.Add(start);
+        this.frontier.Add(start);
 
-        while (this.C.Count > 0)
+        while (this.frontier.Count > 0)
         {
-            Cell c = this.C[UnityEngine.Random.Range(0, this.C.Count)];
+            Cell c = this.frontier[UnityEngine.Random.Range(0, this.frontier.Count)];
             bool dead = !this.CarvePathToNeighbors(c);
             if (dead)
             {
-                this.C.Remove(c);
+                this.frontier.Remove(c);
             }
         }
     }
