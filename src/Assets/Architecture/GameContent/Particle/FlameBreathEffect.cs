@@ -35,21 +35,21 @@ public class FlameBreathEffect : SkillEffect
 			this.Stop();
 			return;
 		}
-		Transform transform = this.actor.transform.Find(this.effectTransform);
-		if (transform == null)
+		Transform effectParent = this.actor.transform.Find(this.effectTransform);
+		if (effectParent == null)
 		{
 			return;
 		}
-		base.transform.position = transform.position;
+		base.transform.position = effectParent.position;
 		if (this.actorRotation)
 		{
 			base.transform.rotation = this.actor.transform.rotation;
 		}
 		else
 		{
-			base.transform.rotation = transform.rotation;
+			base.transform.rotation = effectParent.rotation;
 		}
-		base.transform.parent = transform;
+		base.transform.parent = effectParent;
 		base.StartCoroutine(this.StopParticles(this.duration));
 		this.duration += this.postDelay;
 		if (this.playSfx)
@@ -65,10 +65,10 @@ public class FlameBreathEffect : SkillEffect
 			base.transform.parent = this.actor.transform.root;
 		}
 		yield return new WaitForSeconds(delay);
-		ParticleSystem[] array = this.particleSystems;
-		for (int i = 0; i < array.Length; i++)
+		ParticleSystem[] systems = this.particleSystems;
+		for (int i = 0; i < systems.Length; i++)
 		{
-			ParticleSystem particleSystem = array[i];
+			ParticleSystem particleSystem = systems[i];
 			particleSystem.Stop();
 		}
 		if (this.playSfx)

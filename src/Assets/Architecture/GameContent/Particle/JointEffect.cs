@@ -19,18 +19,18 @@ public class JointEffect : SkillEffect
 		{
 			return;
 		}
-		Transform transform = this.actor.transform.Find(this.jointName);
-		if (transform != null)
+		Transform joint = this.actor.transform.Find(this.jointName);
+		if (joint != null)
 		{
-			base.transform.position = transform.position;
-			base.transform.parent = transform;
+			base.transform.position = joint.position;
+			base.transform.parent = joint;
 			if (this.parentScale)
 			{
 				base.transform.localScale = Vector3.one;
 			}
 			if (this.parentRotation)
 			{
-				base.transform.rotation = transform.rotation;
+				base.transform.rotation = joint.rotation;
 			}
 			if (this.zeroRotation)
 			{

@@ -15,8 +15,8 @@ public class TileAreaEffect : SkillEffect
 		}
 		foreach (Cell cell in this.cells)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.tilePrefab, cell.ToWorld(), this.tilePrefab.transform.rotation);
-			gameObject.transform.parent = base.transform;
+			GameObject tile = UnityEngine.Object.Instantiate<GameObject>(this.tilePrefab, cell.ToWorld(), this.tilePrefab.transform.rotation);
+			tile.transform.parent = base.transform;
 		}
 	}
 }

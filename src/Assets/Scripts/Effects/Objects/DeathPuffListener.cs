@@ -11,7 +11,7 @@ public class DeathPuffListener : MonoBehaviour
 	public void PuffEffect()
 	{
 		if (Dungeon.active == null || Dungeon.active.Player == null) return;
-		GameObject go = Instantiate(puffPrefab, Dungeon.active.PlayerPosition + new Vector3(0f, 0.5f), Quaternion.identity);
+		Instantiate(puffPrefab, Dungeon.active.PlayerPosition + new Vector3(0f, 0.5f), Quaternion.identity);
 	}
 
 	public void ShakeEffect()

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class LightningEffect : SkillEffect
 {
-	private Transform wt;
+	private Transform weaponTransform;
 	public float length = 2f;
 	public Vector3 targetOffset = Vector3.one;
 
@@ -13,29 +13,29 @@ public class LightningEffect : SkillEffect
 		var loadout = actor.GetComponent<CharacterLoadout>();
 		if(loadout != null)
 		{
-			wt = loadout.GetEquipmentTransform(EquipmentType.Weapon);
+			weaponTransform = loadout.GetEquipmentTransform(EquipmentType.Weapon);
 		}
-		if(wt == null)
+		if(weaponTransform == null)
 		{
-			wt = actor.transform;
+			weaponTransform = actor.transform;
 		}
-		transform.position = wt.transform.position;
-		transform.parent = wt;
+		transform.position = weaponTransform.transform.position;
+		transform.parent = weaponTransform;
 		PositionLightning();
 	}
 
 	private void PositionLightning()
 	{
-		Vector3 toTarget = target.transform.position + targetOffset - wt.position;
+		Vector3 toTarget = target.transform.position + targetOffset - weaponTransform.position;
 		Quaternion rot = Quaternion.LookRotation(toTarget);
 		transform.rotation = rot;
-		transform.position = wt.position;
+		transform.position = weaponTransform.position;
 		transform.localScale = Vector3.one * (toTarget.magnitude / length);
 	}
 
 	private void Update()
 	{
-		if(wt == null || target == null) return;
+		if(weaponTransform == null || target == null) return;
 		PositionLightning();
 	}
 }

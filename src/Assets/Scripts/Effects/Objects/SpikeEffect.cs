@@ -16,12 +16,12 @@ public class SpikeEffect : MonoBehaviour
 	{
 		for(int i = 0; i < spikes; i++)
 		{
-			float spikeOffset = (float)(i + 1) * length / spikes;
+			float spikeOffset = (i + 1) * length / spikes;
 			var position = transform.position + spikeOffset * transform.forward;
 			GameObject spike = Instantiate(spikePrefab, position, Quaternion.identity);
 			spike.SetActive(false);
 			spike.transform.parent = transform;
-			spike.transform.rotation = transform.rotation * Quaternion.Euler(0, UnityEngine.Random.Range(-10f, 10f), 0);
+			spike.transform.rotation = transform.rotation * Quaternion.Euler(0, UnityEngine.Random.Range(-yRotVariance, yRotVariance), 0);
 			spike.transform.Translate(UnityEngine.Random.Range(-xVariance, xVariance), 0, 0, Space.Self);
 
 			float spikeDelay = i * delay;
