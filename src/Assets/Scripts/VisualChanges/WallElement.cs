@@ -30,7 +30,7 @@ public class WallElement : MonoBehaviour {
             Debug.LogWarning("Trying to instantiate null prefab!");
             return;
         }
-        GameObject go = Instantiate(prefab, transform.position, transform.rotation) as GameObject;
+        GameObject go = Instantiate(prefab, transform.position, transform.rotation);
         if (go == null) {
             return;
         }

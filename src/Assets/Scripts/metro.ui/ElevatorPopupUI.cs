@@ -230,10 +230,10 @@ public class ElevatorPopupUI : MonoBehaviour
             int[] levels = (int[])data[0];
             levelUnlocked = (int)data[1];
 
-            string upkeepMessageKey = ScriptLocalization.phrases.elevator_upkeep_dialog;
+            string upkeepMessageFormat = ScriptLocalization.phrases.elevator_upkeep_dialog;
             if (data.Length > 2)
             {
-                upkeepMessage.text = string.Format(upkeepMessageKey, (int)data[2]);
+                upkeepMessage.text = string.Format(upkeepMessageFormat, (int)data[2]);
             }
 
             int pastFloor = 0;

@@ -4,8 +4,8 @@ using UnityEngine;
 public class DoorIndicator : MonoBehaviour
 {
     InteractiveIndicator indicator;
-    InteractiveObject objA;
-    InteractiveObject objB;
+    InteractiveObject doorObject;
+    InteractiveObject otherDoorObject;
     DoorBehaviour door;
 
     [SerializeField]
@@ -32,21 +32,21 @@ public class DoorIndicator : MonoBehaviour
 
     void Start()
     {
-        objA = indicator.Target.GetComponent<InteractiveObject>();
-        door = objA.GetComponent<DoorBehaviour>();
-        Cell cell = Room.TryGetNeighborDoor(objA.Owner);
-        objB = cell.gameObject.GetComponent<InteractiveObject>();
+        doorObject = indicator.Target.GetComponent<InteractiveObject>();
+        door = doorObject.GetComponent<DoorBehaviour>();
+        Cell cell = Room.TryGetNeighborDoor(doorObject.Owner);
+        otherDoorObject = cell.gameObject.GetComponent<InteractiveObject>();
 
-        if (objA != null && objB != null)
+        if (doorObject != null && otherDoorObject != null)
         {
-            Vector3 dir = (objB.transform.position - objA.transform.position).normalized;
+            Vector3 dir = (otherDoorObject.transform.position - doorObject.transform.position).normalized;
             indicator.offset = 0.5f * dir;
             arrow.transform.position -= 0.5f * dir;
             arrow.transform.rotation = Quaternion.LookRotation(dir) * Quaternion.Euler(Vector3.up * 90);
 
-            bool visibility = objA != null && objA.Owner.room.explored &&
-              (objB != null && !objB.Owner.room.explored);
-            arrow.SetActive(objA.gameObject.activeInHierarchy == true ? false : visibility);
+            bool visibility = doorObject != null && doorObject.Owner.room.explored &&
+              (otherDoorObject != null && !otherDoorObject.Owner.room.explored);
+            arrow.SetActive(doorObject.gameObject.activeInHierarchy == true ? false : visibility);
         }
     }
 
@@ -71,12 +71,12 @@ public class DoorIndicator : MonoBehaviour
         {
             if (arrow != null && !arrow.activeInHierarchy)
             {
-                bool visibility = objA != null && objA.Owner.room.explored &&
-                  (objB != null && !objB.Owner.room.explored);
+                bool visibility = doorObject != null && doorObject.Owner.room.explored &&
+                  (otherDoorObject != null && !otherDoorObject.Owner.room.explored);
 
-                if (objA != null && objB != null &&
-                    objA.Owner.room.visibility == Room.Visibility.Hidden &&
-                    objB.Owner.room.visibility == Room.Visibility.Hidden)
+                if (doorObject != null && otherDoorObject != null &&
+                    doorObject.Owner.room.visibility == Room.Visibility.Hidden &&
+                    otherDoorObject.Owner.room.visibility == Room.Visibility.Hidden)
                 {
                     if (visibility)
                     {
@@ -91,14 +91,14 @@ public class DoorIndicator : MonoBehaviour
 
     void OnVisibilityChangedListener(bool visible)
     {
-        bool visibility = objA != null && objA.Owner.room.explored &&
-          (objB != null && !objB.Owner.room.explored);
+        bool visibility = doorObject != null && doorObject.Owner.room.explored &&
+          (otherDoorObject != null && !otherDoorObject.Owner.room.explored);
 
         arrow.SetActive(visible == false ? false : visibility);
 
-        if (objB != null && !objB.gameObject.activeInHierarchy && !visible)
+        if (otherDoorObject != null && !otherDoorObject.gameObject.activeInHierarchy && !visible)
         {
-            InteractiveIndicator ind = Dungeon.active.GetIndicator(objB);
+            InteractiveIndicator ind = Dungeon.active.GetIndicator(otherDoorObject);
             DoorIndicator doorInd = ind.GetComponent<DoorIndicator>();
             doorInd.HideArrow();
         }
@@ -113,7 +113,7 @@ public class DoorIndicator : MonoBehaviour
         else
         {
             var chr = user.GetComponent<CharacterBehaviour>();
-            return chr.SetTarget(new Target(objA.Owner));
+            return chr.SetTarget(new Target(doorObject.Owner));
         }
     }
 }

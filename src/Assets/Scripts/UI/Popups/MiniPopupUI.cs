@@ -33,8 +33,7 @@ public class MiniPopupUI : UIPanel
         pos.y = Mathf.Clamp(rect.localPosition.y, min.y, max.y);
         rect.localPosition = pos;
 
-        string text = Data[1] as string;
-        contentText.text = text;
+        contentText.text = Data[1] as string;
     }
 
     public override void Close(CloseActionArgs args)

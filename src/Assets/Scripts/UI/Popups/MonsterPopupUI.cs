@@ -19,9 +19,9 @@ public class MonsterPopupUI : UIPanel
         int gems = (int)Data[2];
 
         Query query = Query.Create("Enemy_cnf", type);
-        string idx = type.Replace("__setA_001_rig_pre", string.Empty);
-        string text = ScriptLocalization.Get(string.Format("enemies/{0}_name", idx));
-        string description = ScriptLocalization.Get(string.Format("enemies/{0}_description", idx));
+        string enemyId = type.Replace("__setA_001_rig_pre", string.Empty);
+        string enemyName = ScriptLocalization.Get(string.Format("enemies/{0}_name", enemyId));
+        string description = ScriptLocalization.Get(string.Format("enemies/{0}_description", enemyId));
 
         int health = Configurations.FindValue<int>(query.Get("health"));
         Dice dice = Dice.Parse(Configurations.FindValue<string>(query.Get("damage")), 0);
@@ -50,7 +50,7 @@ public class MonsterPopupUI : UIPanel
         }
 
         // Update ui
-        this.name.text = text;
+        this.name.text = enemyName;
         this.damage.text = string.Format("{0:D}-{1:D}", min, max);
         this.health.text = string.Format("{0:D}", health);
         if (from == to)

@@ -34,8 +34,7 @@ public class LoadingScreenUI : UIPanel
             hintKey = (Data != null && Data[0] is int && Data[0] != null) ? (int)Data[0] : hintKey;
         }
 
-        string hintText = string.Format("{0}!\n{1}", I2.Loc.ScriptLocalization.Get("terms/hint").ToUpper(), I2.Loc.ScriptLocalization.Get(string.Format("hints/hint{0}", hintKey)));
-        contentText.text = hintText;
+        contentText.text = string.Format("{0}!\n{1}", I2.Loc.ScriptLocalization.Get("terms/hint").ToUpper(), I2.Loc.ScriptLocalization.Get(string.Format("hints/hint{0}", hintKey)));
     }
 
     public override void Close(CloseActionArgs args)

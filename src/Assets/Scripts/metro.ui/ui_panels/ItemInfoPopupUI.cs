@@ -97,9 +97,7 @@ public class ItemInfoPopupUI : MonoBehaviour
     [ContractAnnotation("obj:null => halt")]
     private void UpdateDescription([NotNull]InteractiveObject obj)
     {
-        IItemData data = DataStore.Factory.CreateDummyItem(obj);
-
-        UpdateDescription(data);
+        UpdateDescription(DataStore.Factory.CreateDummyItem(obj));
     }
 
     private void UpdateDescription([NotNull]IItemData idata)
