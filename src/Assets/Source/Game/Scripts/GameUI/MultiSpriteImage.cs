@@ -17,8 +17,7 @@ public class MultiSpriteImage : Image
 		}
 		set
 		{
-			int count = this.sprites.Count;
-			if (value < 0 || value >= count)
+			if (value < 0 || value >= this.sprites.Count)
 			{
 				return;
 			}

@@ -72,10 +72,10 @@ public class ConsubarCursorUI : MonoBehaviour
 		ConsubarCursorUI.Instance.SetIcon(null);
 	}
 	
-	private void SetIcon(string name)
+	private void SetIcon(string iconName)
 	{
-		this.image.sprite = ((name == null) ? null : Utils.LoadSprite(name));
-		this.image.enabled = !string.IsNullOrEmpty(name);
+		this.image.sprite = ((iconName == null) ? null : Utils.LoadSprite(iconName));
+		this.image.enabled = !string.IsNullOrEmpty(iconName);
 	}
 	
 	private void SetPosition(Vector2 position)

@@ -43,8 +43,7 @@ public class ConsubarSlotUI : MonoBehaviour, IPointerDownHandler, IPointerClickH
 	
 	public void Clear()
 	{
-		this.labels.background.SelectedSprite = 0;
-		Vector2 anchoredPosition = this.labels.transform.anchoredPosition;
+		this.labels.background.SelectedSprite = (int)ConsubarSlotUI.Background.Normal;
 		this.labels.transform.anchoredPosition = new Vector2(this.labels.transform.anchoredPosition.x, -50f);
 		this.labels.info.text = string.Empty;
 		this.labels.info.enabled = false;
@@ -52,13 +51,13 @@ public class ConsubarSlotUI : MonoBehaviour, IPointerDownHandler, IPointerClickH
 	
 	public void UpdateActive(bool active, bool forcePosition = false)
 	{
-		if (this.labels.background.SelectedSprite < 2)
+		if (this.labels.background.SelectedSprite < (int)ConsubarSlotUI.Background.Disabled)
 		{
 			Vector2 anchoredPosition = this.labels.transform.anchoredPosition;
-			this.labels.transform.anchoredPosition = new Vector2(anchoredPosition.x, (float)((!active) ? -50 : 0));
+			this.labels.transform.anchoredPosition = new Vector2(anchoredPosition.x, (!active) ? -50 : 0);
 			if (!active)
 			{
-				this.labels.background.SelectedSprite = 0;
+				this.labels.background.SelectedSprite = (int)ConsubarSlotUI.Background.Normal;
 				if (!this.permanentInfo)
 				{
 					this.labels.info.enabled = false;
@@ -67,8 +66,8 @@ public class ConsubarSlotUI : MonoBehaviour, IPointerDownHandler, IPointerClickH
 		}
 		if (forcePosition)
 		{
-			Vector2 anchoredPosition2 = this.labels.transform.anchoredPosition;
-			this.labels.transform.anchoredPosition = new Vector2(anchoredPosition2.x, (float)((!active) ? -50 : 0));
+			Vector2 anchoredPosition = this.labels.transform.anchoredPosition;
+			this.labels.transform.anchoredPosition = new Vector2(anchoredPosition.x, (!active) ? -50 : 0);
 			if (!active && !this.permanentInfo)
 			{
 				this.labels.info.enabled = false;
@@ -78,16 +77,16 @@ public class ConsubarSlotUI : MonoBehaviour, IPointerDownHandler, IPointerClickH
 	
 	public void SetTarget()
 	{
-		if (this.labels.background.SelectedSprite < 2)
+		if (this.labels.background.SelectedSprite < (int)ConsubarSlotUI.Background.Disabled)
 		{
-			this.labels.background.SelectedSprite = 1;
+			this.labels.background.SelectedSprite = (int)ConsubarSlotUI.Background.Active;
 		}
 	}
 	
-	public void UpdateSprite(string name)
+	public void UpdateSprite(string itemName)
 	{
-		this.labels.item.sprite = ((name == null) ? null : Utils.LoadSprite(UIUtils.GetIconName(name)));
-		this.labels.item.enabled = (name != null);
+		this.labels.item.sprite = ((itemName == null) ? null : Utils.LoadSprite(UIUtils.GetIconName(itemName)));
+		this.labels.item.enabled = (itemName != null);
 	}
 	
 	public void ShowInfo(string info, bool permanent = false)
@@ -99,16 +98,15 @@ public class ConsubarSlotUI : MonoBehaviour, IPointerDownHandler, IPointerClickH
 	
 	public void UpdateStackCounter(int count)
 	{
-		bool enabled = count > 1;
-		this.labels.stack.enabled = enabled;
-		this.labels.stackText.enabled = enabled;
+		bool stacked = count > 1;
+		this.labels.stack.enabled = stacked;
+		this.labels.stackText.enabled = stacked;
 		this.labels.stackText.text = string.Format("x{0:D}", count);
 	}
 	
 	public void UpdateDurability(int durability, int max_durability)
 	{
-		float num = (float)durability / (float)max_durability;
-		this.labels.durabilityBar.fillAmount = Mathf.Clamp01(num);
+		this.labels.durabilityBar.fillAmount = Mathf.Clamp01((float)durability / max_durability);
 	}
 	
 	public void ToggleDurability(bool visible)
@@ -131,7 +129,7 @@ public class ConsubarSlotUI : MonoBehaviour, IPointerDownHandler, IPointerClickH
 	public void UpdateMana(int mana, int manaCost)
 	{
 		this._disabled = ((mana >= manaCost) ? (this._disabled & ~ConsubarSlotUI.RuneDisabled.Mana) : (this._disabled | ConsubarSlotUI.RuneDisabled.Mana));
-		int sprite = (this._disabled == ConsubarSlotUI.RuneDisabled.None) ? 0 : 2;
+		int sprite = (this._disabled == ConsubarSlotUI.RuneDisabled.None) ? (int)ConsubarSlotUI.Background.Normal : (int)ConsubarSlotUI.Background.Disabled;
 		if (this.labels.manaBackground != null)
 		{
 			this.labels.manaBackground.SelectedSprite = sprite;
@@ -162,8 +160,8 @@ public class ConsubarSlotUI : MonoBehaviour, IPointerDownHandler, IPointerClickH
 		}
 		if (this._disabled != ConsubarSlotUI.RuneDisabled.None)
 		{
-			this.labels.background.SelectedSprite = 2;
-			this.labels.manaBackground.SelectedSprite = 2;
+			this.labels.background.SelectedSprite = (int)ConsubarSlotUI.Background.Disabled;
+			this.labels.manaBackground.SelectedSprite = (int)ConsubarSlotUI.Background.Disabled;
 		}
 		while (skill.CooldownCounter > 0f)
 		{
@@ -180,8 +178,8 @@ public class ConsubarSlotUI : MonoBehaviour, IPointerDownHandler, IPointerClickH
 		this._disabled &= ~ConsubarSlotUI.RuneDisabled.Cooldown;
 		if (this._disabled == ConsubarSlotUI.RuneDisabled.None)
 		{
-			this.labels.background.SelectedSprite = 0;
-			this.labels.manaBackground.SelectedSprite = 0;
+			this.labels.background.SelectedSprite = (int)ConsubarSlotUI.Background.Normal;
+			this.labels.manaBackground.SelectedSprite = (int)ConsubarSlotUI.Background.Normal;
 		}
 		this._coroutine = null;
 		yield break;
