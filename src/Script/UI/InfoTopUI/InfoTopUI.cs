@@ -21,26 +21,22 @@ public class InfoTopUI : UIPanel
 
     public override void Init()
     {
-        string t = Data[0] as string;
+        string message = Data[0] as string;
 
-        if (!string.IsNullOrEmpty(t))
+        if (!string.IsNullOrEmpty(message))
         {
-            text.text = t.First().ToString().ToUpper() + t.Substring(1);
+            text.text = message.First().ToString().ToUpper() + message.Substring(1);
         }
     }
 
     public override void Show()
     {
-        RectTransform rt = GetComponent<RectTransform>();
-
         StartCoroutine(Slide(slideFrom, slideTo));
         StartCoroutine(Close());
     }
 
     public override void Close(CloseActionArgs args)
     {
-        RectTransform rt = GetComponent<RectTransform>();
-
         StartCoroutine(Slide(slideTo, slideFrom, () =>
         {            
             Destroy(gameObject);

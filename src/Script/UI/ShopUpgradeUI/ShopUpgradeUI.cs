@@ -197,14 +197,14 @@ public class ShopUpgradeUI : MonoBehaviour, ShopContent
 
                 for (int i = 0; i < types.Length; i++)
                 {
-                    string indexes = Configurations.FindValue<string>(query.Get(types[i].ToString()));
+                    string forSale = Configurations.FindValue<string>(query.Get(types[i].ToString()));
 
-                    if (string.IsNullOrEmpty(indexes))
+                    if (string.IsNullOrEmpty(forSale))
                     {
                         continue;
                     }
 
-                    string[] itemNames = indexes.Split(',');
+                    string[] itemNames = forSale.Split(',');
 
                     for (int n = 0; n < itemNames.Length; n++)
                     {

@@ -65,7 +65,6 @@ public class HeroInfoUI : UIPanel
 
     public override void Show()
     {
-        var rt = GetComponent<RectTransform>();
         StartCoroutine(Slide(slideFrom, slideTo));
     }
 
@@ -77,7 +76,6 @@ public class HeroInfoUI : UIPanel
         // Inform parent about close event
         if (CloseCallback != null) CloseCallback(args);
 
-        var rt = GetComponent<RectTransform>();
         StartCoroutine(Slide(slideTo, slideFrom, () => Destroy(gameObject)));
     }
 
@@ -110,7 +108,7 @@ public class HeroInfoUI : UIPanel
 
     private void UpdateHeroInfo(Character ch)
     {
-        if (!(bool)ch) return;
+        if (!ch) return;
 
         labels.name.text = ch.name;
 
@@ -138,7 +136,7 @@ public class HeroInfoUI : UIPanel
 
 
         var inventory = Dungeon.active.Inventory;
-        if ((bool)inventory)
+        if (inventory)
         {
             labels.backpack.text = string.Format("{0:D}", inventory.Capacity);
         }

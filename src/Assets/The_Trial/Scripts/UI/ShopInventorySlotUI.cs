@@ -102,14 +102,14 @@ public class ShopInventorySlotUI : MonoBehaviour
 
         var query = Query.Create(idata);
 
-        string desc = string.Empty;
+        string displayName = string.Empty;
         string i18nKey = idata.name.Replace("__setA_001_geo_pre", string.Empty);
 
         if (idata.type == ItemType.Equipment)
         {
             var typekey = Configurations.FindValue<string>(query.Get("name")).ToLower();
             var metalkey = Configurations.FindValue<string>(query.Get("material")).ToLower();
-            desc = I2.Loc.ScriptLocalization.Get(string.Format("gear/{0}_{1}", metalkey, typekey));
+            displayName = I2.Loc.ScriptLocalization.Get(string.Format("gear/{0}_{1}", metalkey, typekey));
 
             query = Query.Create("Damage_cnf", idata);
             var dura = Configurations.FindValue<int>(query.Get("dura"));
@@ -143,7 +143,7 @@ public class ShopInventorySlotUI : MonoBehaviour
             propertyValue2.gameObject.SetActive(false);
             propertyImage2.gameObject.SetActive(false);
 
-            desc = I2.Loc.ScriptLocalization.Get(string.Format("consumables/{0}_name", i18nKey));
+            displayName = I2.Loc.ScriptLocalization.Get(string.Format("consumables/{0}_name", i18nKey));
             description.text = I2.Loc.ScriptLocalization.Get(string.Format("consumables/{0}_srt_description", i18nKey));
         }
         else if (idata.type == ItemType.Rune)
@@ -158,14 +158,14 @@ public class ShopInventorySlotUI : MonoBehaviour
             propertyImage2.SelectedSprite = (int)Property2.Mana;
             propertyValue2.text = string.Format("{0:D}", mana);
 
-            desc = I2.Loc.ScriptLocalization.Get(string.Format("runes/{0}_name", i18nKey));
+            displayName = I2.Loc.ScriptLocalization.Get(string.Format("runes/{0}_name", i18nKey));
         }
         else
         {
             Debug.LogError("Unknown type in shop!");
         }
 
-        name.text = this.stack > 1 ? string.Format("{0:D}x {1}", this.stack, desc) : desc;
+        name.text = this.stack > 1 ? string.Format("{0:D}x {1}", this.stack, displayName) : displayName;
         item.sprite = Utils.LoadSprite(UIUtils.GetIconName(idata));
 
         UpdateBuyButton(Dungeon.active.Inventory.gold);
@@ -178,37 +178,37 @@ public class ShopInventorySlotUI : MonoBehaviour
 
     private void OnItemButtonClickListener()
     {
-        GameObject go = null;
+        GameObject popupContent = null;
 
         switch (idata.type)
         {
             case ItemType.Equipment:
                 if (idata.equipmentType == EquipmentType.Weapon)
                 {
-                    go = itemPopupContentWeapon;
+                    popupContent = itemPopupContentWeapon;
                 }
                 else
                 {
-                    go = itemPopupContentEquipment;
+                    popupContent = itemPopupContentEquipment;
                 }
                 break;
             case ItemType.Material:
-                go = itemPopupContentMaterial;
+                popupContent = itemPopupContentMaterial;
                 break;
             case ItemType.Rune:
-                go = itemPopupContentRune;
+                popupContent = itemPopupContentRune;
                 break;
             case ItemType.Consumable:
-                go = itemPopupContentConsumable;
+                popupContent = itemPopupContentConsumable;
                 break;
             default:
                 Debug.LogError("No popup content for type: " + idata.type);
                 break;
         }
 
-        if (go != null)
+        if (popupContent != null)
         {
-            UIManager.Show(WindowType.Popup, go, null, idata);
+            UIManager.Show(WindowType.Popup, popupContent, null, idata);
         }
     }
 
@@ -236,16 +236,16 @@ public class ShopInventorySlotUI : MonoBehaviour
         }
         else
         {
-            bool enabled = price <= gold;
+            bool affordable = price <= gold;
             priceText.gameObject.SetActive(true);
             priceText.text = string.Format("{0:D}", price);
-            priceText.outlineColor = enabled
-                ? (Color32)priceEnabledColor
-                : (Color32)priceDisabledColor;
+            priceText.outlineColor = affordable
+                ? priceEnabledColor
+                : priceDisabledColor;
             stockImage.SelectedSprite = (int)Stock.Normal;
             outOfStock.enabled = false;
             buyButton.enabled = true;
-            buyButton.interactable = enabled;
+            buyButton.interactable = affordable;
         }
     }
 

@@ -34,7 +34,7 @@ public class ShopInventoryUI : MonoBehaviour, ShopContent
 
     private Vector3 position;
     private int pageIndex;
-    private InteractiveObject obj;
+    private InteractiveObject shopObject;
     private ShoppyBehaviour.UpgradeData upgradeData;
 
     private void OnEnable()
@@ -59,8 +59,8 @@ public class ShopInventoryUI : MonoBehaviour, ShopContent
 
     public void SetData(params object[] data)
     {
-        obj = (InteractiveObject)data[0];
-        position = obj.transform.position;
+        shopObject = (InteractiveObject)data[0];
+        position = shopObject.transform.position;
 
         var upgradeDataSet = (Dictionary<UpgradeType, ShoppyBehaviour.UpgradeData>)data[1];
         upgradeData = upgradeDataSet[UpgradeType.Shop];
@@ -71,7 +71,7 @@ public class ShopInventoryUI : MonoBehaviour, ShopContent
 
     public void UpdateContent()
     {
-        if (obj == null) return;
+        if (shopObject == null) return;
 
         // Generate loot
         loot = new List<ItemData>();
@@ -217,27 +217,27 @@ public class ShopInventoryUI : MonoBehaviour, ShopContent
 
     private void CreatePurchasedItem(GameObject prefab)
     {
-        GameObject go;
-        Dungeon.active.CreateItem(prefab, out go);
-        go.transform.position = position;
+        GameObject item;
+        Dungeon.active.CreateItem(prefab, out item);
+        item.transform.position = position;
 
         // Adjust durability
-        var equip = go.GetComponent<EquipBehaviour>();
+        var equip = item.GetComponent<EquipBehaviour>();
         if (equip != null && equip.equipmentType != EquipmentType.Ring)
         {
             equip.durability = equip.max_durability;
         }
 
-        var obj = go.GetComponent<InteractiveObject>();
+        var itemObject = item.GetComponent<InteractiveObject>();
 
         // If not possible to add item to inventory, throw on the ground
-        if (Dungeon.active.Inventory.AddToInventory(obj))
+        if (Dungeon.active.Inventory.AddToInventory(itemObject))
         {
-            Dungeon.active.ThrowToConsubar(obj);
+            Dungeon.active.ThrowToConsubar(itemObject);
         }
         else
         {
-            Dungeon.active.ThrowToGround(obj, Dungeon.active.PlayerPosition);
+            Dungeon.active.ThrowToGround(itemObject, Dungeon.active.PlayerPosition);
         }
     }
 

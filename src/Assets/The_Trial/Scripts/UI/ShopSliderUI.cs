@@ -26,20 +26,20 @@ public class ShopSliderUI : UIPanel
         public Tab(GameObject content, GameObject button)
         {
             this.content = content;
-            if (!(bool)this.content)
+            if (!this.content)
             {
                 Debug.LogError("No content given!");
             }
 
             this.button = button.GetComponent<Button>();
-            if (!(bool)this.button)
+            if (!this.button)
             {
                 Debug.LogError("No button given!");
             }
             this.button.onClick.AddListener(OnButtonClickListener);
 
             buttonImage = button.GetComponent<MultiSpriteImage>();
-            if (!(bool)buttonImage)
+            if (!buttonImage)
             {
                 Debug.LogError("No MultiSpriteImage found in button!");
             }
@@ -97,8 +97,8 @@ public class ShopSliderUI : UIPanel
 
         for (int i = 0; i < contents.Count; ++i)
         {
-            GameObject go = contents[i];
-            if (go == null)
+            GameObject content = contents[i];
+            if (content == null)
             {
                 Debug.LogErrorFormat("Empty content at index {0}!", i);
                 continue;
@@ -111,7 +111,7 @@ public class ShopSliderUI : UIPanel
                 continue;
             }
 
-            var tab = new Tab(go, button);
+            var tab = new Tab(content, button);
             tab.SetActive(i <= 0);
             tab.OnTabButtonClick += OnTabButtonClickListener;
             tabs.Add(tab);
@@ -144,7 +144,6 @@ public class ShopSliderUI : UIPanel
 
     public override void Show()
     {
-        var rt = GetComponent<RectTransform>();
         StartCoroutine(Slide(slideFrom, slideTo));
     }
 
@@ -156,7 +155,6 @@ public class ShopSliderUI : UIPanel
         // Inform parent about close event
         if (CloseCallback != null) CloseCallback(args);
 
-        var rt = GetComponent<RectTransform>();
         StartCoroutine(Slide(slideTo, slideFrom, () => Destroy(gameObject)));
     }
 
