@@ -5,7 +5,6 @@ using UnityEngine;
 using MoreLinq;
 
 using Extensions;
-using DungeonExtensions;
 
 public class CrabbyBShellAttack : Skill {
 	public float damageInterval = 0.33f;

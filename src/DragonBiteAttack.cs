@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 
 using Extensions;
-using DungeonExtensions;
 
 public class DragonBiteAttack : SingleTargetAttack {
 	public AnimationParameters leftTrigger = AnimationParameters.LookLeftTrigger;

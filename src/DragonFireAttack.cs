@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 
 using Extensions;
-using DungeonExtensions;
 
 public class DragonFireAttack : Skill {
 	protected Animator animator;

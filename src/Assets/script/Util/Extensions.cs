@@ -55,13 +55,6 @@ namespace Extensions
 	}
 }
 
-namespace DungeonExtensions
-{
-	internal class __DungeonExtensionsPlaceholder
-	{
-	}
-}
-
 // Global (no using needed): AI actions and skills call these without importing Extensions.
 public static class AnimatorExtensions
 {
