@@ -208,20 +208,20 @@ namespace DataStore{
 
         public static IItemData CreateDummyItem(string name, ItemType type, EquipmentType equipmentType = EquipmentType.Unknown)
         {
-            var value = new DummyItem();
-            value.name = name;
-            value.type = type;
+            var dummy = new DummyItem();
+            dummy.name = name;
+            dummy.type = type;
             if (type == ItemType.Equipment)
             {
-                value.level = 1;
-                value.durability = -1;
-                value.equipmentType = equipmentType;
+                dummy.level = 1;
+                dummy.durability = -1;
+                dummy.equipmentType = equipmentType;
             }
-            value.Lock();
-            return value;
+            dummy.Lock();
+            return dummy;
         }
 
-        public static IItemData CreateDummyItem(InteractiveObject obj)
+        public static IItemData CreateDummyItem(InteractiveObject item)
         {
             //saving current state to dummy
             var dummy = new DummyItem();
@@ -229,10 +229,10 @@ namespace DataStore{
             mem.SetState(dummy);
 
             //save behaviours to dummy
-            obj.CreateMemento(mem);
-            if (obj.type == ItemType.Equipment)
+            item.CreateMemento(mem);
+            if (item.type == ItemType.Equipment)
             {
-                var equipment = obj.GetComponent<EquipBehaviour>();
+                var equipment = item.GetComponent<EquipBehaviour>();
                 equipment.CreateMemento(mem);
                 //can't assign equipType in a behaviour, but dummy[item] is not behaviour
                 dummy.equipmentType = equipment.equipmentType;
@@ -286,9 +286,7 @@ namespace DataStore{
 
         public static ITrapData CreateTrap(GameObject prefab){
             IDataStorage timeHeapDS = DB.Instance;
-            ITrapData tdata = timeHeapDS.CreateTrap();
-
-            return tdata;
+            return timeHeapDS.CreateTrap();
         }
 
         public static void CreateTrapFromData(GameObject item, ITrapData tdata)

@@ -111,8 +111,7 @@ namespace DataStore2
             }
             try
             {
-                var s = File.Create(path);
-                s.Dispose();
+                File.Create(path).Dispose();
                 if (success != null)
                 {
                     success();
