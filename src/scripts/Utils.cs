@@ -80,8 +80,7 @@ public static class Utils {
         if (prefab == null)
             return null;
 
-        var instance = GameObject.Instantiate(prefab);
-        return instance;
+        return GameObject.Instantiate(prefab);
     }
 
     /// <summary>
@@ -263,9 +262,9 @@ public static class Utils {
         Vector3 planeNormal = Vector3.up;
         Vector3 planePoint = Vector3.zero;
 
-        float num = Vector3.Dot(ray.direction, planeNormal);
-        if (Mathf.Abs(num) > Mathf.Epsilon) {
-            float d = Vector3.Dot(planePoint - ray.origin, planeNormal) / num;
+        float denom = Vector3.Dot(ray.direction, planeNormal);
+        if (Mathf.Abs(denom) > Mathf.Epsilon) {
+            float d = Vector3.Dot(planePoint - ray.origin, planeNormal) / denom;
             worldPosition = ray.GetPoint(d);
             return true;
         }
@@ -929,10 +928,7 @@ public static class Utils {
         gameObjects.AddLast(go);
 
         while (gameObjects.Count > 0) {
-            var current = gameObjects.First;
-            var value = current.Value;
-
-            go = value;
+            go = gameObjects.First.Value;
 
             if (go.activeSelf) {
                 T renderer = go.GetComponent<T>();

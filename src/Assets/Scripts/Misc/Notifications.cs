@@ -65,9 +65,9 @@ public class Notifications : MonoBehaviour {
             Debug.LogWarning("No instance for Notifications!");
     }
 
-    public static void ShowThought(Thought though, GameObject source, NotificationStop stop) {
+    public static void ShowThought(Thought thought, GameObject source, NotificationStop stop) {
         if (Instance != null)
-            Instance.StartCoroutine(Instance.ShowThoughtInternal(though, source, stop));
+            Instance.StartCoroutine(Instance.ShowThoughtInternal(thought, source, stop));
         else
             Debug.LogWarning("No instance for Notifications!");
     }

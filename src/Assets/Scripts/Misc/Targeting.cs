@@ -21,7 +21,7 @@ public class Targeting : MonoBehaviour {
         TargetMarker marker;
         if (markers.ContainsKey(cell))
             return;
-        var go = Instantiate(targetingPrefab, cell.ToWorld(), targetingPrefab.transform.rotation) as GameObject;
+        var go = Instantiate(targetingPrefab, cell.ToWorld(), targetingPrefab.transform.rotation);
         marker = go.GetComponent<TargetMarker>();
         markers.Add(cell, marker);
         StartCoroutine(MarkerRoutine(cell, marker, duration, latentDuration, stop));

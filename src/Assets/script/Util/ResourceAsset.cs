@@ -20,13 +20,13 @@ public class ResourceAsset : ScriptableObject
 		where T : UnityEngine.Object
 	{
 		var resource = string.Format ("{0}/{1}",tag,name);
-		var obj = Resources.Load<T>(resource);
+		var asset = Resources.Load<T>(resource);
 
-		if( obj == null )
+		if( asset == null )
 		{
 			Debug.LogError ("Could not load resource: "+resource);
 		}
 
-		return obj;
+		return asset;
 	}
 }

@@ -51,8 +51,7 @@ public static class GameState
     /// </summary>
     public static void NextDungeon()
     {
-        var ddata = DungeonState.ddata;
-        GameState.NextDungeon(ddata.level + 1);
+        GameState.NextDungeon(DungeonState.ddata.level + 1);
     }
 
     public static void NextDungeon(int level, int seed_override = 0)
