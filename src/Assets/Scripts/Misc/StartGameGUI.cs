@@ -58,9 +58,9 @@ public class StartGameGUI : MonoBehaviour {
     }
 
     void CloseStartScreenCallback(CloseActionArgs args) {
-        var am = GetComponent<AssetLoader>();
+        var assetLoader = GetComponent<AssetLoader>();
 
-        am.LoadAssets();
+        assetLoader.LoadAssets();
         Configurations.LoadRecord("Consumable_cnf");
         Configurations.LoadRecord("Enemy_cnf");
         Configurations.LoadRecord("Equipment_cnf");

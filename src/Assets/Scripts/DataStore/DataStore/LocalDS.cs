@@ -73,7 +73,7 @@ namespace DataStore2
             return new LocalTrapData(null);
         }
 
-        private IResourceData CreateNewResoruces(IUserData udata)
+        private IResourceData CreateNewResources(IUserData udata)
         {
             IResourceData resources = CreateResources();
             resources.gold = 0;
@@ -169,7 +169,7 @@ namespace DataStore2
             LocalUserData udata = new LocalUserData(CurrentUser);
             udata.seed = seed <= 0 ? PseudoRandom._instance.Next(10, 10000) : seed;
 
-            IResourceData rdata = CreateNewResoruces(udata);
+            IResourceData rdata = CreateNewResources(udata);
             IHeroData hero = CreateNewHero(udata);
             IDungeonData dungeon = CreateNewDungeon(udata, 1);
             dungeon.hero = hero;
